@@ -1,0 +1,7 @@
+namespace Beam.Agent.Core.SmsHandler
+{
+    public interface IContentUris
+    {
+        string WithAppendedId(string contentUri, long id);
+    }
+}

@@ -1,0 +1,28 @@
+namespace Beam.Common.Core.Helpers
+{
+	using System;
+
+	/// <summary>
+	/// Nesting counter: the scope counts as active while any instance is still undisposed. The
+	/// static counter is shared by all threads.
+	/// </summary>
+	public class CreationScope : IDisposable
+	{
+		private static int _creationScopeCounter;
+
+		public CreationScope()
+		{
+			_creationScopeCounter++;
+		}
+
+		public static bool InTheCreationScope
+		{
+			get { return _creationScopeCounter > 0; }
+		}
+
+		public void Dispose()
+		{
+			_creationScopeCounter--;
+		}
+	}
+}

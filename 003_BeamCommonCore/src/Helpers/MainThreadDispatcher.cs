@@ -1,0 +1,21 @@
+using System;
+using Cirrious.CrossCore.Core;
+
+namespace Beam.Common.Core.Helpers
+{
+    public class MainThreadDispatcher : IMainThreadDispatcher, IMvxMainThreadDispatcher
+    {
+        /// <summary>
+        /// Returns false when no dispatcher is registered, so the action never runs.
+        /// </summary>
+        public bool RequestMainThreadAction(Action action)
+        {
+            var mvxDispatcher = Cirrious.CrossCore.Mvx.Resolve<IMvxMainThreadDispatcher>();
+
+            if (mvxDispatcher == null)
+                return false;
+
+            return mvxDispatcher.RequestMainThreadAction(action);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Beam.Common.Core.Sms
+{
+    public interface IConversationProviderFactory
+    {
+        IConversationProvider Get();
+    }
+}

@@ -1,0 +1,9 @@
+namespace Beam.Common.Core.Sms
+{
+    public enum MessageType
+    {
+        Sms, 
+        Mms
+    }
+
+}
