@@ -9,7 +9,10 @@ namespace Beam.Agent.Core
         UpdateRequired,
         Investigation,
         NoPermissions,
-        ServiceRunning
+        ServiceRunning,
+        IoStatus,
+        Announcement,
+        ShowToast
     }
 
     public interface INotificationManager

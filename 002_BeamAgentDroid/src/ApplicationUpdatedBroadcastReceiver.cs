@@ -21,7 +21,7 @@ namespace Beam.Agent.Droid
         {
             // Restarts the service after an app update, because updating the package stops the
             // running process.
-            BeamService.StartForegroundServiceCompat(context, BeamService.ActionStart);
+            BeamService.StartForegroundServiceCompat(context, BeamService.StartServiceCommand);
         }
     }
 }

@@ -23,7 +23,7 @@ namespace Beam.Agent.Droid
         {
             // Android does not restart services after a reboot, so the service is started again
             // here once boot completes.
-            BeamService.StartForegroundServiceCompat(context, BeamService.ActionStart);
+            BeamService.StartForegroundServiceCompat(context, BeamService.StartServiceCommand);
         }
     }
 }

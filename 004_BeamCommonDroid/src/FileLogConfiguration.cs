@@ -5,6 +5,7 @@ using NLog.Config;
 using NLog.Targets;
 using System.IO;
 using System.Linq;
+using ILogger = Beam.Common.Core.Logs.ILogger;
 
 namespace Beam.Common.Droid
 {

@@ -245,11 +245,11 @@ namespace Beam.Agent.Core.SelfTest
                 
                 // A notFound state is ignored, so the send test stays open until another state
                 // arrives or its timeout fires. Every other state except sent counts as a failure.
-                if (result == SmsState.sent)
+                if (result == SmsState.Sent)
                 {
                     SendSmsTestItem.SetCompleted(true);
                 }
-                else if (result != SmsState.notFound)
+                else if (result != SmsState.NotFound)
                 {
                     SendSmsTestItem.SetCompleted(false);
                 }

@@ -4,7 +4,6 @@ using Beam.Agent.Core.Commands.Handlers;
 using Beam.Agent.Core.Connection.Bluetooth;
 using Beam.Agent.Core.SmsHandler;
 using Beam.Common.Core.Commands;
-using Beam.Common.Core.Commands.Handlers;
 using Beam.Common.Core.Logs;
 
 namespace Beam.Agent.Core.Services

@@ -29,7 +29,7 @@ namespace Beam.Agent.Core.SmsHandler
         public async Task<SendSmsResult> SendSms(string phoneNumber, string body, int messageId)
         {
             // Stays Unknown only if the wrapper returns it; any failure becomes
-            // SendingResultFailed.
+            // Exception.
             var state = SmsState.Unknown;
             try
             {
@@ -41,7 +41,7 @@ namespace Beam.Agent.Core.SmsHandler
             }
             catch (Exception e)
             {
-                state = SmsState.SendingResultFailed;
+                state = SmsState.Exception;
                 _logger.Warning("AgentSmsSender -> Not able to put sms into queue. "+e.Message);
             }
 

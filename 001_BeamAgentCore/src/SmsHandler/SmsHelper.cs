@@ -22,7 +22,7 @@ namespace Beam.Agent.Core.SmsHandler
         public long GetSentReceivedDateInUnixTime(SmsType smsType, long date, long sentDate)
         {
             // The sent date is used only for sent messages; all other types always use date.
-            if (smsType == SmsType.MessageTypeSent && sentDate >= MinimumValidDateInUnixTime)
+            if (smsType == SmsType.Sent && sentDate >= MinimumValidDateInUnixTime)
             {
                 return sentDate;
             }

@@ -441,13 +441,13 @@ namespace Beam.Agent.Core.ViewModels
             switch (result)
             {
                 case CompatibilityTestResultEnum.Failed:
-                    item.SetCompleted(isPassed: false);
+                    item.SetCompleted(result: false);
                     break;
                 case CompatibilityTestResultEnum.Passed:
-                    item.SetCompleted(isPassed: true, isPartlyPassed: true);
+                    item.SetCompleted(result: true, isPartlyPassed: true);
                     break;
                 case CompatibilityTestResultEnum.PartlyPassed:
-                    item.SetCompleted(isPassed: false, isPartlyPassed: true);
+                    item.SetCompleted(result: false, isPartlyPassed: true);
                     break;
                 // Unknown and any other value leave the item untouched, so it keeps whatever state
                 // the manager gave it.
@@ -502,7 +502,7 @@ namespace Beam.Agent.Core.ViewModels
                 _timer = _timerFactory.GetTimer(_logger);
                 // Ticks every 1000 ms starting immediately. The null check keeps repeated
                 // IsRunning changes from starting a second timer.
-                _timer.Start(OnTick, null, 0, 1000, isSynch:true);
+                _timer.Start(OnTick, null, 0, 1000, waitForCallbackBeforeNextPeriod:true);
             }
             
         }

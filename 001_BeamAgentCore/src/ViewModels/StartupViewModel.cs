@@ -202,7 +202,7 @@ namespace Beam.Agent.Core.ViewModels
             // Evaluating CanExecute has a side effect: it syncs VisibilityState and may raise
             // property changes.
             VisibilityState = _bluetoothStatusManager.VisibilityState;
-            var canMakeDiscoverable = VisibilityState != BluetoothVisibilityState.On;
+            var canMakeDiscoverable = VisibilityState != BluetoothVisibilityState.ConnectableDiscoverable;
             _logger.Debug($"StartupViewModel -> Can make discoverable: '{canMakeDiscoverable}'");
             
             return canMakeDiscoverable;
@@ -214,7 +214,7 @@ namespace Beam.Agent.Core.ViewModels
 
             _logger.Debug($"StartupViewModel -> Bluetooth visibility changed. New visibility state: '{VisibilityState}'");
 
-            if (VisibilityState == BluetoothVisibilityState.On)
+            if (VisibilityState == BluetoothVisibilityState.ConnectableDiscoverable)
             {
                 AnimationShown?.Invoke(this, EventArgs.Empty);
             }
@@ -257,11 +257,11 @@ namespace Beam.Agent.Core.ViewModels
             // visibility is On, otherwise NotDiscoverable.
             if (IsConnectingAndBluetoothVisibilityIsOn())
             {
-                return DeviceConnectionState.Discoverable;
+                return DeviceConnectionState.ConnectableDiscoverable;
             }
             if (IsConnectingAndBluetoothVisibilityIsOff())
             {
-                return DeviceConnectionState.NotDiscoverable;
+                return DeviceConnectionState.ConnectableNotDiscoverable;
             }
 
             return _agentConnectionManager.ConnectionState;
@@ -269,12 +269,12 @@ namespace Beam.Agent.Core.ViewModels
 
         private bool IsConnectingAndBluetoothVisibilityIsOn()
         {
-            return _agentConnectionManager.ConnectionState == DeviceConnectionState.Connecting && VisibilityState == BluetoothVisibilityState.On;
+            return _agentConnectionManager.ConnectionState == DeviceConnectionState.Connecting && VisibilityState == BluetoothVisibilityState.ConnectableDiscoverable;
         }
 
         private bool IsConnectingAndBluetoothVisibilityIsOff()
         {
-            return _agentConnectionManager.ConnectionState == DeviceConnectionState.Connecting && VisibilityState != BluetoothVisibilityState.On;
+            return _agentConnectionManager.ConnectionState == DeviceConnectionState.Connecting && VisibilityState != BluetoothVisibilityState.ConnectableDiscoverable;
         }
     }
 }

@@ -1,13 +1,11 @@
 using System;
 using Beam.Agent.Core;
 using Beam.Agent.Core.Connection.Bluetooth;
-using Beam.Agent.Droid.Mvx;
 using Beam.Common.Core;
 using Beam.Common.Core.Connection;
 using Beam.Common.Core.Connection.Handshake;
 using Beam.Common.Core.Logs;
 using Beam.Common.Droid.Connection.Bluetooth;
-using Beam.Common.Droid.Mvx;
 using Cirrious.CrossCore.Core;
 using Xamarin.Essentials;
 
@@ -67,17 +65,17 @@ namespace Beam.Agent.Droid.ConnectionService
 
         public void ClearConnectedNotification()
         {
-            _notificationManager.ClearNotification(NotificationType.Connected);
+            _notificationManager.ClearNotification(NotificationType.ConnectionChanged);
         }
         
         public void ClearNoPermissionsNotification()
         {
-            _notificationManager.ClearNotification(NotificationType.NoPermission);
+            _notificationManager.ClearNotification(NotificationType.NoPermissions);
         }
 
         private void OnClientConnectionStateChanged(object sender, ConnectionStateEventArgs e)
         {
-            // Any move away from Connected counts, e.g. Connected to Listening or to Disconnected.
+            // Any move away from Connected counts, e.g. Connected to Connecting or to Disconnected.
             if (BecomesDisconnected(e.NewConnectionState))
             {
                 ClearConnectedNotification();
@@ -101,7 +99,7 @@ namespace Beam.Agent.Droid.ConnectionService
             _messageBox.ShowMessage(string.Format(_stringResourceProvider.GetStringResource(Resource.String.connection_connected_message), _previousConnectedDeviceName));
 
             var content = string.Format(_stringResourceProvider.GetStringResource(Resource.String.connection_hold_down_connection_message), _previousConnectedDeviceName);
-            _notificationManager.Notify(string.Empty, content, NotificationType.Connected);
+            _notificationManager.Notify(string.Empty, content, NotificationType.ConnectionChanged);
         }
 
         private void ShowDisconnectedFromMessage()
@@ -130,7 +128,7 @@ namespace Beam.Agent.Droid.ConnectionService
             {
                 var title = _stringResourceProvider.GetStringResource(Resource.String.notification_client_update_needed_title);
                 var message = _stringResourceProvider.GetStringResource(Resource.String.notification_client_update_needed);
-                _notificationManager.Notify(title, message, NotificationType.UpdateNeeded);
+                _notificationManager.Notify(title, message, NotificationType.UpdateRequired);
             }
         }
     }

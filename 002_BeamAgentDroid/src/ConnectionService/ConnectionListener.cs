@@ -83,9 +83,9 @@ namespace Beam.Agent.Droid.ConnectionService
             _connectionChangedNotifier.UnInitialize();
             BroadcastReceiverHandler.ClearResources();
 
-            // A pending listen is cancelled only while in Listening; other states are left to
+            // A pending listen is cancelled only while in Connecting (listening); other states are left to
             // Clear.
-            if (_agentConnectionManager.ConnectionState == DeviceConnectionState.Listening)
+            if (_agentConnectionManager.ConnectionState == DeviceConnectionState.Connecting)
             {
                 _agentConnectionManager.CancelListenForIncomingConnections();
             }
@@ -112,14 +112,14 @@ namespace Beam.Agent.Droid.ConnectionService
 
         private bool CanStartListeningForIncommingConnections()
         {
-            // Skips listening when already Listening or Connected, or when Bluetooth is off or
+            // Skips listening when already Connecting (listening) or Connected, or when Bluetooth is off or
             // absent.
             return IsInConnectableState() && _bluetoothStatusManager.IsEnabled && _bluetoothStatusManager.HasAdapter;
         }
 
         private bool IsInConnectableState()
         {
-            return _agentConnectionManager.ConnectionState != DeviceConnectionState.Listening &&
+            return _agentConnectionManager.ConnectionState != DeviceConnectionState.Connecting &&
                    _agentConnectionManager.ConnectionState != DeviceConnectionState.Connected;
         }
 
@@ -156,7 +156,7 @@ namespace Beam.Agent.Droid.ConnectionService
 
             // These states come from a successful listen or connect, so restarting here would
             // fight the current socket.
-            if (e.NewConnectionState == DeviceConnectionState.Listening || e.NewConnectionState == DeviceConnectionState.Connected)
+            if (e.NewConnectionState == DeviceConnectionState.Connecting || e.NewConnectionState == DeviceConnectionState.Connected)
             {
                 _logger.Debug($"ConnectionListener -> Ignore Connection changed since new state is '{e.NewConnectionState}'");
                 return;

@@ -20,13 +20,13 @@ using Uri = Android.Net.Uri;
 namespace Beam.Agent.Droid.NotificationBar
 {
     /// <summary>
-    /// Builds and posts the app's notifications; the persistent, IoStatus and Permission types all
+    /// Builds and posts the app's notifications; the ServiceRunning, IoStatus and NoPermissions types all
     /// share one notification slot and one cached builder.
     /// </summary>
     public class NotificationManager : INotificationManager
     {
         /// <summary>
-        /// Foreground-service notification id; Persistent, IoStatus and Permission notifications
+        /// Foreground-service notification id; ServiceRunning, IoStatus and NoPermissions notifications
         /// are all posted under this id, so each replaces the last.
         /// </summary>
         public const int PersistenNotificationId = 11111;
@@ -56,7 +56,7 @@ namespace Beam.Agent.Droid.NotificationBar
                 return null;
             }
 
-            return BuildNotification(androidNotificationManager, string.Empty, string.Empty, NotificationType.Persistent, null, out notificationId);
+            return BuildNotification(androidNotificationManager, string.Empty, string.Empty, NotificationType.ServiceRunning, null, out notificationId);
         }
 
         public void Notify(string title, string message, NotificationType notificationType, string extraInformation = null)
@@ -74,12 +74,12 @@ namespace Beam.Agent.Droid.NotificationBar
         public void ClearNotification(NotificationType notificationType)
         {
             var androidNotificationManager = Context.Context.GetSystemService(Context.NotificationService) as Android.App.NotificationManager;
-            // IoStatus and Permission share the persistent slot, so they are not cancelled;
+            // IoStatus and NoPermissions share the persistent slot, so they are not cancelled;
             // cancelling would also remove the foreground-service notification.
             if (notificationType == NotificationType.IoStatus
-                || notificationType == NotificationType.Permission)
+                || notificationType == NotificationType.NoPermissions)
             {
-                Notify(string.Empty, GetServiceStatusMessage(), NotificationType.Persistent); //Use empty string to update persistent notification without resetting all fields
+                Notify(string.Empty, GetServiceStatusMessage(), NotificationType.ServiceRunning); //Use empty string to update persistent notification without resetting all fields
             }
             else
             {
@@ -122,7 +122,7 @@ namespace Beam.Agent.Droid.NotificationBar
 
             switch (notificationType)
             {
-                case NotificationType.Persistent:
+                case NotificationType.ServiceRunning:
                 case NotificationType.IoStatus:
                     // The cached builder keeps its title and tap intent, so only the content text
                     // is updated here.
@@ -130,7 +130,7 @@ namespace Beam.Agent.Droid.NotificationBar
                     channelId = Build.VERSION.SdkInt >= BuildVersionCodes.O ? PersistentChannel : null;
                     notificationId = PersistenNotificationId;
                     break;
-                case NotificationType.Permission:
+                case NotificationType.NoPermissions:
                     // This mutates the shared builder, so the permission intent stays on later
                     // persistent notifications until another SetContentIntent replaces it.
                     notification = GetOrCreatePersistentBuilder()

@@ -97,13 +97,13 @@ namespace Beam.Agent.Droid.Permissons
             _notificationManager.Notify(
                 _stringResourceProvider.GetStringResource(Resource.String.permission_notification_title),
                 _stringResourceProvider.GetStringResource(Resource.String.permission_notification_text),
-                NotificationType.Permission,
+                NotificationType.NoPermissions,
                 "from.service");
         }
 
         public void ClearNotification()
         {
-            _notificationManager.ClearNotification(NotificationType.Permission);
+            _notificationManager.ClearNotification(NotificationType.NoPermissions);
         }
 
         public bool TrySetRequestPermissionsResult(int code, string[] permissions, Permission[] grantResults)

@@ -20,7 +20,7 @@ namespace Beam.Agent.Droid.Services
         private async void OnSettingsChanged(object sender, PropertyChangedEventArgs e)
         {
             // Reacts only to the key property name, then reads the value through SendCrashReports.
-            if (e.PropertyName == nameof(AgentSettings.SendCrashReports_key))
+            if (e.PropertyName == AgentSettings.SendCrashReportsKey)
             {
                 await AppCenter.SetEnabledAsync(_settings.SendCrashReports);
             }

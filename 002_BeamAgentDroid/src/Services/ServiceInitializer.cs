@@ -2,7 +2,6 @@ using Beam.Agent.Core.Connection.Bluetooth;
 using Beam.Agent.Core.Services;
 using Beam.Agent.Core.SmsHandler;
 using Beam.Common.Core.Connection.Bluetooth;
-using Beam.Common.Core.DependencyInjection;
 using Beam.Common.Core.Logs;
 using Beam.Agent.Droid.SmsHandler;
 using Cirrious.CrossCore.Core;

@@ -22,7 +22,6 @@ using Beam.Common.Core.Sms;
 using Java.IO;
 using ByteArrayOutputStream = Java.IO.ByteArrayOutputStream;
 using IOException = Java.IO.IOException;
-using ISchedulers = Beam.Common.Core.Helpers.ISchedulers;
 using SecurityException = Java.Lang.SecurityException;
 
 namespace Beam.Agent.Droid.SmsHandler

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Beam.Agent.Core.SmsHandler;
 using Beam.Common.Core.Sms;
-using ISchedulers = Beam.Common.Core.Helpers.ISchedulers;
 
 namespace Beam.Agent.Droid.SmsHandler
 {

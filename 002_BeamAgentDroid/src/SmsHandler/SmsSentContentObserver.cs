@@ -194,7 +194,7 @@ namespace Beam.Agent.Droid.SmsHandler
             var mms = new PhoneSms {Id = messageId};
             if (!_mmsReader.TryReadMmsData(_contentResolver, mms))
                 return;
-            if (mms.Folder == SmsType.MsgInbox)
+            if (mms.Folder == SmsType.Inbox)
             {
                 _logger.Info($"{nameof(SmsSentContentObserver)}-> MMS received");
                 NotifyOnSmsStorageUpdated(new SmsResultEventArgs(true, SmsState.Received, mms.PhoneNumber,
@@ -371,7 +371,7 @@ namespace Beam.Agent.Droid.SmsHandler
             // failed box type 5.
             if (type == StatusFailed || errorCode > 0 || msgType == 5)
             {
-                state = SmsState.Failed;
+                state = SmsState.GenericFailure;
             }
 
             NotifyOnSmsStorageUpdated(new SmsResultEventArgs(false, state, address, messageId, string.Empty, true));

@@ -68,7 +68,7 @@ namespace Beam.Agent.Droid.SmsHandler
                     break;
                 case (int)PhoneAppResult.ErrorGenericFailure:
                     _logger?.Info($"{nameof(SmsSentReceiver)} -> Sms was not sent because of 'Generic Failure'");
-                    _sendingSmsStatusQueue.SetResult(messageId, SmsState.Failed);
+                    _sendingSmsStatusQueue.SetResult(messageId, SmsState.GenericFailure);
                     break;
                 case (int)PhoneAppResult.ErrorNoService:
                     _logger?.Info($"{nameof(SmsSentReceiver)} -> Sms was not sent because of 'No Service'");
@@ -76,7 +76,7 @@ namespace Beam.Agent.Droid.SmsHandler
                     break;
                 case (int)PhoneAppResult.ErrorNullPdu:
                     _logger?.Info($"{nameof(SmsSentReceiver)} -> Sms was not sent because of 'Null PDU'");
-                    _sendingSmsStatusQueue.SetResult(messageId, SmsState.PduIssue);
+                    _sendingSmsStatusQueue.SetResult(messageId, SmsState.NullPdu);
                     break;
                 case (int)PhoneAppResult.ErrorRadioOff:
                     _logger?.Info($"{nameof(SmsSentReceiver)} -> Sms was not sent because of 'Radio Off'");

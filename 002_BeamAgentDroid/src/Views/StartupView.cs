@@ -67,7 +67,7 @@ namespace Beam.Agent.Droid.Views
 
             // Covers resuming when visibility was already reached before the AnimationShown event
             // could be seen.
-            if (viewModel.VisibilityState == BluetoothVisibilityState.Visible)
+            if (viewModel.VisibilityState == BluetoothVisibilityState.ConnectableDiscoverable)
             {
                 EnsureAnimationIsLoaded();
             }

@@ -23,6 +23,10 @@ namespace Beam.Common.Core.Commands
             {
                 RuntimeTypeModel.Default.MetadataTimeoutMilliseconds = minimalSerializerMetadataTimeout;
             }
+
+            // Packet must be prepared before any sync packet (they derive via the non-contract
+            // SynchronizationPacket); prepared first, those would fail every packet for the process.
+            Serializer.PrepareSerializer<Packet>();
         }
 
         /// <summary>

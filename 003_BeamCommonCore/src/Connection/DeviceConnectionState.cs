@@ -13,6 +13,9 @@ namespace Beam.Common.Core.Connection
         ReconnectionFailed,
         ConnectableDiscoverable,
         ConnectableNotDiscoverable,
-        Disconnecting
+        Disconnecting,
+        Off,
+        Pairing,
+        Aborting
     }
 }

@@ -32,7 +32,7 @@ namespace Beam.Common.Core.Services
 			_logger.Debug($"CommandListenerService -> Package Received, Command Id : {e.Packet.PacketType}");
 			// Packets that arrive before ConnectionGranted, including handshake packets, must not
 			// reach command handlers.
-			if (_protocolHandler.CurrentConnectionState != Handshake.HandshakeState.ConnectionGranted)
+			if (_protocolHandler.CurrentConnectionState != Connection.Handshake.HandshakeState.ConnectionGranted)
 			{
 				_protocolHandler.PackageReceived(e.Packet);
 				return;

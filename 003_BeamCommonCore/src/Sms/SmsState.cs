@@ -12,5 +12,7 @@ namespace Beam.Common.Core.Sms
         RadioOff,
         Received,
         Exception,
+        Unknown,
+        NotFound,
     }
 }

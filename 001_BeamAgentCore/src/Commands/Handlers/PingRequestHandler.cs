@@ -22,7 +22,7 @@ namespace Beam.Agent.Core.Commands.Handlers
             _connectionManager = connectionManager;
         }
 
-        public override CommandHandlerType Type => CommandHandlerType.Network;
+        public override CommandHandlerType Type => CommandHandlerType.Permanent;
 
         /// <summary>
         /// Only PingRequest packets are accepted; everything else is left for other handlers.

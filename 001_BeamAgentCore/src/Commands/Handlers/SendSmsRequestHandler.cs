@@ -36,7 +36,7 @@ namespace Beam.Agent.Core.Commands.Handlers
             _metrics = metrics;
         }
 
-        public override CommandHandlerType Type => CommandHandlerType.Network;
+        public override CommandHandlerType Type => CommandHandlerType.Permanent;
 
         public override bool CanExecute(Packet packet)
         {

@@ -27,7 +27,7 @@ namespace Beam.Agent.Core.Commands.Handlers
             _logger = logger;
         }
 
-        public override CommandHandlerType Type { get { return CommandHandlerType.SyncRequest; } }
+        public override CommandHandlerType Type { get { return CommandHandlerType.Permanent; } }
 
         public override bool CanExecute(Packet packet)
         {

@@ -49,20 +49,20 @@ namespace Beam.Agent.Core.Connection.Bluetooth
         
         public async Task ListenForIncomingConnections()
         {
-            // The check and the move to Pending happen under one lock so two concurrent callers
+            // The check and the move to Connecting happen under one lock so two concurrent callers
             // cannot both start listening.
             lock (_lockListener)
             {
                 // A second call while listening or connected returns at once without starting
                 // another listener.
-                if (ConnectionState == DeviceConnectionState.Pending || ConnectionState == DeviceConnectionState.Connected)
+                if (ConnectionState == DeviceConnectionState.Connecting || ConnectionState == DeviceConnectionState.Connected)
                 {
                     return;
                 }
 
                 // Cancels any earlier token before making a new one, so a leftover listener stops.
                 SetupCancellationToken();
-                SetConnectionState(DeviceConnectionState.Pending, null);
+                SetConnectionState(DeviceConnectionState.Connecting, null);
             }
 
             // ConfigureAwait(false) means the rest of this method can run off the UI context.
@@ -183,7 +183,7 @@ namespace Beam.Agent.Core.Connection.Bluetooth
 
                     // Rejected or Terminated handshakes close the link; any other result counts as
                     // connected.
-                    if (state == HandshakeState.Rejected || state == HandshakeState.Terminated)
+                    if (state == HandshakeState.ConnectionRejected || state == HandshakeState.Terminate)
                     {
                         TerminateConnection();
                     }
@@ -217,7 +217,7 @@ namespace Beam.Agent.Core.Connection.Bluetooth
         private bool ShouldResetHandShakeHandler(DeviceConnectionState newState)
         {
             return newState == DeviceConnectionState.Disconnected
-                   || newState == DeviceConnectionState.Failed;
+                   || newState == DeviceConnectionState.ReconnectionFailed;
         }
     }
 }

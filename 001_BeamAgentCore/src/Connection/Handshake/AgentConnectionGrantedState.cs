@@ -27,7 +27,7 @@ namespace Beam.Agent.Core.Connection.Handshake
 
         public override HandshakeState State
         {
-            get { return HandshakeState.HandshakeDone; }
+            get { return HandshakeState.ConnectionGranted; }
         }
 
         public override ProtocolStateBase GetNextState(HandshakeCommand command)

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Beam.Common.Core.Commands;
-using Beam.Common.Core.Extensions;
 using Beam.Common.Core.Logs;
 using Cirrious.CrossCore;
 

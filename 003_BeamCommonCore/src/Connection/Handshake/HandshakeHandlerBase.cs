@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Beam.Common.Core.Commands;
 using Beam.Common.Core.Commands.Handshake;
 using Beam.Common.Core.Connection.Bluetooth;
-using Beam.Common.Core.Extensions;
 using Beam.Common.Core.Logs;
 
 namespace Beam.Common.Core.Connection.Handshake
@@ -13,7 +12,7 @@ namespace Beam.Common.Core.Connection.Handshake
 	/// Base class for handshake handler in both Android and Windows
 	/// Provides handshake flow controlling methods
 	/// </summary>
-	public abstract class HandshakeHandlerBase : IHandshakeHandler
+	public abstract class HandshakeHandlerBase : IHandshakeHandler, IProtocolHandlerService
 	{
 		/// <summary>
 		/// Default handshake timeout in milliseconds, so 10000 is ten seconds; the actual delay

@@ -38,6 +38,11 @@ namespace Beam.Common.Core.Connection.Handshake
         /// <summary>
         /// The terminate
         /// </summary>
-        Terminate = 6
+        Terminate = 6,
+
+        /// <summary>
+        /// The agent has answered a connection request and waits for the client's reply.
+        /// </summary>
+        WaitForConnectionRequestResponse = 7
     }
 }

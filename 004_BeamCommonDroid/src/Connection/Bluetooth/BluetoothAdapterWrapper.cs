@@ -51,7 +51,7 @@ namespace Beam.Common.Droid.Connection.Bluetooth
                 switch (_bluetoothAdapter.ScanMode)
                 {
                     case ScanMode.Connectable:
-                        return BluetoothVisibilityState.ConnectableNondiscoverable;
+                        return BluetoothVisibilityState.Connectable;
                     case ScanMode.ConnectableDiscoverable:
                         return BluetoothVisibilityState.ConnectableDiscoverable;
                     default:

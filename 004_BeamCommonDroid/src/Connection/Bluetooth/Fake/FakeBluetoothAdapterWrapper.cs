@@ -20,13 +20,13 @@ namespace Beam.Common.Droid.Connection.Bluetooth.Fake
         public FakeBluetoothAdapterWrapper()
         {
             _serverSocket = new FakeBluetoothServerSocket();
-            _visibilityState = BluetoothVisibilityState.Enabled;
+            _visibilityState = BluetoothVisibilityState.Connectable;
         }
 
         /// <summary>
-        /// Locked counts as enabled here; only Off means disabled.
+        /// Discoverable counts as enabled here; only None means disabled.
         /// </summary>
-        public bool IsEnabled => VisibilityState != BluetoothVisibilityState.Off;
+        public bool IsEnabled => VisibilityState != BluetoothVisibilityState.None;
 
         public bool HasAdapter => true;
 
@@ -50,19 +50,19 @@ namespace Beam.Common.Droid.Connection.Bluetooth.Fake
 
         public void EnableBluetooth()
         {
-            VisibilityState = BluetoothVisibilityState.Enabled;
+            VisibilityState = BluetoothVisibilityState.Connectable;
         }
 
         public void DisableBluetooth()
         {
-            VisibilityState = BluetoothVisibilityState.Off;
+            VisibilityState = BluetoothVisibilityState.None;
         }
 
         public void EnableVisibility(int visibilityTimeout)
         {
             // The timeout argument is ignored; after four seconds a fake client connects to the
             // shared server socket.
-            VisibilityState = BluetoothVisibilityState.Locked;
+            VisibilityState = BluetoothVisibilityState.ConnectableDiscoverable;
             Task.Delay(4000).ContinueWith(t => _serverSocket.CompleteIncomingConnection());
         }
 

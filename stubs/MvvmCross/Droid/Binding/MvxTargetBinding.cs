@@ -1,0 +1,77 @@
+// Stand-in for MvvmCross 3.5 (Cirrious.MvvmCross.Binding(.Droid)): MvxTargetBinding, MvxConvertingTargetBinding, MvxAndroidTargetBinding. Written from this project's callers.
+using System;
+
+namespace Cirrious.MvvmCross.Binding.Bindings.Target
+{
+    /// <summary>
+    /// The view end of one binding: receives values and, for two-way targets, reports the user's changes.
+    /// </summary>
+    public abstract class MvxTargetBinding : IDisposable
+    {
+        protected MvxTargetBinding(object target)
+        {
+            Target = target;
+        }
+
+        public abstract Type TargetType { get; }
+
+        public virtual MvxBindingMode DefaultMode
+        {
+            get { return MvxBindingMode.OneWay; }
+        }
+
+        protected object Target { get; private set; }
+
+        /// <summary>
+        /// Raised with the new value when the user changes a two-way target.
+        /// </summary>
+        internal event Action<object> ValueChanged;
+
+        public void Dispose()
+        {
+            Dispose(true);
+        }
+
+        internal abstract void SetValue(object value);
+
+        protected void FireValueChanged(object newValue)
+        {
+            ValueChanged?.Invoke(newValue);
+        }
+
+        protected virtual void Dispose(bool isDisposing)
+        {
+        }
+    }
+
+    public abstract class MvxConvertingTargetBinding : MvxTargetBinding
+    {
+        protected MvxConvertingTargetBinding(object target)
+            : base(target)
+        {
+        }
+
+        internal override void SetValue(object value)
+        {
+            if (Target != null)
+            {
+                SetValueImpl(Target, value);
+            }
+        }
+
+        protected abstract void SetValueImpl(object target, object value);
+    }
+}
+
+namespace Cirrious.MvvmCross.Binding.Droid.Target
+{
+    using Cirrious.MvvmCross.Binding.Bindings.Target;
+
+    public abstract class MvxAndroidTargetBinding : MvxConvertingTargetBinding
+    {
+        protected MvxAndroidTargetBinding(object target)
+            : base(target)
+        {
+        }
+    }
+}

@@ -1,0 +1,164 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+using Beam.Agent.Core;
+using Beam.Agent.Core.Commands.Handlers;
+using Beam.Agent.Core.Connection.Bluetooth;
+using Beam.Agent.Core.Connection.Handshake;
+using Beam.Agent.Core.Properties;
+using Beam.Agent.Core.SelfTest;
+using Beam.Agent.Core.Services;
+using Beam.Common.Core.Commands;
+using Beam.Common.Core.Commands.Connection;
+using Beam.Common.Core.Commands.Handshake;
+using Beam.Common.Core.Connection;
+using Beam.Common.Core.Connection.Bluetooth;
+using Beam.Common.Core.Connection.Handshake;
+using Beam.Common.Core.Logs;
+using Xunit;
+
+namespace Beam.Tests
+{
+    /// <summary>
+    /// Rules the protocol jobs rest on: packet serialization, socket framing, the agent handshake,
+    /// and the self-test SMS text.
+    /// </summary>
+    public class CoreRuleTests
+    {
+        private static readonly ILogger Logger = Fake<ILogger>.Create();
+
+        public static IEnumerable<object[]> PacketTypes =>
+            typeof(Packet).Assembly.GetTypes()
+                .Where(t => typeof(Packet).IsAssignableFrom(t) && !t.IsAbstract)
+                .Select(t => new object[] { t });
+
+        [ModuleInitializer]
+        internal static void InitializeSerializer()
+        {
+            SerializeManager.Initialize();
+        }
+
+        [Theory]
+        [MemberData(nameof(PacketTypes))]
+        public void EveryPacketTypeRoundTripsThroughSerializeManager(Type type)
+        {
+            var packet = (Packet)Activator.CreateInstance(type);
+            packet.RequestId = "request-1";
+
+            var bytes = SerializeManager.Serialize(packet);
+
+            Assert.True(SerializeManager.TryDeserialize(bytes, out var copy));
+            Assert.IsType(type, copy);
+            Assert.Equal("request-1", copy.RequestId);
+            Assert.Equal(bytes, SerializeManager.Serialize(copy));
+        }
+
+        [Fact]
+        public async Task PingOverFramedSocketsIsAnsweredWithTheRequestsCommandId()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            using var clientTcp = new TcpClient();
+            var connecting = clientTcp.ConnectAsync(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
+            using var agentTcp = await listener.AcceptTcpClientAsync();
+            await connecting;
+            listener.Stop();
+
+            var factory = Fake<IBluetoothChannelFactory>.Create((name, args) => new BluetoothChannel(Logger, null));
+            var agent = new BluetoothConnection(Logger, factory);
+            var manager = new AgentConnectionManager(agent, null, null, Logger);
+            var pingHandler = new PingRequestHandler(manager, Logger, null);
+            agent.OnReceivePacket += (sender, e) => pingHandler.Execute(e.Packet);
+            agent.OpenChannel(Socket(agentTcp), CancellationToken.None);
+
+            var client = new BluetoothConnection(Logger, factory);
+            var reply = new TaskCompletionSource<Packet>();
+            client.OnReceivePacket += (sender, e) => reply.TrySetResult(e.Packet);
+            client.OpenChannel(Socket(clientTcp), CancellationToken.None);
+
+            var ping = new PingRequest();
+            await client.WriteAsync(ping);
+
+            var response = Assert.IsType<PingResponse>(await reply.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+            Assert.Equal(ping.CommandId, response.RequestId);
+        }
+
+        [Fact]
+        public async Task SupportedClientIsAnsweredWithConnectionRequestAndGrantedAfterConnectionGranted()
+        {
+            var written = new List<HandshakeCommand>();
+            var handler = CreateHandshakeHandler(written, hasPermissions: true);
+            var handshake = handler.DoHandshake(null, CancellationToken.None);
+
+            handler.PackageReceived(ClientRequest("0.0.52"));
+            Assert.Equal(HandshakeState.ConnectionRequest, Assert.Single(written).State);
+            Assert.NotEqual(HandshakeState.ConnectionGranted, handler.CurrentConnectionState);
+
+            handler.PackageReceived(HandshakeCommand.ConnectionGranted(string.Empty, "TestClient"));
+            Assert.Equal(HandshakeState.ConnectionGranted, await handshake.WaitAsync(TimeSpan.FromSeconds(5)));
+            Assert.Equal(HandshakeState.ConnectionGranted, handler.CurrentConnectionState);
+        }
+
+        [Theory]
+        [InlineData("0.0.51", true, typeof(IncompatibleVersionException))]
+        [InlineData("0.0.52", false, typeof(LackPermissionsException))]
+        public async Task OldClientOrPhoneLackingPermissionsIsRejected(string clientVersion, bool hasPermissions, Type failure)
+        {
+            var written = new List<HandshakeCommand>();
+            var handler = CreateHandshakeHandler(written, hasPermissions);
+            var handshake = handler.DoHandshake(null, CancellationToken.None);
+
+            handler.PackageReceived(ClientRequest(clientVersion));
+
+            var reply = Assert.Single(written);
+            Assert.Equal(HandshakeState.ConnectionRejected, reply.State);
+            Assert.Equal(hasPermissions, reply.PermissionsGranted);
+            await Assert.ThrowsAsync(failure, () => handshake);
+        }
+
+        [Fact]
+        public void SelfTestSmsBodyIsTheResourceTextWithAFourDigitCode()
+        {
+            var pattern = "^" + Regex.Escape(Resources.BeamVerificationSms).Replace(@"\{0}", "[1-9][0-9]{3}") + "$";
+
+            Assert.Matches(pattern, RandomSmsGenerator.GetSmsBody());
+        }
+
+        private static HandshakeCommand ClientRequest(string version)
+        {
+            return HandshakeCommand.ConnectionRequest(new Version(version), new Version(0, 0, 52), string.Empty, "TestClient", 1);
+        }
+
+        private static AgentHandshakeHandler CreateHandshakeHandler(List<HandshakeCommand> written, bool hasPermissions)
+        {
+            var connection = Fake<IBluetoothConnection>.Create((name, args) =>
+            {
+                if (name == nameof(IBluetoothConnection.WriteAsync))
+                {
+                    written.Add((HandshakeCommand)args[0]);
+                }
+
+                return null;
+            });
+            var version = Fake<IApplicationVersion>.Create((name, args) =>
+                name == "get_Current" ? new Version(0, 0, 60) : name == "get_MinimumSupported" ? new Version(0, 0, 52) : null);
+            var permissions = Fake<IPermissionManager>.Create((name, args) =>
+                name == nameof(IPermissionManager.HasAllPermissions) ? hasPermissions : null);
+            var factory = new ProtocolStateFactory(Logger, connection, new VersionValidator(version),
+                Fake<IAgentApplicationSettings>.Create(), Fake<IMetrics>.Create(), permissions);
+            return new AgentHandshakeHandler(Logger, factory, 10000);
+        }
+
+        private static IBluetoothSocket Socket(TcpClient tcp)
+        {
+            var stream = tcp.GetStream();
+            return Fake<IBluetoothSocket>.Create((name, args) => name.EndsWith("Stream") ? stream : null);
+        }
+    }
+}
