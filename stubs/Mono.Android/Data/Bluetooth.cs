@@ -319,7 +319,7 @@ namespace Android.Bluetooth
                     }
                     catch (Exception e)
                     {
-                        Console.Error.WriteLine("BluetoothAdapter: " + e);
+                        Device.WriteLogcat('E', "BluetoothAdapter", e.ToString());
                     }
                 }, TaskScheduler.Default);
             }

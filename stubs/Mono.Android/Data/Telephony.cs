@@ -87,7 +87,7 @@ namespace Android.Telephony
                 }
                 catch (Exception e)
                 {
-                    Console.Error.WriteLine("SmsManager: sending failed: " + e);
+                    Device.WriteLogcat('E', "SmsManager", "sending failed: " + e);
                 }
             });
         }

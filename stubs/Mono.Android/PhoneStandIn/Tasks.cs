@@ -214,7 +214,8 @@ namespace PhoneStandIn
         /// </summary>
         public static void RequestPermissions(Activity activity, string[] permissions, int requestCode)
         {
-            Device.RunOnMain(() =>
+            // On the main thread the dialog covers the activity at once, so one asking in OnCreate is not resumed first.
+            Action request = () =>
             {
                 if (activity.State == ActivityState.Destroyed)
                 {
@@ -251,7 +252,15 @@ namespace PhoneStandIn
                 var names = string.Join(", ", ask.Select(p => p.Split('.').Last()));
                 AddDialog(new PhoneDialog("permission", "Allow " + AppLabel + " to use " + names + "?",
                     string.Join(Environment.NewLine, ask), new[] { "Allow", "Don't allow" }, activity, true, Deliver));
-            });
+            };
+            if (Device.IsMainThread)
+            {
+                request();
+            }
+            else
+            {
+                Device.RunOnMain(request);
+            }
         }
 
         private static void ShowAppSettings()
@@ -341,7 +350,8 @@ namespace PhoneStandIn
                 }
             }
 
-            foreach (var other in old)
+            // An activity finished in OnCreate never shows: the one behind only paused and resumes when it is gone.
+            foreach (var other in activity.IsFinishing ? new List<Activity>() : old)
             {
                 if (clear || (other == previous && (other.NoHistory || other.IsFinishing)))
                 {

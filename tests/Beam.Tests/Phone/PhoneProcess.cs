@@ -1,0 +1,189 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+
+namespace Beam.Tests.Phone
+{
+    /// <summary>
+    /// The phone (stubs/Phone) started as a child process, driven as its user drives it: console
+    /// commands in, printed screens out. Each instance has its own data folder and Bluetooth port.
+    /// </summary>
+    public sealed class PhoneProcess : IDisposable
+    {
+        private readonly Process _process;
+        private readonly StringBuilder _output = new StringBuilder();
+        private readonly StringBuilder _block = new StringBuilder();
+        private string _screen = string.Empty;
+
+        private PhoneProcess(string dataFolder, int port, IDictionary<string, string> environment)
+        {
+            DataFolder = dataFolder;
+            Port = port;
+            var start = new ProcessStartInfo("dotnet", "Phone.dll")
+            {
+                WorkingDirectory = AppContext.BaseDirectory,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                UseShellExecute = false
+            };
+            start.Environment["PHONE_DATA"] = dataFolder;
+            start.Environment["PHONE_BLUETOOTH_PORT"] = port.ToString();
+            start.Environment["PHONE_NUMBER"] = OwnNumber;
+            foreach (var pair in environment ?? new Dictionary<string, string>())
+            {
+                start.Environment[pair.Key] = pair.Value;
+            }
+
+            _process = Process.Start(start);
+            _process.OutputDataReceived += (sender, e) => OnLine(e.Data);
+            _process.BeginOutputReadLine();
+        }
+
+        public const string OwnNumber = "+15550100";
+
+        public string DataFolder { get; }
+
+        public int Port { get; }
+
+        /// <summary>The screen as last printed by the phone.</summary>
+        public string Screen
+        {
+            get { lock (_output) { return _screen; } }
+        }
+
+        /// <summary>Everything the phone printed so far.</summary>
+        public string Output
+        {
+            get { lock (_output) { return _output.ToString(); } }
+        }
+
+        /// <summary>Starts a phone on a new data folder, or on the given one to model a second launch.</summary>
+        public static PhoneProcess Start(string dataFolder = null, IDictionary<string, string> environment = null)
+        {
+            dataFolder ??= Path.Combine(Path.GetTempPath(), "beam-phone-" + Guid.NewGuid().ToString("N"));
+            return new PhoneProcess(dataFolder, FreePort(), environment);
+        }
+
+        /// <summary>Starts a phone and walks a new user to the startup screen with every permission allowed.</summary>
+        public static PhoneProcess StartAtStartupScreen(IDictionary<string, string> environment = null)
+        {
+            var phone = Start(environment: environment);
+            phone.WaitFor("Dialog (permission)");
+            phone.Send("allow");
+            phone.WaitFor("PrivacyPolicyView");
+            phone.Send("tap Accept");
+            phone.WaitFor("Dialog (permission)");
+            phone.Send("allow");
+            phone.WaitFor("Screen: StartupView", s => !s.Contains("Dialog"));
+            return phone;
+        }
+
+        public void Send(string command)
+        {
+            _process.StandardInput.WriteLine(command);
+            _process.StandardInput.Flush();
+        }
+
+        /// <summary>Waits until the current screen holds the text (and passes the check), and returns it.</summary>
+        public string WaitFor(string text, Func<string, bool> check = null, int seconds = 30)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(seconds);
+            while (DateTime.UtcNow < deadline)
+            {
+                var screen = Screen;
+                if (screen.Contains(text) && (check == null || check(screen)))
+                {
+                    return screen;
+                }
+
+                Thread.Sleep(100);
+            }
+
+            throw new TimeoutException("The phone did not show '" + text + "'. Its output:\n" + Output);
+        }
+
+        /// <summary>Waits until the phone's whole output holds the text.</summary>
+        public void WaitForOutput(string text, int seconds = 30)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(seconds);
+            while (!Output.Contains(text))
+            {
+                if (DateTime.UtcNow > deadline)
+                {
+                    throw new TimeoutException("The phone did not print '" + text + "'. Its output:\n" + Output);
+                }
+
+                Thread.Sleep(100);
+            }
+        }
+
+        /// <summary>Reads a file of the phone's data folder, or "" when it is not there.</summary>
+        public string ReadData(string name)
+        {
+            var path = Path.Combine(DataFolder, name);
+            if (!File.Exists(path))
+            {
+                return string.Empty;
+            }
+
+            using var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete);
+            return new StreamReader(stream).ReadToEnd();
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                Send("quit");
+                if (!_process.WaitForExit(5000))
+                {
+                    _process.Kill(true);
+                }
+            }
+            catch (Exception)
+            {
+                // Already gone.
+            }
+
+            _process.Dispose();
+        }
+
+        private void OnLine(string line)
+        {
+            if (line == null)
+            {
+                return;
+            }
+
+            lock (_output)
+            {
+                _output.AppendLine(line);
+                if (line == "----")
+                {
+                    _block.Clear();
+                    return;
+                }
+
+                _block.AppendLine(line);
+                if (_block[0] == 'S' && _block.ToString().StartsWith("Screen:", StringComparison.Ordinal))
+                {
+                    _screen = _block.ToString();
+                }
+            }
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+    }
+}
