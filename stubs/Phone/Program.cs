@@ -45,7 +45,15 @@ namespace Phone
             Device.Crashed += e => Print("Crash: " + e.GetType().Name + ": " + e.Message + Environment.NewLine);
             Device.Boot(options);
             Console.WriteLine("Phone booted: data " + dataFolder + ", Bluetooth port " + options.BluetoothPort);
-            Device.LaunchMainActivity();
+            // PHONE_LAUNCH=none: the phone is on but the user has not opened the app (after a reboot or an update).
+            if (Environment.GetEnvironmentVariable("PHONE_LAUNCH") != "none")
+            {
+                Device.LaunchMainActivity();
+            }
+            else
+            {
+                SchedulePrint();
+            }
 
             string line;
             while ((line = Console.ReadLine()) != null)

@@ -72,7 +72,7 @@ namespace Beam.Agent.Core.ViewModels
                         {
                             var lengthVerification = plusCount > 0 ? 5 : 4;
                             IsValidNumber = plusCount <= 1 &&
-                                            PhoneNumberText.Length-plusCount >= lengthVerification;
+                                            PhoneNumberText.Length >= lengthVerification;
                         }
                     }
                     // Every flag that depends on number validity is raised here, because this

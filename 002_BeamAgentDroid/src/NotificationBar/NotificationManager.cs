@@ -140,6 +140,8 @@ namespace Beam.Agent.Droid.NotificationBar
                     channelId = Build.VERSION.SdkInt >= BuildVersionCodes.O ? PersistentChannel : null;
                     notificationId = PersistenNotificationId;
                     break;
+                case NotificationType.ConnectionChanged:
+                case NotificationType.UpdateRequired:
                 case NotificationType.ShowToast:
                     var showToastBuilder = CreateNotificationBuilder(title, message, false, null);
                     notification = showToastBuilder.Build();

@@ -61,9 +61,9 @@ namespace Beam.Agent.Droid.SmsHandler
         {
             var intent = new Intent(SmsSentIntentName);
             intent.PutExtra(MessageIdExtraField, messageId);
-            // Request code 0 and UpdateCurrent mean all sends share one PendingIntent, whose
-            // MessageId extra is overwritten by the most recent call.
-            var pendingIntent = PendingIntent.GetBroadcast(Application.Context, 0, intent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
+            // The message id is the request code, so each send has its own PendingIntent and
+            // UpdateCurrent only refreshes the extra of a send with the same id.
+            var pendingIntent = PendingIntent.GetBroadcast(Application.Context, messageId, intent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
             _logger.Info($"{Tag} -> created PendingIntent {SmsSentIntentName} for messageId {messageId}");
             return pendingIntent;
         }

@@ -42,10 +42,13 @@ namespace Beam.Agent.Droid.SmsHandler
         /// of 12:00 is tracked as 11:30.
         /// </summary>
         public const int MmsCorrectionMin = 90;
-        private string _lastMessageId;
         private bool _hasSentNotificationForPreviousMessage;
         private int _lastMessageType;
-        private long _lastMessageDate;
+        /// <summary>
+        /// The last reported row (id, type, date) of each store, so the inbox and sent checks do
+        /// not compare against each other's rows.
+        /// </summary>
+        private readonly Dictionary<string, (string, int, long)> _lastMessages = new Dictionary<string, (string, int, long)>();
         private long _lastMMSDate;
         private int _lastMmsId;
         /// <summary>
@@ -251,12 +254,11 @@ namespace Beam.Agent.Droid.SmsHandler
                     out var date);
                 if (cursor != null)
                 {
-                    if (MessageIsNew(messageType, messageId, date) && MessageTypeIsValid(messageType))
+                    if (MessageIsNew(uri, messageType, messageId, date) && MessageTypeIsValid(messageType))
                     {
                         _logger.Info($"{nameof(SmsSentContentObserver)}-> Sms storage changed");
-                        _lastMessageId = messageId;
+                        _lastMessages[uri] = (messageId, messageType, date);
                         _lastMessageType = messageType;
-                        _lastMessageDate = date;
                         SendNotification(cursor);
                         _hasSentNotificationForPreviousMessage = false;
                         return true;
@@ -322,11 +324,11 @@ namespace Beam.Agent.Droid.SmsHandler
             return date;
         }
 
-        private bool MessageIsNew(int messageType, string messageId, long date)
+        private bool MessageIsNew(string uri, int messageType, string messageId, long date)
         {
             // A message counts as new if any of id, type or date differs from the last one
-            // reported.
-            return !(_lastMessageId == messageId && _lastMessageType == messageType && _lastMessageDate == date);
+            // reported from the same store.
+            return !(_lastMessages.TryGetValue(uri, out var last) && last == (messageId, messageType, date));
         }
 
         private bool MessageTypeIsValid(int messageType)

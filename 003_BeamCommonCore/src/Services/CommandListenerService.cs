@@ -30,9 +30,10 @@ namespace Beam.Common.Core.Services
 		private void OnPacketRecived(object sender, CommunicationPackageEventArgs e)
 		{
 			_logger.Debug($"CommandListenerService -> Package Received, Command Id : {e.Packet.PacketType}");
-			// Packets that arrive before ConnectionGranted, including handshake packets, must not
-			// reach command handlers.
-			if (_protocolHandler.CurrentConnectionState != Connection.Handshake.HandshakeState.ConnectionGranted)
+			// Packets that arrive before ConnectionGranted, and handshake packets at any time (a
+			// client's DisconnectRequest), go to the protocol handler, never to command handlers.
+			if (_protocolHandler.CurrentConnectionState != Connection.Handshake.HandshakeState.ConnectionGranted
+				|| e.Packet is Commands.Handshake.HandshakeCommand)
 			{
 				_protocolHandler.PackageReceived(e.Packet);
 				return;

@@ -49,12 +49,6 @@ namespace Beam.Common.Droid.Views
         {
             Logger.Debug("OnStop event");
             base.OnStop();
-            if (ActivityUpdater != null)
-            {
-                // Stop and destroy set the current activity back to this one instead of clearing
-                // it, so a stopped or destroyed activity can stay current.
-                ActivityUpdater.CurrentActivity = this;
-            }
             ActivityLifecycleViewModel?.OnStop();
         }
 
@@ -62,10 +56,6 @@ namespace Beam.Common.Droid.Views
         {
             Logger.Debug("OnDestroy event");
             base.OnDestroy();
-            if (ActivityUpdater != null)
-            {
-                ActivityUpdater.CurrentActivity = this;
-            }
             ActivityLifecycleViewModel?.OnDestroy();
         }
     }

@@ -260,7 +260,7 @@ namespace Android.Bluetooth
                 Device.SendBroadcast(new Intent(ActionScanModeChanged));
                 if (seconds > 0)
                 {
-                    Task.Delay(TimeSpan.FromSeconds(Math.Min(seconds, 3600))).ContinueWith(_ => Later(() =>
+                    WhenClockPasses(Device.ElapsedRealtime + Math.Min(seconds, 3600) * 1000L).ContinueWith(_ => Later(() =>
                     {
                         lock (_lock)
                         {
@@ -304,6 +304,15 @@ namespace Android.Bluetooth
         private static void SendState(State state)
         {
             Device.SendBroadcast(new Intent(ActionStateChanged).PutExtra(ExtraState, (int)state));
+        }
+
+        /// <summary>Completes once the phone's clock (SystemClock, moved on by the console's clock command) reaches the time.</summary>
+        private static async Task WhenClockPasses(long elapsedRealtime)
+        {
+            while (Device.ElapsedRealtime < elapsedRealtime)
+            {
+                await Task.Delay(250);
+            }
         }
 
         /// <summary>Runs the action after the ones queued before it, on a pool thread.</summary>
@@ -422,18 +431,23 @@ namespace Android.Bluetooth
         }
     }
 
-    /// <summary>A connected client; both streams are the connection's NetworkStream.</summary>
+    /// <summary>
+    /// A connected client over the connection's NetworkStream. As on Android, the input stream's ReadAsync is a blocking
+    /// read run on a pool thread, so it never completes on the caller's thread even when data is already waiting.
+    /// </summary>
     public sealed class BluetoothSocket : Java.Lang.Object
     {
         private readonly BluetoothAdapter _adapter;
         private readonly TcpClient _client;
         private readonly NetworkStream _stream;
+        private readonly Stream _input;
 
         internal BluetoothSocket(BluetoothAdapter adapter, TcpClient client)
         {
             _adapter = adapter;
             _client = client;
             _stream = client.GetStream();
+            _input = new PoolReadStream(_stream);
             var remote = (IPEndPoint)client.Client.RemoteEndPoint;
             RemoteDevice = new BluetoothDevice(BluetoothRadio.RemoteDeviceName, "127.0.0.1:" + remote.Port, new BluetoothClass(0), Bond.Bonded);
             _adapter.Track(this, true);
@@ -441,7 +455,7 @@ namespace Android.Bluetooth
 
         public BluetoothDevice RemoteDevice { get; }
 
-        public Stream InputStream => _stream;
+        public Stream InputStream => _input;
 
         public Stream OutputStream => _stream;
 
@@ -460,6 +474,44 @@ namespace Android.Bluetooth
         {
             Close();
             base.Dispose();
+        }
+
+        private sealed class PoolReadStream : Stream
+        {
+            private readonly Stream _inner;
+
+            public PoolReadStream(Stream inner)
+            {
+                _inner = inner;
+            }
+
+            public override bool CanRead => _inner.CanRead;
+
+            public override bool CanSeek => false;
+
+            public override bool CanWrite => false;
+
+            public override long Length => throw new NotSupportedException();
+
+            public override long Position { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
+
+            public override int Read(byte[] buffer, int offset, int count) => _inner.Read(buffer, offset, count);
+
+            public override Task<int> ReadAsync(byte[] buffer, int offset, int count, CancellationToken cancellationToken)
+            {
+                cancellationToken.ThrowIfCancellationRequested();
+                return Task.Run(() => _inner.Read(buffer, offset, count));
+            }
+
+            public override void Flush()
+            {
+            }
+
+            public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
+
+            public override void SetLength(long value) => throw new NotSupportedException();
+
+            public override void Write(byte[] buffer, int offset, int count) => throw new NotSupportedException();
         }
     }
 }

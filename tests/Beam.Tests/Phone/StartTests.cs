@@ -20,6 +20,7 @@ namespace Beam.Tests.Phone
 
                 var screen = phone.WaitFor("Screen: StartupView");
                 Assert.Contains("Device name: Phone", screen);
+                Assert.Contains("PrivacyPolicyConfirmed_key=True", phone.ReadData("settings.txt"));
                 Assert.Contains("Notification #11111", phone.WaitFor("Notification #11111"));
                 using var client = new TcpClient();
                 client.Connect("127.0.0.1", phone.Port);

@@ -16,12 +16,6 @@ namespace Beam.Agent.Core.Commands.Handlers
         private readonly ILogger _logger;
         private readonly IMetrics _metrics;
 
-        /// <summary>
-        /// Set per request in OnExecute and read when the reply is written, so one instance
-        /// handling two requests at once would tag both replies with the later id.
-        /// </summary>
-        private string _commandId;
-
         public SendSmsRequestHandler(
             IAgentSmsSenderFactory agentSmsSenderFactory, 
             IAgentConnectionManager connectionManager,
@@ -48,9 +42,8 @@ namespace Beam.Agent.Core.Commands.Handlers
             // The cast cannot fail when dispatch goes through CanExecute, which only accepts
             // SendSmsRequest.
             var request = (SendSmsRequest)packet;
-            _commandId = packet.CommandId;
 
-            await SendSmsAsync(request.MessageId, request.Recipient, request.Body);
+            await SendSmsAsync(request.MessageId, request.Recipient, request.Body, packet.CommandId);
         }
 
         protected override SendSmsResponse GetDefaultResponseOnError(Packet packet, bool noPermissions)
@@ -66,7 +59,7 @@ namespace Beam.Agent.Core.Commands.Handlers
             return response;
         }
 
-        private async Task<bool> SendSmsAsync(int messageId, string recipient, string body)
+        private async Task<bool> SendSmsAsync(int messageId, string recipient, string body, string commandId)
         {
             _logger.Info("SendSmsRequestHandler -> SendSmsAsync");
             _metrics.Track("send.sms.request");
@@ -76,7 +69,7 @@ namespace Beam.Agent.Core.Commands.Handlers
 
             // The reply goes out only after the network send completes, so the client learns the
             // real outcome rather than an acknowledgement of receipt.
-            bool success = await SendSmsSentResultToClient(result)
+            bool success = await SendSmsSentResultToClient(result, commandId)
                 .ConfigureAwait(false);
 
             return success;
@@ -90,7 +83,7 @@ namespace Beam.Agent.Core.Commands.Handlers
             return sender.SendSms(recipient, body, messageId);
         }
 
-        private async Task<bool> SendSmsSentResultToClient(SendSmsResult result)
+        private async Task<bool> SendSmsSentResultToClient(SendSmsResult result, string commandId)
         {
             // The send result is dropped rather than queued when the link has closed, and the
             // caller sees false.
@@ -98,7 +91,7 @@ namespace Beam.Agent.Core.Commands.Handlers
             {
                 var success = await _connectionManager.WriteCommand(new SendSmsResponse(result)
                 {
-                    RequestId = _commandId
+                    RequestId = commandId
                 }).ConfigureAwait(false);
                 return success;
             }

@@ -217,6 +217,7 @@ namespace Beam.Agent.Core.Connection.Bluetooth
         private bool ShouldResetHandShakeHandler(DeviceConnectionState newState)
         {
             return newState == DeviceConnectionState.Disconnected
+                   || newState == DeviceConnectionState.LostConnection
                    || newState == DeviceConnectionState.ReconnectionFailed;
         }
     }

@@ -53,6 +53,9 @@ namespace Beam.Common.Core.Connection.Bluetooth
 				lock (_syncLocker)
 				{
 					_channel = _factory.Get(_logger);
+					// Subscribed before the read loop starts, so a packet already waiting on the
+					// socket is not raised before anyone listens.
+					SubscribeForChannelEvents(_channel);
 					// Channel is based on its own thread so we don't have to worry about syncing with calling thread here
 					_channel
 					// This continuation is executed only when the task is faulted
@@ -72,8 +75,6 @@ namespace Beam.Common.Core.Connection.Bluetooth
 									                          });
 								  }, TaskContinuationOptions.OnlyOnFaulted);
 				}
-
-				SubscribeForChannelEvents(_channel);
 			}
 			catch (Exception exc)
 			{
