@@ -13,7 +13,6 @@ namespace Xamarin.Essentials
 {
     public enum PermissionStatus
     {
-        Unknown = 0,
         Denied = 1,
         Granted = 3
     }

@@ -425,7 +425,7 @@ namespace Android.App
                 {
                     if (index >= 0)
                     {
-                        handlers[index].Value?.Invoke(dialog, new DialogClickEventArgs(handlers[index].Key));
+                        handlers[index].Value?.Invoke(dialog, new DialogClickEventArgs());
                     }
                 }));
                 return dialog;
@@ -438,11 +438,8 @@ namespace Android.Content
 {
     public class DialogClickEventArgs : EventArgs
     {
-        internal DialogClickEventArgs(int which)
+        internal DialogClickEventArgs()
         {
-            Which = which;
         }
-
-        public int Which { get; }
     }
 }

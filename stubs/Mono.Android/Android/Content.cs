@@ -151,9 +151,6 @@ namespace Android.Content
 
         public string Package { get; private set; }
 
-        /// <summary>A copy of the extras, or null when there are none.</summary>
-        public Bundle Extras => _extras.Count == 0 ? null : new Bundle(_extras);
-
         internal List<string> Categories { get; } = new List<string>();
 
         internal IReadOnlyDictionary<string, object> ExtrasMap => _extras;
@@ -224,8 +221,6 @@ namespace Android.Content
             return this;
         }
 
-        public bool HasExtra(string name) => _extras.ContainsKey(name);
-
         public int GetIntExtra(string name, int defaultValue)
         {
             return _extras.TryGetValue(name, out var value) && value is int i ? i : defaultValue;
@@ -249,8 +244,6 @@ namespace Android.Content
                 _extras[pair.Key] = pair.Value;
             }
         }
-
-        internal Intent PutValue(string name, object value) => Put(name, value);
 
         private Intent Put(string name, object value)
         {
@@ -334,10 +327,7 @@ namespace Android.Content
     {
         public IntentFilterAttribute(string[] actions)
         {
-            Actions = actions;
         }
-
-        public string[] Actions { get; }
 
         public string[] Categories { get; set; }
     }

@@ -11,21 +11,15 @@ using PhoneStandIn;
 
 namespace Android.Graphics
 {
-    /// <summary>A decoded image; it keeps the resource name it was decoded from and its size.</summary>
+    /// <summary>A decoded image; it keeps the resource name it was decoded from.</summary>
     public sealed class Bitmap : Java.Lang.Object
     {
-        internal Bitmap(string name, int width, int height)
+        internal Bitmap(string name)
         {
             Name = name;
-            Width = width;
-            Height = height;
         }
 
         internal string Name { get; }
-
-        internal int Width { get; }
-
-        internal int Height { get; }
 
         public override string ToString() => Name;
     }
@@ -41,20 +35,15 @@ namespace Android.Graphics
             var name = @is is FileStream file ? System.IO.Path.GetFileNameWithoutExtension(file.Name) : "bitmap";
             if (bytes.Length >= 24 && bytes[0] == 0x89 && bytes[1] == (byte)'P' && bytes[2] == (byte)'N' && bytes[3] == (byte)'G')
             {
-                return new Bitmap(name, BigEndian(bytes, 16), BigEndian(bytes, 20));
+                return new Bitmap(name);
             }
 
             if (bytes.Length >= 4 && bytes[0] == 0xFF && bytes[1] == 0xD8)
             {
-                return new Bitmap(name, 0, 0);
+                return new Bitmap(name);
             }
 
             return null;
-        }
-
-        private static int BigEndian(byte[] bytes, int offset)
-        {
-            return (bytes[offset] << 24) | (bytes[offset + 1] << 16) | (bytes[offset + 2] << 8) | bytes[offset + 3];
         }
 
         public class Options : Java.Lang.Object

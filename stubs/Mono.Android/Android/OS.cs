@@ -34,10 +34,6 @@ namespace Android.OS
     /// <summary>A string-keyed bag of values (intent extras, meta-data).</summary>
     public sealed class Bundle : Java.Lang.Object
     {
-        public Bundle()
-        {
-        }
-
         internal Bundle(IDictionary<string, object> values)
         {
             foreach (var pair in values)
@@ -47,10 +43,6 @@ namespace Android.OS
         }
 
         internal Dictionary<string, object> Values { get; } = new Dictionary<string, object>();
-
-        public bool ContainsKey(string key) => Values.ContainsKey(key);
-
-        public string GetString(string key) => Values.TryGetValue(key, out var value) ? value as string : null;
 
         public int GetInt(string key, int defaultValue)
         {

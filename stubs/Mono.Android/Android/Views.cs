@@ -75,11 +75,6 @@ namespace Android.Views
             return Descendants().FirstOrDefault(v => v.Id == id);
         }
 
-        public T FindViewById<T>(int id) where T : View
-        {
-            return (T)FindViewById(id);
-        }
-
         internal virtual IEnumerable<View> Descendants()
         {
             yield return this;
@@ -294,7 +289,6 @@ namespace Android.Views
 
     public enum WindowFeatures
     {
-        NoTitle = 1,
         CustomTitle = 7,
     }
 

@@ -32,7 +32,7 @@ namespace Android.Widget
                 _text = value ?? string.Empty;
                 if (old != _text)
                 {
-                    TextChanged?.Invoke(this, new TextChangedEventArgs(_text, 0, old.Length, _text.Length));
+                    TextChanged?.Invoke(this, new TextChangedEventArgs());
                     Device.RaiseChanged();
                 }
             }
@@ -109,7 +109,7 @@ namespace Android.Widget
                 if (_checked != value)
                 {
                     _checked = value;
-                    CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
+                    CheckedChange?.Invoke(this, new CheckedChangeEventArgs());
                     Device.RaiseChanged();
                 }
             }
@@ -129,12 +129,9 @@ namespace Android.Widget
 
         public class CheckedChangeEventArgs : EventArgs
         {
-            public CheckedChangeEventArgs(bool isChecked)
+            internal CheckedChangeEventArgs()
             {
-                IsChecked = isChecked;
             }
-
-            public bool IsChecked { get; }
         }
     }
 
@@ -240,17 +237,14 @@ namespace Android.Widget
 
         internal override void OnProgressSet()
         {
-            ProgressChanged?.Invoke(this, new ProgressChangedEventArgs(Progress));
+            ProgressChanged?.Invoke(this, new ProgressChangedEventArgs());
         }
 
         public class ProgressChangedEventArgs : EventArgs
         {
-            internal ProgressChangedEventArgs(int progress)
+            internal ProgressChangedEventArgs()
             {
-                Progress = progress;
             }
-
-            public int Progress { get; }
         }
     }
 
@@ -326,21 +320,9 @@ namespace Android.Text
 {
     public class TextChangedEventArgs : EventArgs
     {
-        public TextChangedEventArgs(IEnumerable<char> text, int start, int before, int after)
+        internal TextChangedEventArgs()
         {
-            Text = text;
-            Start = start;
-            BeforeCount = before;
-            AfterCount = after;
         }
-
-        public IEnumerable<char> Text { get; }
-
-        public int Start { get; }
-
-        public int BeforeCount { get; }
-
-        public int AfterCount { get; }
     }
 }
 

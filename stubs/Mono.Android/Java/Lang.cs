@@ -24,10 +24,6 @@ namespace Java.Lang
     /// <summary>A Java throwable; derives from System.Exception as in Xamarin.</summary>
     public class Throwable : System.Exception
     {
-        public Throwable()
-        {
-        }
-
         public Throwable(string message) : base(message)
         {
         }

@@ -21,9 +21,8 @@ namespace PhoneStandIn
         private static readonly object LogLock = new object();
         private static readonly Stopwatch Clock = new Stopwatch();
         private static readonly BlockingCollection<Action> MainQueue = new BlockingCollection<Action>();
-        private static readonly List<Exception> CrashList = new List<Exception>();
         private static readonly List<ShownToast> ToastList = new List<ShownToast>();
-        private static readonly List<Intent> IntentList = new List<Intent>();
+        private static readonly object IntentLock = new object();
         private static Thread _mainThread;
         private static long _advancedMillis;
         private static Timer _alarmTimer;
@@ -41,14 +40,6 @@ namespace PhoneStandIn
         /// <summary>Milliseconds since boot (SystemClock.ElapsedRealtime), moved on by AdvanceClock.</summary>
         public static long ElapsedRealtime => Clock.ElapsedMilliseconds + Interlocked.Read(ref _advancedMillis);
 
-        public static Activity TopActivity => Tasks.Top;
-
-        /// <summary>The app's task, bottom to top.</summary>
-        public static IReadOnlyList<Activity> Activities => Tasks.Snapshot;
-
-        /// <summary>The dialog in front (an app dialog, a permission or other system dialog, the app-settings screen), or null.</summary>
-        public static PhoneDialog Dialog => Tasks.TopDialog;
-
         public static IReadOnlyList<ShownToast> Toasts
         {
             get
@@ -60,31 +51,8 @@ namespace PhoneStandIn
             }
         }
 
-        /// <summary>Intents started for other apps or the system (chooser, view, settings, discoverable), oldest first.</summary>
-        public static IReadOnlyList<Intent> StartedIntents
-        {
-            get
-            {
-                lock (IntentList)
-                {
-                    return IntentList.ToList();
-                }
-            }
-        }
-
         public static IReadOnlyList<ShadeNotification> Shade =>
             NotificationManager.Instance.Posted.Select(p => new ShadeNotification(p.Key, p.Value)).ToList();
-
-        public static IReadOnlyList<Exception> Crashes
-        {
-            get
-            {
-                lock (CrashList)
-                {
-                    return CrashList.ToList();
-                }
-            }
-        }
 
         internal static AppManifest Manifest { get; private set; }
 
@@ -216,14 +184,8 @@ namespace PhoneStandIn
         /// <summary>Types text into the view found as for Tap (an EditText first).</summary>
         public static bool Type(string idOrText, string text) => InvokeOnMain(() => Screen.Type(idOrText, text));
 
-        /// <summary>Taps a notification of the shade: sends its content intent.</summary>
-        public static bool TapNotification(int id) => InvokeOnMain(() => Screen.TapNotification(id));
-
         /// <summary>Text of what the phone shows: top activity and its views, dialog, shade and current toasts.</summary>
         public static string DescribeScreen() => InvokeOnMain(Screen.Describe);
-
-        /// <summary>The resource name of an id, or null.</summary>
-        public static string ResourceName(int id) => ResourceTable.NameOf(id);
 
         internal static void ShowToast(string text, bool isLong)
         {
@@ -239,9 +201,8 @@ namespace PhoneStandIn
         /// <summary>Records an intent meant for another app or the system and appends it to DataFolder/intents.log.</summary>
         internal static void RecordStartedIntent(Intent intent)
         {
-            lock (IntentList)
+            lock (IntentLock)
             {
-                IntentList.Add(intent);
                 File.AppendAllText(Path.Combine(Options.DataFolder, "intents.log"),
                     DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + DescribeIntent(intent) + Environment.NewLine);
             }
@@ -298,11 +259,6 @@ namespace PhoneStandIn
                 catch (Exception e)
                 {
                     WriteLogcat('E', "AndroidRuntime", "FATAL EXCEPTION: main" + Environment.NewLine + e);
-                    lock (CrashList)
-                    {
-                        CrashList.Add(e);
-                    }
-
                     Crashed?.Invoke(e);
                 }
             }
@@ -346,27 +302,18 @@ namespace PhoneStandIn
         internal ShadeNotification(int id, Notification notification)
         {
             Id = id;
-            Channel = notification.ChannelId;
             Title = notification.Title;
             Text = notification.Text;
             Ongoing = notification.Ongoing;
-            LargeIcon = notification.LargeIcon?.Name;
-            HasContentIntent = notification.ContentIntent != null;
         }
 
         public int Id { get; }
-
-        public string Channel { get; }
 
         public string Title { get; }
 
         public string Text { get; }
 
         public bool Ongoing { get; }
-
-        public string LargeIcon { get; }
-
-        public bool HasContentIntent { get; }
 
         public override string ToString() => "#" + Id + " " + Title + ": " + Text + (Ongoing ? " (ongoing)" : string.Empty);
     }

@@ -178,13 +178,6 @@ namespace Cirrious.MvvmCross.ViewModels
         }
     }
 
-    /// <summary>
-    /// A view model with nothing in it, for views that have none of their own.
-    /// </summary>
-    public class MvxNullViewModel : MvxViewModel
-    {
-    }
-
     public abstract class MvxApplication : IMvxApplication
     {
         public virtual void Initialize()

@@ -8,6 +8,8 @@ namespace Cirrious.MvvmCross.Binding.Bindings.Target
     /// </summary>
     public abstract class MvxTargetBinding : IDisposable
     {
+        private bool _settingValue;
+
         protected MvxTargetBinding(object target)
         {
             Target = target;
@@ -32,11 +34,30 @@ namespace Cirrious.MvvmCross.Binding.Bindings.Target
             Dispose(true);
         }
 
-        internal abstract void SetValue(object value);
+        /// <summary>
+        /// Sets the target's value; the change events this raises on the target are not reported back as the user's.
+        /// </summary>
+        internal void SetValue(object value)
+        {
+            _settingValue = true;
+            try
+            {
+                SetValueCore(value);
+            }
+            finally
+            {
+                _settingValue = false;
+            }
+        }
+
+        internal abstract void SetValueCore(object value);
 
         protected void FireValueChanged(object newValue)
         {
-            ValueChanged?.Invoke(newValue);
+            if (!_settingValue)
+            {
+                ValueChanged?.Invoke(newValue);
+            }
         }
 
         protected virtual void Dispose(bool isDisposing)
@@ -51,7 +72,7 @@ namespace Cirrious.MvvmCross.Binding.Bindings.Target
         {
         }
 
-        internal override void SetValue(object value)
+        internal override void SetValueCore(object value)
         {
             if (Target != null)
             {

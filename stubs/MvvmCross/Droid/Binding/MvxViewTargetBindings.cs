@@ -69,7 +69,6 @@ namespace Cirrious.MvvmCross.Binding.Droid.Target
     internal sealed class MvxTextViewTextTargetBinding : MvxAndroidTargetBinding
     {
         private readonly TextView _textView;
-        private bool _updating;
 
         public MvxTextViewTextTargetBinding(TextView textView)
             : base(textView)
@@ -99,15 +98,7 @@ namespace Cirrious.MvvmCross.Binding.Droid.Target
                 return;
             }
 
-            _updating = true;
-            try
-            {
-                _textView.Text = text;
-            }
-            finally
-            {
-                _updating = false;
-            }
+            _textView.Text = text;
         }
 
         protected override void Dispose(bool isDisposing)
@@ -117,10 +108,7 @@ namespace Cirrious.MvvmCross.Binding.Droid.Target
 
         private void OnTextChanged(object sender, TextChangedEventArgs e)
         {
-            if (!_updating)
-            {
-                FireValueChanged(_textView.Text);
-            }
+            FireValueChanged(_textView.Text);
         }
     }
 
@@ -130,7 +118,6 @@ namespace Cirrious.MvvmCross.Binding.Droid.Target
     internal sealed class MvxCompoundButtonCheckedTargetBinding : MvxAndroidTargetBinding
     {
         private readonly CompoundButton _button;
-        private bool _updating;
 
         public MvxCompoundButtonCheckedTargetBinding(CompoundButton button)
             : base(button)
@@ -157,15 +144,7 @@ namespace Cirrious.MvvmCross.Binding.Droid.Target
                 return;
             }
 
-            _updating = true;
-            try
-            {
-                _button.Checked = isChecked;
-            }
-            finally
-            {
-                _updating = false;
-            }
+            _button.Checked = isChecked;
         }
 
         protected override void Dispose(bool isDisposing)
@@ -175,10 +154,7 @@ namespace Cirrious.MvvmCross.Binding.Droid.Target
 
         private void OnCheckedChange(object sender, CompoundButton.CheckedChangeEventArgs e)
         {
-            if (!_updating)
-            {
-                FireValueChanged(_button.Checked);
-            }
+            FireValueChanged(_button.Checked);
         }
     }
 
