@@ -25,7 +25,6 @@ namespace Phone
 
             var options = new PhoneOptions
             {
-                AppDirectory = appDirectory,
                 ManifestPath = Path.Combine(appDirectory, "Beam.Agent.Droid", "AndroidManifest.xml"),
                 ResourceDirectories = new[]
                 {

@@ -130,11 +130,13 @@ namespace Beam.Tests
             Assert.Matches(pattern, RandomSmsGenerator.GetSmsBody());
         }
 
+        /// <summary>A desktop client's ConnectionRequest at the given version.</summary>
         private static HandshakeCommand ClientRequest(string version)
         {
             return HandshakeCommand.ConnectionRequest(new Version(version), new Version(0, 0, 52), string.Empty, "TestClient", 1);
         }
 
+        /// <summary>The agent's handshake handler as ProtocolStateFactory builds it, writing its replies into the list.</summary>
         private static AgentHandshakeHandler CreateHandshakeHandler(List<HandshakeCommand> written, bool hasPermissions)
         {
             var connection = Fake<IBluetoothConnection>.Create((name, args) =>
@@ -155,6 +157,7 @@ namespace Beam.Tests
             return new AgentHandshakeHandler(Logger, factory, 10000);
         }
 
+        /// <summary>A Bluetooth socket whose streams are the TCP connection's stream.</summary>
         private static IBluetoothSocket Socket(TcpClient tcp)
         {
             var stream = tcp.GetStream();

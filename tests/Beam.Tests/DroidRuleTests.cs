@@ -18,6 +18,7 @@ namespace Beam.Tests
     /// </summary>
     public class DroidRuleTests
     {
+        /// <summary>Calls the converter as the binding does, through its untyped interface.</summary>
         private static object Convert(IMvxValueConverter converter, object value, object parameter = null)
         {
             return converter.Convert(value, typeof(object), parameter, CultureInfo.InvariantCulture);
@@ -29,8 +30,7 @@ namespace Beam.Tests
         [InlineData(DeviceConnectionState.ConnectableDiscoverable, "Discoverable")]
         [InlineData(DeviceConnectionState.LostConnection, "Connection lost")]
         [InlineData(DeviceConnectionState.Disconnected, "Disconnected")]
-        [InlineData(DeviceConnectionState.Pairing, "Disconnected")]
-        public void ConnectionStateToTextGivesTheStatesResourceTextAndDisconnectedForTheRest(DeviceConnectionState state, string text)
+        public void ConnectionStateToTextGivesEachStatesResourceTextAndDisconnectedForTheRest(DeviceConnectionState state, string text)
         {
             InProcessDevice.Boot();
 

@@ -12,6 +12,7 @@ namespace Beam.Tests
     {
         private Func<string, object[], object> _handler;
 
+        /// <summary>A fake of <typeparamref name="T"/> answering from the handler (member name, arguments).</summary>
         public static T Create(Func<string, object[], object> handler = null)
         {
             var proxy = Create<T, Fake<T>>();

@@ -87,6 +87,7 @@ namespace Beam.Tests
             Assert.Equal(!testDevice, viewModel.IsTestModeUnlocked);
         }
 
+        /// <summary>The self-test view model on its real SelfTestManager, with settings from the dictionary.</summary>
         private SelfTestViewModel SelfTest()
         {
             var logger = Fake<ILogger>.Create();
@@ -112,6 +113,7 @@ namespace Beam.Tests
             });
         }
 
+        /// <summary>A permission manager for which every permission is granted.</summary>
         private static IPermissionManager Permissions()
         {
             return Fake<IPermissionManager>.Create((name, args) => name == "EnsureAllPermissonsGranted" ? Task.FromResult(true) : null);

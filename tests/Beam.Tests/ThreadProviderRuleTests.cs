@@ -88,6 +88,7 @@ namespace Beam.Tests
             Assert.Equal(new[] { "sms at", "sent late", "mms after" }, kept);
         }
 
+        /// <summary>A sync manager of the manufacturer's phone over the providers, keeping its preferred provider in _saved.</summary>
         private AgentSyncManager Manager(string manufacturer, params IConversationThreadProvider[] providers)
         {
             var builder = Fake<IConversationThreadProviderBuilder>.Create((name, args) => providers.ToList());
@@ -104,6 +105,7 @@ namespace Beam.Tests
             return new AgentSyncManager(Fake<ILogger>.Create(), builder, null, phone, settings, Fake<IMetrics>.Create(), Fake<IMmsDownloadedTracker>.Create());
         }
 
+        /// <summary>A provider for every phone that records its call in the list and serves one thread (id 7).</summary>
         private class Generic : IConversationThreadProvider
         {
             private readonly List<string> _tried;
@@ -127,6 +129,7 @@ namespace Beam.Tests
             }
         }
 
+        /// <summary>A provider that is Samsung phones' first choice.</summary>
         private sealed class Samsung : Generic
         {
             public Samsung(List<string> tried) : base(tried)
@@ -136,6 +139,7 @@ namespace Beam.Tests
             public override List<string> FirstChoiceForManufacturers => new List<string> { "samsung" };
         }
 
+        /// <summary>A provider whose read fails as a missing table does.</summary>
         private sealed class Failing : Generic
         {
             public Failing(List<string> tried) : base(tried)

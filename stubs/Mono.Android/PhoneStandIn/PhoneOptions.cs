@@ -7,9 +7,6 @@ namespace PhoneStandIn
     /// <summary>What the phone runs and where it keeps its data.</summary>
     public sealed class PhoneOptions
     {
-        /// <summary>The app's output folder.</summary>
-        public string AppDirectory;
-
         /// <summary>The app's Resources folder first, then the libraries' ones.</summary>
         public string[] ResourceDirectories;
 

@@ -86,6 +86,7 @@ namespace Beam.Tests.Phone
             return Receive<HandshakeCommand>();
         }
 
+        /// <summary>Writes the packet to the phone, waiting up to 10 s.</summary>
         public void Send(Packet packet)
         {
             _connection.WriteAsync(packet).Wait(TimeSpan.FromSeconds(10));

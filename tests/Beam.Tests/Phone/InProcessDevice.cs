@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using PhoneStandIn;
 using Refractored.Xam.Settings;
 
@@ -30,13 +28,8 @@ namespace Beam.Tests.Phone
                 var appDirectory = AppContext.BaseDirectory;
                 var dataFolder = Path.Combine(Path.GetTempPath(), "beam-phone-" + Guid.NewGuid().ToString("N"));
                 CrossSettings.Folder = dataFolder;
-                var listener = new TcpListener(IPAddress.Loopback, 0);
-                listener.Start();
-                var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-                listener.Stop();
                 Device.Boot(new PhoneOptions
                 {
-                    AppDirectory = appDirectory,
                     ManifestPath = Path.Combine(appDirectory, "Beam.Agent.Droid", "AndroidManifest.xml"),
                     ResourceDirectories = new[]
                     {
@@ -46,7 +39,7 @@ namespace Beam.Tests.Phone
                     ResourceClasses = new[] { typeof(Beam.Agent.Droid.Resource), typeof(Beam.Common.Droid.Resource) },
                     AppAssemblies = new[] { typeof(Beam.Agent.Droid.Setup).Assembly, typeof(Beam.Common.Droid.Resource).Assembly },
                     DataFolder = dataFolder,
-                    BluetoothPort = port,
+                    BluetoothPort = PhoneProcess.FreePort(),
                     OwnNumber = PhoneProcess.OwnNumber,
                     Manufacturer = "generic"
                 });

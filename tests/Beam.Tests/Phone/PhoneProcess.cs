@@ -15,6 +15,7 @@ namespace Beam.Tests.Phone
     /// </summary>
     public sealed class PhoneProcess : IDisposable
     {
+        private static readonly HashSet<int> GivenPorts = new HashSet<int>();
         private readonly Process _process;
         private readonly StringBuilder _output = new StringBuilder();
         private readonly StringBuilder _block = new StringBuilder();
@@ -83,6 +84,7 @@ namespace Beam.Tests.Phone
             return phone;
         }
 
+        /// <summary>Types a console command into the phone.</summary>
         public void Send(string command)
         {
             _process.StandardInput.WriteLine(command);
@@ -116,6 +118,21 @@ namespace Beam.Tests.Phone
                 if (DateTime.UtcNow > deadline)
                 {
                     throw new TimeoutException("The phone did not print '" + text + "'. Its output:\n" + Output);
+                }
+
+                Thread.Sleep(100);
+            }
+        }
+
+        /// <summary>Waits until the condition comes true.</summary>
+        public static void WaitUntil(Func<bool> condition, int seconds = 20)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > deadline)
+                {
+                    throw new TimeoutException("The condition did not come true in " + seconds + " s.");
                 }
 
                 Thread.Sleep(100);
@@ -177,13 +194,35 @@ namespace Beam.Tests.Phone
             }
         }
 
-        private static int FreePort()
+        /// <summary>
+        /// A port that is free now, below the range the system gives to outgoing connections (so no client's
+        /// socket takes it before the phone listens), and never given to another phone of this test run.
+        /// </summary>
+        internal static int FreePort()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
+            lock (GivenPorts)
+            {
+                while (true)
+                {
+                    var port = Random.Shared.Next(20000, 32000);
+                    if (!GivenPorts.Add(port))
+                    {
+                        continue;
+                    }
+
+                    try
+                    {
+                        var listener = new TcpListener(IPAddress.Loopback, port);
+                        listener.Start();
+                        listener.Stop();
+                        return port;
+                    }
+                    catch (SocketException)
+                    {
+                        // Taken by another program; try another.
+                    }
+                }
+            }
         }
     }
 }

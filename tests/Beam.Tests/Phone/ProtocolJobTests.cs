@@ -19,30 +19,7 @@ namespace Beam.Tests.Phone
     {
         public ConnectedPhoneFixture()
         {
-            Phone = PhoneProcess.Start();
-            Phone.WaitFor("Dialog (permission)");
-            Phone.Send("allow");
-            Phone.WaitFor("Screen: PrivacyPolicyView");
-            Phone.Send("tap Accept");
-            Phone.WaitFor("Screen: StartupView");
-            if (!Phone.Screen.Contains("READ_SMS"))
-            {
-                // The SMS permission request may not show on the first start; the user leaves and opens the app again.
-                try
-                {
-                    Phone.WaitFor("READ_SMS", seconds: 3);
-                }
-                catch (TimeoutException)
-                {
-                    Phone.Send("back");
-                    Phone.WaitFor("Screen: home");
-                    Phone.Send("launch");
-                }
-            }
-
-            Phone.WaitFor("READ_SMS");
-            Phone.Send("allow");
-            Phone.WaitFor("Screen: StartupView", s => !s.Contains("Dialog"));
+            Phone = PhoneProcess.StartAtStartupScreen();
             Store = new SmsStore(Path.Combine(Phone.DataFolder, SmsStore.FileName));
         }
 
@@ -88,7 +65,7 @@ namespace Beam.Tests.Phone
                 var answer = old.RequestConnection("0.0.51");
                 Assert.Equal(HandshakeState.ConnectionRejected, answer.State);
                 Assert.True(answer.PermissionsGranted);
-                WaitUntil(() => old.IsLost);
+                PhoneProcess.WaitUntil(() => old.IsLost);
             }
 
             using var bare = PhoneProcess.Start();
@@ -101,7 +78,7 @@ namespace Beam.Tests.Phone
             var rejection = refused.RequestConnection("0.0.60");
             Assert.Equal(HandshakeState.ConnectionRejected, rejection.State);
             Assert.False(rejection.PermissionsGranted);
-            WaitUntil(() => refused.IsLost);
+            PhoneProcess.WaitUntil(() => refused.IsLost);
         }
 
         [Fact]
@@ -212,8 +189,10 @@ namespace Beam.Tests.Phone
             next.Receive<PingResponse>(r => r.RequestId == ping.CommandId);
         }
 
+        /// <summary>Unix milliseconds, as the provider stores dates.</summary>
         private static long Millis(DateTime time) => new DateTimeOffset(time).ToUnixTimeMilliseconds();
 
+        /// <summary>Sends a conversation's SyncRequest and returns the bodies of the messages it gets back.</summary>
         private static string[] Bodies(DesktopClient client, SyncRequest request)
         {
             client.Send(request);
@@ -222,6 +201,7 @@ namespace Beam.Tests.Phone
             return reply.Messages.Select(m => m.Body).ToArray();
         }
 
+        /// <summary>Reads one number from the phone's message store; values bind to $a, $b, ...</summary>
         private long Scalar(string sql, params object[] values)
         {
             using var connection = new SqliteConnection("Data Source=" + _store.DatabasePath);
@@ -234,16 +214,6 @@ namespace Beam.Tests.Phone
             }
 
             return (long)command.ExecuteScalar();
-        }
-
-        private static void WaitUntil(Func<bool> condition, int seconds = 15)
-        {
-            var deadline = DateTime.UtcNow.AddSeconds(seconds);
-            while (!condition())
-            {
-                Assert.True(DateTime.UtcNow < deadline, "The condition did not come true in time.");
-                System.Threading.Thread.Sleep(100);
-            }
         }
     }
 }

@@ -135,18 +135,14 @@ namespace Beam.Tests.Phone
             Assert.Contains("CompatibilityTestCancelled_key=True", phone.ReadData("settings.txt"));
         }
 
+        /// <summary>Waits until a file of the phone's data folder holds the text, and returns the file.</summary>
         private static string WaitForData(PhoneProcess phone, string file, string text)
         {
-            var deadline = System.DateTime.UtcNow.AddSeconds(10);
-            while (!phone.ReadData(file).Contains(text) && System.DateTime.UtcNow < deadline)
-            {
-                System.Threading.Thread.Sleep(100);
-            }
-
-            Assert.Contains(text, phone.ReadData(file));
+            PhoneProcess.WaitUntil(() => phone.ReadData(file).Contains(text), 10);
             return phone.ReadData(file);
         }
 
+        /// <summary>How often the part occurs in the text.</summary>
         private static int Count(string text, string part)
         {
             return text.Split(part).Length - 1;

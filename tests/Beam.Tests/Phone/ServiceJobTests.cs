@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Beam.Common.Core.Commands.Handshake;
@@ -90,14 +89,14 @@ namespace Beam.Tests.Phone
             phone.WaitFor(Running);
             phone.Send("swipe");
             phone.WaitFor("Screen: home", s => s.Contains(Running));
-            WaitUntil(() => phone.ReadData("logcat.txt").Contains("Schedule service restart in '60' seconds"));
+            PhoneProcess.WaitUntil(() => phone.ReadData("logcat.txt").Contains("Schedule service restart in '60' seconds"));
             var starts = Starts(phone);
 
             phone.Send("clock 50");
             Thread.Sleep(1000);
             Assert.Equal(starts, Starts(phone));
             phone.Send("clock 15");
-            WaitUntil(() => Starts(phone) == starts + 1);
+            PhoneProcess.WaitUntil(() => Starts(phone) == starts + 1);
         }
 
         [Fact]
@@ -105,7 +104,7 @@ namespace Beam.Tests.Phone
         {
             using var phone = PhoneProcess.StartAtStartupScreen();
             SendUnparsableVersion(phone);
-            WaitUntil(() => phone.ReadData("appcenter.log").Contains("{Message:=HandshakeHandler -> Unexpected exception. Disconnect!}"));
+            PhoneProcess.WaitUntil(() => phone.ReadData("appcenter.log").Contains("{Message:=HandshakeHandler -> Unexpected exception. Disconnect!}"));
             var log = phone.ReadData("appcenter.log");
             Assert.StartsWith("start <app-center-app-secret> Analytics,Crashes", log);
             Assert.Contains("event beam.first.run {test.device=false,phone.brand=generic}", log);
@@ -113,9 +112,9 @@ namespace Beam.Tests.Phone
             phone.Send("tap settingsImage");
             phone.WaitFor("Screen: SettingsView");
             phone.Send("tap Send crash reports");
-            WaitUntil(() => phone.ReadData("appcenter.log").EndsWith("enabled false" + Environment.NewLine));
+            PhoneProcess.WaitUntil(() => phone.ReadData("appcenter.log").EndsWith("enabled false" + Environment.NewLine));
             SendUnparsableVersion(phone);
-            WaitUntil(() => Count(phone.ReadData("logcat.txt"), "Unexpected exception. Disconnect!") == 2);
+            PhoneProcess.WaitUntil(() => Count(phone.ReadData("logcat.txt"), "Unexpected exception. Disconnect!") == 2);
             Assert.EndsWith("enabled false" + Environment.NewLine, phone.ReadData("appcenter.log"));
         }
 
@@ -126,21 +125,13 @@ namespace Beam.Tests.Phone
             var request = HandshakeCommand.ConnectionRequest(new Version(0, 0, 60), new Version(0, 0, 52), "", "TestClient");
             request.CurrentVersion = "not-a-version";
             client.Send(request);
-            WaitUntil(() => client.IsLost);
+            PhoneProcess.WaitUntil(() => client.IsLost);
         }
 
+        /// <summary>How often BeamService has started, from the phone's log.</summary>
         private static int Starts(PhoneProcess phone) => Count(phone.ReadData("logcat.txt"), "BeamService -> Starting service...");
 
+        /// <summary>How often the part occurs in the text.</summary>
         private static int Count(string text, string part) => text.Split(part).Length - 1;
-
-        private static void WaitUntil(Func<bool> condition, int seconds = 20)
-        {
-            var deadline = DateTime.UtcNow.AddSeconds(seconds);
-            while (!condition())
-            {
-                Assert.True(DateTime.UtcNow < deadline, "Timed out");
-                Thread.Sleep(100);
-            }
-        }
     }
 }

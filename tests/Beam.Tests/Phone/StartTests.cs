@@ -1,4 +1,3 @@
-using System.Net.Sockets;
 using Xunit;
 
 namespace Beam.Tests.Phone
@@ -18,12 +17,11 @@ namespace Beam.Tests.Phone
                 phone.WaitFor("Screen: PrivacyPolicyView");
                 phone.Send("tap Accept");
 
-                var screen = phone.WaitFor("Screen: StartupView");
-                Assert.Contains("Device name: Phone", screen);
+                phone.WaitFor("Screen: StartupView", s => s.Contains("Device name: Phone") && s.Contains("Notification #11111"));
                 Assert.Contains("PrivacyPolicyConfirmed_key=True", phone.ReadData("settings.txt"));
-                Assert.Contains("Notification #11111", phone.WaitFor("Notification #11111"));
-                using var client = new TcpClient();
-                client.Connect("127.0.0.1", phone.Port);
+
+                // The service listens shortly after it posts its notification; Connect waits for that.
+                using var client = DesktopClient.Connect(phone.Port, seconds: 10);
             }
 
             using (var again = PhoneProcess.Start(dataFolder))
