@@ -10,7 +10,7 @@ using Refractored.Xam.Settings;
 
 namespace Phone
 {
-    internal static class Program
+    public static class Program
     {
         private static readonly object PrintLock = new object();
         private static Timer _printTimer;
@@ -18,27 +18,15 @@ namespace Phone
 
         private static int Main()
         {
-            var appDirectory = AppContext.BaseDirectory;
             var dataFolder = Path.GetFullPath(Environment.GetEnvironmentVariable("PHONE_DATA") ?? "phone-data");
             Directory.CreateDirectory(dataFolder);
             CrossSettings.Folder = dataFolder;
 
-            var options = new PhoneOptions
-            {
-                ManifestPath = Path.Combine(appDirectory, "Beam.Agent.Droid", "AndroidManifest.xml"),
-                ResourceDirectories = new[]
-                {
-                    Path.Combine(appDirectory, "Beam.Agent.Droid", "Resources"),
-                    Path.Combine(appDirectory, "Beam.Common.Droid", "Resources")
-                },
-                ResourceClasses = new[] { typeof(Beam.Agent.Droid.Resource), typeof(Beam.Common.Droid.Resource) },
-                AppAssemblies = new[] { typeof(Beam.Agent.Droid.Setup).Assembly, typeof(Beam.Common.Droid.Resource).Assembly },
-                DataFolder = dataFolder,
-                BluetoothPort = int.Parse(Environment.GetEnvironmentVariable("PHONE_BLUETOOTH_PORT") ?? "4700"),
-                OwnNumber = Environment.GetEnvironmentVariable("PHONE_NUMBER") ?? "+15550100",
-                Manufacturer = Environment.GetEnvironmentVariable("PHONE_MANUFACTURER") ?? "generic",
-                HasBluetoothAdapter = Environment.GetEnvironmentVariable("PHONE_BLUETOOTH_ADAPTER") != "none"
-            };
+            var options = CreateOptions(dataFolder);
+            options.BluetoothPort = int.Parse(Environment.GetEnvironmentVariable("PHONE_BLUETOOTH_PORT") ?? "4700");
+            options.OwnNumber = Environment.GetEnvironmentVariable("PHONE_NUMBER") ?? "+15550100";
+            options.Manufacturer = Environment.GetEnvironmentVariable("PHONE_MANUFACTURER") ?? "generic";
+            options.HasBluetoothAdapter = Environment.GetEnvironmentVariable("PHONE_BLUETOOTH_ADAPTER") != "none";
 
             Device.Changed += SchedulePrint;
             Device.Crashed += e => Print("Crash: " + e.GetType().Name + ": " + e.Message + Environment.NewLine);
@@ -70,6 +58,24 @@ namespace Phone
             }
 
             return 0;
+        }
+
+        /// <summary>The phone with the app installed from this program's folder: manifest, resources and assemblies.</summary>
+        public static PhoneOptions CreateOptions(string dataFolder)
+        {
+            var appDirectory = AppContext.BaseDirectory;
+            return new PhoneOptions
+            {
+                ManifestPath = Path.Combine(appDirectory, "Beam.Agent.Droid", "AndroidManifest.xml"),
+                ResourceDirectories = new[]
+                {
+                    Path.Combine(appDirectory, "Beam.Agent.Droid", "Resources"),
+                    Path.Combine(appDirectory, "Beam.Common.Droid", "Resources")
+                },
+                ResourceClasses = new[] { typeof(Beam.Agent.Droid.Resource), typeof(Beam.Common.Droid.Resource) },
+                AppAssemblies = new[] { typeof(Beam.Agent.Droid.Setup).Assembly, typeof(Beam.Common.Droid.Resource).Assembly },
+                DataFolder = dataFolder
+            };
         }
 
         /// <summary>Carries out one user action.</summary>

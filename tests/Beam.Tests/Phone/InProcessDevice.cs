@@ -25,24 +25,13 @@ namespace Beam.Tests.Phone
                     return Device.Options;
                 }
 
-                var appDirectory = AppContext.BaseDirectory;
                 var dataFolder = Path.Combine(Path.GetTempPath(), "beam-phone-" + Guid.NewGuid().ToString("N"));
                 CrossSettings.Folder = dataFolder;
-                Device.Boot(new PhoneOptions
-                {
-                    ManifestPath = Path.Combine(appDirectory, "Beam.Agent.Droid", "AndroidManifest.xml"),
-                    ResourceDirectories = new[]
-                    {
-                        Path.Combine(appDirectory, "Beam.Agent.Droid", "Resources"),
-                        Path.Combine(appDirectory, "Beam.Common.Droid", "Resources")
-                    },
-                    ResourceClasses = new[] { typeof(Beam.Agent.Droid.Resource), typeof(Beam.Common.Droid.Resource) },
-                    AppAssemblies = new[] { typeof(Beam.Agent.Droid.Setup).Assembly, typeof(Beam.Common.Droid.Resource).Assembly },
-                    DataFolder = dataFolder,
-                    BluetoothPort = PhoneProcess.FreePort(),
-                    OwnNumber = PhoneProcess.OwnNumber,
-                    Manufacturer = "generic"
-                });
+                var options = global::Phone.Program.CreateOptions(dataFolder);
+                options.BluetoothPort = PhoneProcess.FreePort();
+                options.OwnNumber = PhoneProcess.OwnNumber;
+                options.Manufacturer = "generic";
+                Device.Boot(options);
                 return Device.Options;
             }
         }
