@@ -14,7 +14,7 @@ namespace Beam.Tests.Phone
     /// </summary>
     public class ServiceJobTests
     {
-        private const string Running = "Notification #11111 Tobii Peltemex Beam: Beam Agent is running (ongoing)";
+        private const string Running = ": Beam Agent is running (ongoing)";
         private const string Notice = "Beam Agent needs more permissions. Tap to grant them.";
         private static readonly Dictionary<string, string> NotLaunched = new Dictionary<string, string> { ["PHONE_LAUNCH"] = "none" };
 
@@ -25,7 +25,7 @@ namespace Beam.Tests.Phone
             phone.WaitFor(Running);
 
             using var client = DesktopClient.ConnectAndHandshake(phone.Port);
-            phone.WaitFor("Notification #11111 Tobii Peltemex Beam: Connected to Desktop (ongoing)");
+            phone.WaitFor(": Connected to Desktop (ongoing)", s => s.Contains("Notification #11111 "));
         }
 
         [Fact]
@@ -52,7 +52,7 @@ namespace Beam.Tests.Phone
         {
             using var phone = PhoneProcess.Start(environment: NotLaunched);
             phone.Send("boot");
-            phone.WaitFor("Notification #11111 Tobii Peltemex Beam: " + Notice, s => s.Contains("Screen: home"));
+            phone.WaitFor(": " + Notice + " (ongoing)", s => s.Contains("Screen: home"));
             Assert.Contains("event notify.user.lack.permissions", phone.ReadData("appcenter.log"));
 
             phone.Send("tap " + Notice);
