@@ -498,6 +498,7 @@ namespace Beam.Agent.Core.SelfTest
 
 
             _startedAt = DateTime.Now;
+            OnPropertyChanged(() => StartedAt);
             Token = token;
             // Each run gets a fresh completion source, so a caller awaiting an earlier run never
             // sees this run's result.

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Xunit;
 
@@ -115,6 +116,7 @@ namespace Beam.Tests.Phone
             phone.Send("type PhoneNumber " + PhoneProcess.OwnNumber);
             phone.WaitFor("Button \"Run test\"\n");
             phone.Send("tap Run test");
+            phone.WaitFor("\"SMS sent at\"\n", s => s.Contains(DateTime.Now.ToShortTimeString()) || s.Contains(DateTime.Now.AddMinutes(-1).ToShortTimeString()));
 
             var screen = phone.WaitFor("\"The test partly passed.\"\n", seconds: 60);
             Assert.Equal(1, Count(screen, "image Icon_Middle"));
