@@ -18,10 +18,6 @@ namespace Android.App
 
         internal string Text { get; private set; }
 
-        internal Bitmap LargeIcon { get; private set; }
-
-        internal int SmallIcon { get; private set; }
-
         internal PendingIntent ContentIntent { get; private set; }
 
         internal bool Ongoing { get; private set; }
@@ -71,9 +67,9 @@ namespace Android.App
                 return this;
             }
 
+            /// <summary>Icons are not shown by the phone's text screen.</summary>
             public Builder SetLargeIcon(Bitmap b)
             {
-                _fields.LargeIcon = b;
                 return this;
             }
 
@@ -85,7 +81,6 @@ namespace Android.App
 
             public Builder SetSmallIcon(int icon)
             {
-                _fields.SmallIcon = icon;
                 return this;
             }
         }

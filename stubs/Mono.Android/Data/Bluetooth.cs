@@ -54,10 +54,10 @@ namespace Android.Bluetooth
         public const string ExtraDiscoverableDuration = "android.bluetooth.adapter.extra.DISCOVERABLE_DURATION";
         public const string ExtraState = "android.bluetooth.adapter.extra.STATE";
 
-        private static readonly TimeSpan s_transition = TimeSpan.FromMilliseconds(100);
-        private static readonly TimeSpan s_discoveryLength = TimeSpan.FromSeconds(12);
-        private static readonly object s_lock = new object();
-        private static BluetoothAdapter s_adapter;
+        private static readonly TimeSpan Transition = TimeSpan.FromMilliseconds(100);
+        private static readonly TimeSpan DiscoveryLength = TimeSpan.FromSeconds(12);
+        private static readonly object SyncRoot = new object();
+        private static BluetoothAdapter _adapter;
 
         private readonly object _lock = new object();
         private readonly List<IDisposable> _liveSockets = new List<IDisposable>();
@@ -81,14 +81,14 @@ namespace Android.Bluetooth
                     return null;
                 }
 
-                lock (s_lock)
+                lock (SyncRoot)
                 {
-                    return s_adapter ?? (s_adapter = new BluetoothAdapter());
+                    return _adapter ?? (_adapter = new BluetoothAdapter());
                 }
             }
         }
 
-        public string Name => Device.Options.BluetoothName ?? "Phone";
+        public string Name => "Phone";
 
         /// <summary>Where clients reach the adapter: "127.0.0.1:port".</summary>
         public string Address => "127.0.0.1:" + Device.Options.BluetoothPort;
@@ -141,7 +141,7 @@ namespace Android.Bluetooth
             Later(() =>
             {
                 SendState(State.TurningOn);
-                Thread.Sleep(s_transition);
+                Thread.Sleep(Transition);
                 SetState(State.On);
                 SendState(State.On);
                 Device.SendBroadcast(new Intent(ActionScanModeChanged));
@@ -174,7 +174,7 @@ namespace Android.Bluetooth
                 }
 
                 sockets.ForEach(s => s.Dispose());
-                Thread.Sleep(s_transition);
+                Thread.Sleep(Transition);
                 SetState(State.Off);
                 SendState(State.Off);
                 Device.SendBroadcast(new Intent(ActionScanModeChanged));
@@ -196,7 +196,7 @@ namespace Android.Bluetooth
             }
 
             Later(() => Device.SendBroadcast(new Intent(ActionDiscoveryStarted)));
-            Task.Delay(s_discoveryLength).ContinueWith(_ => CancelDiscovery());
+            Task.Delay(DiscoveryLength).ContinueWith(_ => CancelDiscovery());
             return true;
         }
 
@@ -521,7 +521,7 @@ namespace PhoneStandIn
     public static class BluetoothRadio
     {
         /// <summary>Name of the device that connects to the phone (the desktop client).</summary>
-        public static string RemoteDeviceName { get; set; } = "Desktop";
+        public const string RemoteDeviceName = "Desktop";
 
         public static void SetEnabled(bool enabled)
         {

@@ -12,7 +12,7 @@ namespace Android.Content
     public class ContentResolver : Java.Lang.Object
     {
         private const string ReadSms = "android.permission.READ_SMS";
-        private static readonly string[] s_telephonyAuthorities = { "sms", "mms", "mms-sms" };
+        private static readonly string[] TelephonyAuthorities = { "sms", "mms", "mms-sms" };
         private readonly List<(Android.Net.Uri Uri, bool Descendants, ContentObserver Observer)> _observers =
             new List<(Android.Net.Uri, bool, ContentObserver)>();
 
@@ -118,7 +118,7 @@ namespace Android.Content
 
         private static bool IsTelephony(Android.Net.Uri uri)
         {
-            return uri != null && uri.Scheme == "content" && s_telephonyAuthorities.Contains(uri.Authority);
+            return uri != null && uri.Scheme == "content" && TelephonyAuthorities.Contains(uri.Authority);
         }
 
         private static void CheckReadSms(Android.Net.Uri uri)

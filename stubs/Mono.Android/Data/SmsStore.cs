@@ -22,22 +22,22 @@ namespace PhoneStandIn
         public const string FileName = "sms.db";
         public const string MultipartRelated = "application/vnd.wap.multipart.related";
 
-        private static readonly object s_lock = new object();
-        private static SmsStore s_current;
+        private static readonly object SyncRoot = new object();
+        private static SmsStore _current;
 
         /// <summary>Columns of the conversation_messages view; other names asked of a union URI read as NULL.</summary>
-        private static readonly string[] s_unionColumns =
+        private static readonly string[] UnionColumns =
         {
             "_id", "thread_id", "address", "body", "date", "date_sent", "read", "type", "status", "error_code",
             "protocol", "ct_t", "sub", "msg_box", "transport_type"
         };
 
-        private static readonly Dictionary<string, int> s_smsFolders = new Dictionary<string, int>
+        private static readonly Dictionary<string, int> SmsFolders = new Dictionary<string, int>
         {
             { "inbox", 1 }, { "sent", 2 }, { "draft", 3 }, { "outbox", 4 }, { "failed", 5 }, { "queued", 6 }
         };
 
-        private static readonly Dictionary<string, int> s_mmsFolders = new Dictionary<string, int>
+        private static readonly Dictionary<string, int> MmsFolders = new Dictionary<string, int>
         {
             { "inbox", 1 }, { "sent", 2 }, { "drafts", 3 }, { "outbox", 4 }
         };
@@ -107,16 +107,16 @@ CREATE VIEW IF NOT EXISTS conversation_messages AS
         {
             get
             {
-                lock (s_lock)
+                lock (SyncRoot)
                 {
                     var folder = Device.Options?.DataFolder ?? throw new InvalidOperationException("The phone is not booted (no DataFolder).");
                     var path = Path.GetFullPath(Path.Combine(folder, FileName));
-                    if (s_current == null || s_current.DatabasePath != path)
+                    if (_current == null || _current.DatabasePath != path)
                     {
-                        s_current = new SmsStore(path);
+                        _current = new SmsStore(path);
                     }
 
-                    return s_current;
+                    return _current;
                 }
             }
         }
@@ -233,7 +233,7 @@ CREATE VIEW IF NOT EXISTS conversation_messages AS
             else if (route.IsUnion)
             {
                 columns = string.Join(",", projection.Select(p => Regex.IsMatch(p, "^[A-Za-z_][A-Za-z0-9_]*$")
-                    && !s_unionColumns.Contains(p, StringComparer.OrdinalIgnoreCase) ? "NULL AS " + p : p));
+                    && !UnionColumns.Contains(p, StringComparer.OrdinalIgnoreCase) ? "NULL AS " + p : p));
             }
             else
             {
@@ -357,7 +357,7 @@ CREATE VIEW IF NOT EXISTS conversation_messages AS
                         return new Route("sms").Where("_id", Id(0));
                     }
 
-                    if (s.Count <= 2 && s_smsFolders.TryGetValue(s[0], out var smsType) && (s.Count == 1 || IsId(1)))
+                    if (s.Count <= 2 && SmsFolders.TryGetValue(s[0], out var smsType) && (s.Count == 1 || IsId(1)))
                     {
                         var route = new Route("sms").Where("type", smsType);
                         return s.Count == 2 ? route.Where("_id", Id(1)) : route;
@@ -375,7 +375,7 @@ CREATE VIEW IF NOT EXISTS conversation_messages AS
                         return new Route("pdu").Where("_id", Id(0));
                     }
 
-                    if (s.Count == 1 && s_mmsFolders.TryGetValue(s[0], out var box))
+                    if (s.Count == 1 && MmsFolders.TryGetValue(s[0], out var box))
                     {
                         return new Route("pdu").Where("msg_box", box);
                     }
@@ -400,7 +400,7 @@ CREATE VIEW IF NOT EXISTS conversation_messages AS
                     if (s.Count == 1 && s[0] == "conversations")
                     {
                         var simple = (uri.Query ?? string.Empty).Split('&').Contains("simple=true");
-                        return simple ? new Route("threads") : new Route("(SELECT " + string.Join(", ", s_unionColumns)
+                        return simple ? new Route("threads") : new Route("(SELECT " + string.Join(", ", UnionColumns)
                             + " FROM (SELECT *, MAX(date) FROM conversation_messages GROUP BY thread_id))", true);
                     }
 

@@ -51,9 +51,6 @@ namespace PhoneStandIn
             }
         }
 
-        public static IReadOnlyList<ShadeNotification> Shade =>
-            NotificationManager.Instance.Posted.Select(p => new ShadeNotification(p.Key, p.Value)).ToList();
-
         internal static AppManifest Manifest { get; private set; }
 
         internal static PackageManager PackageManager { get; private set; }
@@ -294,28 +291,6 @@ namespace PhoneStandIn
         public bool IsVisible => DateTime.UtcNow - ShownAt < TimeSpan.FromMilliseconds(IsLong ? 3500 : 2000);
 
         public override string ToString() => Text;
-    }
-
-    /// <summary>A notification in the shade.</summary>
-    public sealed class ShadeNotification
-    {
-        internal ShadeNotification(int id, Notification notification)
-        {
-            Id = id;
-            Title = notification.Title;
-            Text = notification.Text;
-            Ongoing = notification.Ongoing;
-        }
-
-        public int Id { get; }
-
-        public string Title { get; }
-
-        public string Text { get; }
-
-        public bool Ongoing { get; }
-
-        public override string ToString() => "#" + Id + " " + Title + ": " + Text + (Ongoing ? " (ongoing)" : string.Empty);
     }
 
     /// <summary>A dialog on the screen, answered by the phone's user.</summary>

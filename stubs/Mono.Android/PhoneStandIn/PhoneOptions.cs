@@ -27,8 +27,6 @@ namespace PhoneStandIn
 
         public string Manufacturer;
 
-        public string BluetoothName = "Phone";
-
         public bool HasBluetoothAdapter = true;
     }
 }

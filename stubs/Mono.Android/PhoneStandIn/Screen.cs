@@ -49,9 +49,11 @@ namespace PhoneStandIn
                 text.AppendLine("  buttons: " + string.Join(" ", dialog.Buttons.Select(b => "[" + b + "]")));
             }
 
-            foreach (var notification in Device.Shade)
+            foreach (var posted in NotificationManager.Instance.Posted)
             {
-                text.AppendLine("Notification " + notification);
+                var notification = posted.Value;
+                text.AppendLine("Notification #" + posted.Key + " " + notification.Title + ": " + notification.Text
+                    + (notification.Ongoing ? " (ongoing)" : string.Empty));
             }
 
             foreach (var toast in Device.Toasts.Where(t => t.IsVisible))
@@ -83,9 +85,11 @@ namespace PhoneStandIn
                 }
             }
 
-            var notification = Device.Shade.FirstOrDefault(n => string.Equals(n.Title, idOrText, StringComparison.OrdinalIgnoreCase)
-                || string.Equals(n.Text, idOrText, StringComparison.OrdinalIgnoreCase));
-            return notification != null && TapNotification(notification.Id);
+            // A notification is tapped by its title or text: that sends its content intent.
+            var tapped = NotificationManager.Instance.Posted.Select(p => p.Value).FirstOrDefault(n => n.ContentIntent != null
+                && (string.Equals(n.Title, idOrText, StringComparison.OrdinalIgnoreCase) || string.Equals(n.Text, idOrText, StringComparison.OrdinalIgnoreCase)));
+            tapped?.ContentIntent.Send(0);
+            return tapped != null;
         }
 
         public static bool Type(string idOrText, string text)
@@ -96,18 +100,6 @@ namespace PhoneStandIn
             }
 
             view.Text = text;
-            return true;
-        }
-
-        public static bool TapNotification(int id)
-        {
-            var posted = NotificationManager.Instance.Posted.FirstOrDefault(p => p.Key == id).Value;
-            if (posted?.ContentIntent == null)
-            {
-                return false;
-            }
-
-            posted.ContentIntent.Send(0);
             return true;
         }
 

@@ -94,45 +94,27 @@ namespace Beam.Tests.Phone
         /// <summary>Waits until the current screen holds the text (and passes the check), and returns it.</summary>
         public string WaitFor(string text, Func<string, bool> check = null, int seconds = 30)
         {
-            var deadline = DateTime.UtcNow.AddSeconds(seconds);
-            while (DateTime.UtcNow < deadline)
-            {
-                var screen = Screen;
-                if (screen.Contains(text) && (check == null || check(screen)))
-                {
-                    return screen;
-                }
-
-                Thread.Sleep(100);
-            }
-
-            throw new TimeoutException("The phone did not show '" + text + "'. Its output:\n" + Output);
+            string screen = null;
+            WaitUntil(() => (screen = Screen).Contains(text) && (check == null || check(screen)), seconds,
+                () => "The phone did not show '" + text + "'. Its output:\n" + Output);
+            return screen;
         }
 
         /// <summary>Waits until the phone's whole output holds the text.</summary>
         public void WaitForOutput(string text, int seconds = 30)
         {
-            var deadline = DateTime.UtcNow.AddSeconds(seconds);
-            while (!Output.Contains(text))
-            {
-                if (DateTime.UtcNow > deadline)
-                {
-                    throw new TimeoutException("The phone did not print '" + text + "'. Its output:\n" + Output);
-                }
-
-                Thread.Sleep(100);
-            }
+            WaitUntil(() => Output.Contains(text), seconds, () => "The phone did not print '" + text + "'. Its output:\n" + Output);
         }
 
-        /// <summary>Waits until the condition comes true.</summary>
-        public static void WaitUntil(Func<bool> condition, int seconds = 20)
+        /// <summary>Waits until the condition comes true; the failure text says what did not happen.</summary>
+        public static void WaitUntil(Func<bool> condition, int seconds = 20, Func<string> failure = null)
         {
             var deadline = DateTime.UtcNow.AddSeconds(seconds);
             while (!condition())
             {
                 if (DateTime.UtcNow > deadline)
                 {
-                    throw new TimeoutException("The condition did not come true in " + seconds + " s.");
+                    throw new TimeoutException(failure?.Invoke() ?? "The condition did not come true in " + seconds + " s.");
                 }
 
                 Thread.Sleep(100);

@@ -52,12 +52,6 @@ namespace Cirrious.MvvmCross.Droid.Views
             MvxAndroidLifetimeMonitor.Current.OnShown(this);
         }
 
-        protected override void OnRestart()
-        {
-            base.OnRestart();
-            MvxAndroidLifetimeMonitor.Current.OnShown(this);
-        }
-
         protected override void OnResume()
         {
             base.OnResume();

@@ -49,12 +49,6 @@ namespace Cirrious.MvvmCross.Droid.Views
             MvxAndroidLifetimeMonitor.Current.OnShown(this);
         }
 
-        protected override void OnRestart()
-        {
-            base.OnRestart();
-            MvxAndroidLifetimeMonitor.Current.OnShown(this);
-        }
-
         protected override void OnResume()
         {
             base.OnResume();
