@@ -28,8 +28,7 @@ namespace Beam.Agent.Core.SmsHandler
 
         public async Task<SendSmsResult> SendSms(string phoneNumber, string body, int messageId)
         {
-            // Stays Unknown only if the wrapper returns it; any failure becomes
-            // Exception.
+            // Stays Unknown only if the wrapper returns it; any failure becomes Exception.
             var state = SmsState.Unknown;
             try
             {

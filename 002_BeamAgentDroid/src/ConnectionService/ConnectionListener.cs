@@ -83,8 +83,8 @@ namespace Beam.Agent.Droid.ConnectionService
             _connectionChangedNotifier.UnInitialize();
             BroadcastReceiverHandler.ClearResources();
 
-            // A pending listen is cancelled only while in Connecting (listening); other states are left to
-            // Clear.
+            // A pending listen is cancelled only while in Connecting (listening); other states are
+            // left to Clear.
             if (_agentConnectionManager.ConnectionState == DeviceConnectionState.Connecting)
             {
                 _agentConnectionManager.CancelListenForIncomingConnections();
@@ -112,8 +112,8 @@ namespace Beam.Agent.Droid.ConnectionService
 
         private bool CanStartListeningForIncommingConnections()
         {
-            // Skips listening when already Connecting (listening) or Connected, or when Bluetooth is off or
-            // absent.
+            // Skips listening when already Connecting (listening) or Connected, or when Bluetooth is
+            // off or absent.
             return IsInConnectableState() && _bluetoothStatusManager.IsEnabled && _bluetoothStatusManager.HasAdapter;
         }
 

@@ -20,14 +20,14 @@ using Uri = Android.Net.Uri;
 namespace Beam.Agent.Droid.NotificationBar
 {
     /// <summary>
-    /// Builds and posts the app's notifications; the ServiceRunning, IoStatus and NoPermissions types all
-    /// share one notification slot and one cached builder.
+    /// Builds and posts the app's notifications; the ServiceRunning, IoStatus and NoPermissions
+    /// types all share one notification slot and one cached builder.
     /// </summary>
     public class NotificationManager : INotificationManager
     {
         /// <summary>
-        /// Foreground-service notification id; ServiceRunning, IoStatus and NoPermissions notifications
-        /// are all posted under this id, so each replaces the last.
+        /// Foreground-service notification id; ServiceRunning, IoStatus and NoPermissions
+        /// notifications are all posted under this id, so each replaces the last.
         /// </summary>
         public const int PersistenNotificationId = 11111;
 

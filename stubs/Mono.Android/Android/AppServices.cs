@@ -91,12 +91,9 @@ namespace Android.App
         public NotificationChannel(string id, string name, NotificationImportance importance)
         {
             Id = id;
-            Name = name;
         }
 
         public string Id { get; }
-
-        internal string Name { get; }
     }
 
     /// <summary>The notification shade: channels and the posted notifications by id.</summary>
@@ -403,26 +400,27 @@ namespace Android.App
             {
                 var dialog = new AlertDialog();
                 var buttons = new List<string>();
-                var handlers = new List<KeyValuePair<int, EventHandler<DialogClickEventArgs>>>();
+                var handlers = new List<EventHandler<DialogClickEventArgs>>();
                 if (_positive != null)
                 {
                     buttons.Add(_positive);
-                    handlers.Add(new KeyValuePair<int, EventHandler<DialogClickEventArgs>>(-1, _onPositive));
+                    handlers.Add(_onPositive);
                 }
 
                 if (_negative != null)
                 {
                     buttons.Add(_negative);
-                    handlers.Add(new KeyValuePair<int, EventHandler<DialogClickEventArgs>>(-2, _onNegative));
+                    handlers.Add(_onNegative);
                 }
 
-                Tasks.ShowDialog(new PhoneDialog("alert", _title, _message, buttons.ToArray(), _context as Activity, false, index =>
+                var shown = new PhoneDialog("alert", _title, _message, buttons.ToArray(), _context as Activity, false, index =>
                 {
                     if (index >= 0)
                     {
-                        handlers[index].Value?.Invoke(dialog, new DialogClickEventArgs());
+                        handlers[index]?.Invoke(dialog, new DialogClickEventArgs());
                     }
-                }));
+                });
+                Device.RunOnMain(() => Tasks.AddDialog(shown));
                 return dialog;
             }
         }

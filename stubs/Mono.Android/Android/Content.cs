@@ -254,14 +254,46 @@ namespace Android.Content
         public override string ToString()
         {
             var parts = new List<string>();
-            if (Action != null) parts.Add("act=" + Action);
-            if (Categories.Count > 0) parts.Add("cat=[" + string.Join(",", Categories) + "]");
-            if (Data != null) parts.Add("dat=" + Data);
-            if (Type != null) parts.Add("typ=" + Type);
-            if (Flags != 0) parts.Add("flg=0x" + ((int)Flags).ToString("x"));
-            if (Package != null) parts.Add("pkg=" + Package);
-            if (Component != null) parts.Add("cmp=" + Component);
-            if (_extras.Count > 0) parts.Add("(has extras)");
+            if (Action != null)
+            {
+                parts.Add("act=" + Action);
+            }
+
+            if (Categories.Count > 0)
+            {
+                parts.Add("cat=[" + string.Join(",", Categories) + "]");
+            }
+
+            if (Data != null)
+            {
+                parts.Add("dat=" + Data);
+            }
+
+            if (Type != null)
+            {
+                parts.Add("typ=" + Type);
+            }
+
+            if (Flags != 0)
+            {
+                parts.Add("flg=0x" + ((int)Flags).ToString("x"));
+            }
+
+            if (Package != null)
+            {
+                parts.Add("pkg=" + Package);
+            }
+
+            if (Component != null)
+            {
+                parts.Add("cmp=" + Component);
+            }
+
+            if (_extras.Count > 0)
+            {
+                parts.Add("(has extras)");
+            }
+
             return "Intent { " + string.Join(" ", parts) + " }";
         }
     }

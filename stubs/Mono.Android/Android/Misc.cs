@@ -33,17 +33,9 @@ namespace Android.Graphics
             @is.CopyTo(memory);
             var bytes = memory.ToArray();
             var name = @is is FileStream file ? System.IO.Path.GetFileNameWithoutExtension(file.Name) : "bitmap";
-            if (bytes.Length >= 24 && bytes[0] == 0x89 && bytes[1] == (byte)'P' && bytes[2] == (byte)'N' && bytes[3] == (byte)'G')
-            {
-                return new Bitmap(name);
-            }
-
-            if (bytes.Length >= 4 && bytes[0] == 0xFF && bytes[1] == 0xD8)
-            {
-                return new Bitmap(name);
-            }
-
-            return null;
+            var isPng = bytes.Length >= 24 && bytes[0] == 0x89 && bytes[1] == (byte)'P' && bytes[2] == (byte)'N' && bytes[3] == (byte)'G';
+            var isJpeg = bytes.Length >= 4 && bytes[0] == 0xFF && bytes[1] == 0xD8;
+            return isPng || isJpeg ? new Bitmap(name) : null;
         }
 
         public class Options : Java.Lang.Object
@@ -121,7 +113,7 @@ namespace Android.Animation
         {
             var root = XDocument.Load(ResourceTable.GetFile(id)).Root;
             var properties = root.DescendantsAndSelf()
-                .Select(e => (string)e.Attributes().FirstOrDefault(a => a.Name.LocalName == "propertyName"))
+                .Select(e => ResourceTable.Attribute(e, "propertyName"))
                 .Where(p => p != null);
             return new ResourceAnimator(ResourceTable.NameOf(id) + " (" + string.Join(", ", properties) + ")");
         }

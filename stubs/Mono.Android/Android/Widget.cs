@@ -164,32 +164,25 @@ namespace Android.Widget
             set => Change(ref _imageName, value);
         }
 
-        internal ScaleType CurrentScaleType { get; private set; }
-
         public void SetImageBitmap(Bitmap bm)
         {
             ImageName = bm?.Name;
         }
 
+        /// <summary>Scaling is not shown by the phone's text screen.</summary>
         public void SetScaleType(ScaleType scaleType)
         {
-            CurrentScaleType = scaleType;
         }
 
         public sealed class ScaleType : Java.Lang.Object
         {
-            private readonly string _name;
-
-            private ScaleType(string name)
+            private ScaleType()
             {
-                _name = name;
             }
 
-            public static ScaleType FitCenter { get; } = new ScaleType("FIT_CENTER");
+            public static ScaleType FitCenter { get; } = new ScaleType();
 
-            public static ScaleType FitStart { get; } = new ScaleType("FIT_START");
-
-            public override string ToString() => _name;
+            public static ScaleType FitStart { get; } = new ScaleType();
         }
     }
 

@@ -50,20 +50,15 @@ namespace AndroidX.Core.Content
                 var baseDir = root.Name.LocalName == "external-files-path" ? context.GetExternalFilesDir(null).AbsolutePath
                     : root.Name.LocalName == "external-path" ? Device.Options.DataFolder
                     : Path.Combine(Device.Options.DataFolder, "data");
-                var dir = Path.GetFullPath(Path.Combine(baseDir, Attribute(root, "path") ?? string.Empty));
+                var dir = Path.GetFullPath(Path.Combine(baseDir, ResourceTable.Attribute(root, "path") ?? string.Empty));
                 if (path.StartsWith(dir.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, System.StringComparison.Ordinal))
                 {
                     var relative = Path.GetRelativePath(dir, path).Replace(Path.DirectorySeparatorChar, '/');
-                    return Android.Net.Uri.Parse("content://" + authority + "/" + System.Uri.EscapeDataString(Attribute(root, "name")) + "/" + relative);
+                    return Android.Net.Uri.Parse("content://" + authority + "/" + System.Uri.EscapeDataString(ResourceTable.Attribute(root, "name")) + "/" + relative);
                 }
             }
 
             throw new Java.Lang.IllegalArgumentException("Failed to find configured root that contains " + path);
-        }
-
-        private static string Attribute(XElement element, string localName)
-        {
-            return element.Attributes().FirstOrDefault(a => a.Name.LocalName == localName)?.Value;
         }
     }
 }

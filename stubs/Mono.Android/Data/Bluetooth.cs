@@ -128,58 +128,13 @@ namespace Android.Bluetooth
 
         public bool Enable()
         {
-            lock (_lock)
-            {
-                if (_state == State.On || _state == State.TurningOn)
-                {
-                    return true;
-                }
-
-                _state = State.TurningOn;
-            }
-
-            Later(() =>
-            {
-                SendState(State.TurningOn);
-                Thread.Sleep(Transition);
-                SetState(State.On);
-                SendState(State.On);
-                Device.SendBroadcast(new Intent(ActionScanModeChanged));
-            });
-            return true;
+            return Switch(State.TurningOn, State.On);
         }
 
         /// <summary>Turns the adapter off; live sockets and listeners are closed on the way.</summary>
         public bool Disable()
         {
-            lock (_lock)
-            {
-                if (_state == State.Off || _state == State.TurningOff)
-                {
-                    return true;
-                }
-
-                _state = State.TurningOff;
-                _discoverable = false;
-                _discovering = false;
-            }
-
-            Later(() =>
-            {
-                SendState(State.TurningOff);
-                List<IDisposable> sockets;
-                lock (_lock)
-                {
-                    sockets = new List<IDisposable>(_liveSockets);
-                }
-
-                sockets.ForEach(s => s.Dispose());
-                Thread.Sleep(Transition);
-                SetState(State.Off);
-                SendState(State.Off);
-                Device.SendBroadcast(new Intent(ActionScanModeChanged));
-            });
-            return true;
+            return Switch(State.TurningOff, State.Off);
         }
 
         /// <summary>An inquiry of about 12 s; no other device answers on the loopback.</summary>
@@ -292,12 +247,48 @@ namespace Android.Bluetooth
             }
         }
 
-        private void SetState(State state)
+        /// <summary>
+        /// Moves to the target state through the transition state, broadcasting both and then the scan mode;
+        /// turning off ends discoverability and discovery and closes the live sockets.
+        /// </summary>
+        private bool Switch(State transition, State target)
         {
             lock (_lock)
             {
-                _state = state;
+                if (_state == target || _state == transition)
+                {
+                    return true;
+                }
+
+                _state = transition;
+                _discoverable = false;
+                _discovering = false;
             }
+
+            Later(() =>
+            {
+                SendState(transition);
+                if (target == State.Off)
+                {
+                    List<IDisposable> sockets;
+                    lock (_lock)
+                    {
+                        sockets = new List<IDisposable>(_liveSockets);
+                    }
+
+                    sockets.ForEach(s => s.Dispose());
+                }
+
+                Thread.Sleep(Transition);
+                lock (_lock)
+                {
+                    _state = target;
+                }
+
+                SendState(target);
+                Device.SendBroadcast(new Intent(ActionScanModeChanged));
+            });
+            return true;
         }
 
         private static void SendState(State state)

@@ -20,7 +20,7 @@ namespace PhoneStandIn
     public sealed class SmsStore
     {
         public const string FileName = "sms.db";
-        public const string MultipartRelated = "application/vnd.wap.multipart.related";
+        private const string MultipartRelated = "application/vnd.wap.multipart.related";
 
         private static readonly object SyncRoot = new object();
         private static SmsStore _current;
@@ -127,8 +127,7 @@ CREATE VIEW IF NOT EXISTS conversation_messages AS
         public static long Now => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
 
         /// <summary>Inserts an SMS row into its address's thread and notifies content://sms/{id} and content://mms-sms/.</summary>
-        public long InsertSms(string address, string body, int type, long date, long dateSent, int read, int? protocol,
-            int status = -1, int errorCode = 0)
+        public long InsertSms(string address, string body, int type, long date, long dateSent, int read, int? protocol)
         {
             long id;
             lock (_writeLock)
@@ -138,8 +137,7 @@ CREATE VIEW IF NOT EXISTS conversation_messages AS
                 {
                     var threadId = GetOrCreateThreadId(connection, address);
                     id = Insert(connection, "sms", ("thread_id", threadId), ("address", address), ("body", body), ("type", type),
-                        ("date", date), ("date_sent", dateSent), ("read", read), ("seen", read), ("protocol", protocol),
-                        ("status", status), ("error_code", errorCode));
+                        ("date", date), ("date_sent", dateSent), ("read", read), ("seen", read), ("protocol", protocol));
                     transaction.Commit();
                 }
             }
@@ -207,7 +205,7 @@ CREATE VIEW IF NOT EXISTS conversation_messages AS
         }
 
         /// <summary>Notifies the observers of the given URI and of content://mms-sms/, as the provider does on every change.</summary>
-        public void NotifyChange(string uri)
+        private static void NotifyChange(string uri)
         {
             Android.Content.ContentResolver.Instance.NotifyChange(Android.Net.Uri.Parse(uri));
             Android.Content.ContentResolver.Instance.NotifyChange(Android.Net.Uri.Parse("content://mms-sms/"));

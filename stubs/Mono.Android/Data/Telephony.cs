@@ -103,7 +103,7 @@ namespace PhoneStandIn
         /// How long a message sent to the phone's own number takes to come back in. Longer than the app's 3 s
         /// observer delay, so the sent status is seen before the incoming message.
         /// </summary>
-        public static TimeSpan LoopbackDelay { get; set; } = TimeSpan.FromSeconds(5);
+        internal static readonly TimeSpan LoopbackDelay = TimeSpan.FromSeconds(5);
 
         /// <summary>An SMS arrives: an inbox row (type 1, read 0, protocol 0, dated now) is stored and observers notified. Returns its _id.</summary>
         public static long ReceiveSms(string from, string body)

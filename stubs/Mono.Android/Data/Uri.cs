@@ -47,7 +47,6 @@ namespace Android.Net
                 rest = rest.Substring(0, question);
             }
 
-            Path = rest;
             PathSegments = rest.Split('/', StringSplitOptions.RemoveEmptyEntries).Select(System.Uri.UnescapeDataString).ToList();
         }
 
@@ -56,9 +55,6 @@ namespace Android.Net
 
         /// <summary>Authority of a hierarchical URI, e.g. "mms-sms"; null when there is none.</summary>
         internal string Authority { get; }
-
-        /// <summary>Encoded path (or scheme-specific part of an opaque URI), e.g. "/conversations/".</summary>
-        internal string Path { get; }
 
         /// <summary>Encoded query without "?", or null.</summary>
         internal string Query { get; }

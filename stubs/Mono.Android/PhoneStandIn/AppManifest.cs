@@ -71,7 +71,6 @@ namespace PhoneStandIn
                 var component = new ComponentInfo
                 {
                     Kind = element.Name.LocalName,
-                    Name = name,
                     Type = FindType(name, assemblies),
                     NoHistory = (bool?)element.Attribute(AndroidNs + "noHistory") ?? false,
                     Label = (string)element.Attribute(AndroidNs + "label"),
@@ -112,8 +111,6 @@ namespace PhoneStandIn
     internal sealed class ComponentInfo
     {
         public string Kind { get; set; }
-
-        public string Name { get; set; }
 
         /// <summary>The .NET type named by android:name, or null when the app's assemblies lack it.</summary>
         public Type Type { get; set; }

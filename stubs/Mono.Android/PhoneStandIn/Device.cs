@@ -95,16 +95,7 @@ namespace PhoneStandIn
             MainQueue.Add(action);
         }
 
-        /// <summary>Runs the action on the main looper and waits for it; its exception is rethrown here.</summary>
-        public static void InvokeOnMain(Action action)
-        {
-            InvokeOnMain<object>(() =>
-            {
-                action();
-                return null;
-            });
-        }
-
+        /// <summary>Runs the function on the main looper and waits for its result; its exception is rethrown here.</summary>
         public static T InvokeOnMain<T>(Func<T> func)
         {
             if (IsMainThread)
@@ -266,7 +257,11 @@ namespace PhoneStandIn
         {
             public override void Post(SendOrPostCallback d, object state) => RunOnMain(() => d(state));
 
-            public override void Send(SendOrPostCallback d, object state) => InvokeOnMain(() => d(state));
+            public override void Send(SendOrPostCallback d, object state) => InvokeOnMain<object>(() =>
+            {
+                d(state);
+                return null;
+            });
 
             public override SynchronizationContext CreateCopy() => this;
         }
@@ -289,8 +284,6 @@ namespace PhoneStandIn
 
         /// <summary>Still on screen: 3.5 s for a long toast, 2 s for a short one.</summary>
         public bool IsVisible => DateTime.UtcNow - ShownAt < TimeSpan.FromMilliseconds(IsLong ? 3500 : 2000);
-
-        public override string ToString() => Text;
     }
 
     /// <summary>A dialog on the screen, answered by the phone's user.</summary>

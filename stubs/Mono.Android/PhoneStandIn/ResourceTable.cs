@@ -97,6 +97,12 @@ namespace PhoneStandIn
             throw new Resources.NotFoundException("Resource ID #0x" + id.ToString("x"));
         }
 
+        /// <summary>The value of the element's attribute by local name (any namespace), or null.</summary>
+        public static string Attribute(XElement element, string localName)
+        {
+            return element.Attributes().FirstOrDefault(a => a.Name.LocalName == localName)?.Value;
+        }
+
         private static string InnerText(XNode node)
         {
             return node is XText text ? text.Value : node is XElement element ? string.Concat(element.Nodes().Select(InnerText)) : string.Empty;

@@ -11,8 +11,6 @@ namespace PhoneStandIn
 {
     internal static class Tasks
     {
-        private const string ActionRequestDiscoverable = "android.bluetooth.adapter.action.REQUEST_DISCOVERABLE";
-        private const string ExtraDiscoverableDuration = "android.bluetooth.adapter.extra.DISCOVERABLE_DURATION";
         private static readonly List<Activity> Stack = new List<Activity>();
         private static readonly List<PhoneDialog> Dialogs = new List<PhoneDialog>();
 
@@ -88,9 +86,9 @@ namespace PhoneStandIn
             {
                 Device.RunOnMain(ShowAppSettings);
             }
-            else if (intent.Action == ActionRequestDiscoverable)
+            else if (intent.Action == Android.Bluetooth.BluetoothAdapter.ActionRequestDiscoverable)
             {
-                var seconds = intent.GetIntExtra(ExtraDiscoverableDuration, 120);
+                var seconds = intent.GetIntExtra(Android.Bluetooth.BluetoothAdapter.ExtraDiscoverableDuration, 120);
                 Device.RunOnMain(() => ShowDiscoverable(seconds));
             }
         }
@@ -169,11 +167,6 @@ namespace PhoneStandIn
 
             Device.RaiseChanged();
             Services.TaskRemoved(rootIntent);
-        }
-
-        public static void ShowDialog(PhoneDialog dialog)
-        {
-            Device.RunOnMain(() => AddDialog(dialog));
         }
 
         public static bool Answer(bool allow)
@@ -297,7 +290,7 @@ namespace PhoneStandIn
         }
 
         /// <summary>Shows the dialog (unless its activity is gone); a system screen pauses the activity behind it.</summary>
-        private static void AddDialog(PhoneDialog dialog)
+        public static void AddDialog(PhoneDialog dialog)
         {
             if (dialog.Owner != null && dialog.Owner.State == ActivityState.Destroyed)
             {

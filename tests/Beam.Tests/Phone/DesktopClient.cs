@@ -65,11 +65,11 @@ namespace Beam.Tests.Phone
             }
         }
 
-        /// <summary>Connects and completes the handshake as a client of the given version.</summary>
-        public static DesktopClient ConnectAndHandshake(int port, string version = "0.0.60")
+        /// <summary>Connects and completes the handshake as a current client.</summary>
+        public static DesktopClient ConnectAndHandshake(int port)
         {
             var client = Connect(port);
-            var answer = client.RequestConnection(version);
+            var answer = client.RequestConnection("0.0.60");
             if (answer.State != HandshakeState.ConnectionRequest)
             {
                 throw new InvalidOperationException("The agent answered " + answer.State);

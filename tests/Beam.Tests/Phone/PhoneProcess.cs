@@ -74,14 +74,20 @@ namespace Beam.Tests.Phone
         public static PhoneProcess StartAtStartupScreen(IDictionary<string, string> environment = null)
         {
             var phone = Start(environment: environment);
-            phone.WaitFor("Dialog (permission)");
-            phone.Send("allow");
-            phone.WaitFor("PrivacyPolicyView");
-            phone.Send("tap Accept");
+            phone.AcceptPolicy();
             phone.WaitFor("Dialog (permission)");
             phone.Send("allow");
             phone.WaitFor("Screen: StartupView", s => !s.Contains("Dialog"));
             return phone;
+        }
+
+        /// <summary>Allows the first permission dialog and accepts the privacy policy, as a new user does.</summary>
+        public void AcceptPolicy()
+        {
+            WaitFor("Dialog (permission)");
+            Send("allow");
+            WaitFor("Screen: PrivacyPolicyView");
+            Send("tap Accept");
         }
 
         /// <summary>Types a console command into the phone.</summary>
@@ -101,9 +107,9 @@ namespace Beam.Tests.Phone
         }
 
         /// <summary>Waits until the phone's whole output holds the text.</summary>
-        public void WaitForOutput(string text, int seconds = 30)
+        public void WaitForOutput(string text)
         {
-            WaitUntil(() => Output.Contains(text), seconds, () => "The phone did not print '" + text + "'. Its output:\n" + Output);
+            WaitUntil(() => Output.Contains(text), 30, () => "The phone did not print '" + text + "'. Its output:\n" + Output);
         }
 
         /// <summary>Waits until the condition comes true; the failure text says what did not happen.</summary>

@@ -69,10 +69,7 @@ namespace Beam.Tests.Phone
             }
 
             using var bare = PhoneProcess.Start();
-            bare.WaitFor("Dialog (permission)");
-            bare.Send("allow");
-            bare.WaitFor("Screen: PrivacyPolicyView");
-            bare.Send("tap Accept");
+            bare.AcceptPolicy();
             bare.WaitFor("Screen: StartupView");
             using var refused = DesktopClient.Connect(bare.Port);
             var rejection = refused.RequestConnection("0.0.60");

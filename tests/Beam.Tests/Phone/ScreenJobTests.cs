@@ -13,10 +13,7 @@ namespace Beam.Tests.Phone
         public void DeniedPermissionsPostTheNoticeShowThePermissionsScreenAndAllowingInAppSettingsReturnsToStartup()
         {
             using var phone = PhoneProcess.Start();
-            phone.WaitFor("Dialog (permission)");
-            phone.Send("allow");
-            phone.WaitFor("PrivacyPolicyView");
-            phone.Send("tap Accept");
+            phone.AcceptPolicy();
             phone.WaitFor("READ_SMS");
             phone.Send("deny");
 
@@ -33,10 +30,7 @@ namespace Beam.Tests.Phone
         public void StartupSwitchesBluetoothGoesDiscoverableFor120SecondsFollowsTheConnectionAndOpensSettings()
         {
             using var bare = PhoneProcess.Start(environment: new Dictionary<string, string> { ["PHONE_BLUETOOTH_ADAPTER"] = "none" });
-            bare.WaitFor("Dialog (permission)");
-            bare.Send("allow");
-            bare.WaitFor("PrivacyPolicyView");
-            bare.Send("tap Accept");
+            bare.AcceptPolicy();
             using var phone = PhoneProcess.StartAtStartupScreen();
             phone.Send("tap Bluetooth");
             phone.WaitFor("Switch [off] \"Bluetooth\"", s => s.Contains("\"Bluetooth is off\"\n"));
@@ -118,9 +112,9 @@ namespace Beam.Tests.Phone
             phone.Send("tap Run test");
             phone.WaitFor("\"SMS sent at\"\n", s => s.Contains(DateTime.Now.ToShortTimeString()) || s.Contains(DateTime.Now.AddMinutes(-1).ToShortTimeString()));
 
-            var screen = phone.WaitFor("\"The test partly passed.\"\n", seconds: 60);
-            Assert.Equal(1, Count(screen, "image Icon_Middle"));
-            Assert.Equal(4, Count(screen, "image Icon_Positive"));
+            // The icons follow their items' changes on the main looper, so the result may show a moment before the last icon.
+            var screen = phone.WaitFor("\"The test partly passed.\"\n", s => ServiceJobTests.Count(s, "image Icon_Positive") == 4, seconds: 60);
+            Assert.Equal(1, ServiceJobTests.Count(screen, "image Icon_Middle"));
             Assert.Contains("\"The test passed.\" (gone)", screen);
             Assert.Contains("ReceiveSmsNotificationVerification_key=1", phone.ReadData("settings.txt"));
             phone.Send("tap Details");
@@ -142,12 +136,6 @@ namespace Beam.Tests.Phone
         {
             PhoneProcess.WaitUntil(() => phone.ReadData(file).Contains(text), 10);
             return phone.ReadData(file);
-        }
-
-        /// <summary>How often the part occurs in the text.</summary>
-        private static int Count(string text, string part)
-        {
-            return text.Split(part).Length - 1;
         }
     }
 }

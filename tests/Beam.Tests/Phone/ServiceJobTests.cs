@@ -132,6 +132,6 @@ namespace Beam.Tests.Phone
         private static int Starts(PhoneProcess phone) => Count(phone.ReadData("logcat.txt"), "BeamService -> Starting service...");
 
         /// <summary>How often the part occurs in the text.</summary>
-        private static int Count(string text, string part) => text.Split(part).Length - 1;
+        internal static int Count(string text, string part) => text.Split(part).Length - 1;
     }
 }

@@ -12,10 +12,7 @@ namespace Beam.Tests.Phone
             using (var phone = PhoneProcess.Start())
             {
                 dataFolder = phone.DataFolder;
-                phone.WaitFor("Dialog (permission)");
-                phone.Send("allow");
-                phone.WaitFor("Screen: PrivacyPolicyView");
-                phone.Send("tap Accept");
+                phone.AcceptPolicy();
 
                 phone.WaitFor("Screen: StartupView", s => s.Contains("Device name: Phone") && s.Contains("Notification #11111"));
                 Assert.Contains("PrivacyPolicyConfirmed_key=True", phone.ReadData("settings.txt"));

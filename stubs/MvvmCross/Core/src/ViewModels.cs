@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Linq.Expressions;
-using System.Reflection;
 using System.Windows.Input;
 using Cirrious.CrossCore;
 using Cirrious.CrossCore.Core;
@@ -78,29 +77,27 @@ namespace Cirrious.MvvmCross.ViewModels
 
     public class MvxViewModelRequest
     {
-        public MvxViewModelRequest()
-        {
-        }
-
-        public MvxViewModelRequest(Type viewModelType, IDictionary<string, string> parameterValues, IDictionary<string, string> presentationValues)
+        public MvxViewModelRequest(Type viewModelType, IDictionary<string, string> presentationValues)
         {
             ViewModelType = viewModelType;
-            ParameterValues = parameterValues;
             PresentationValues = presentationValues;
         }
 
-        public Type ViewModelType { get; set; }
-
-        public IDictionary<string, string> ParameterValues { get; set; }
+        public Type ViewModelType { get; }
 
         public IDictionary<string, string> PresentationValues { get; set; }
     }
 
     public class MvxViewModelRequest<TViewModel> : MvxViewModelRequest where TViewModel : IMvxViewModel
     {
+        private MvxViewModelRequest()
+            : base(typeof(TViewModel), null)
+        {
+        }
+
         public static MvxViewModelRequest GetDefaultRequest()
         {
-            return new MvxViewModelRequest(typeof(TViewModel), null, null);
+            return new MvxViewModelRequest<TViewModel>();
         }
     }
 
@@ -121,14 +118,14 @@ namespace Cirrious.MvvmCross.ViewModels
 
     /// <summary>
     /// Navigation goes to the view dispatcher, which is MvxSingleton&lt;IMvxMainThreadDispatcher&gt;.Instance.
+    /// Parameter values are not passed on: no view model here reads them.
     /// </summary>
     public abstract class MvxNavigatingObject : MvxNotifyPropertyChanged
     {
         protected bool ShowViewModel<TViewModel>(object parameterValuesObject = null, IMvxBundle presentationBundle = null,
             MvxRequestedBy requestedBy = null) where TViewModel : IMvxViewModel
         {
-            var request = new MvxViewModelRequest(typeof(TViewModel), ToSimpleDictionary(parameterValuesObject),
-                presentationBundle?.Data ?? new Dictionary<string, string>());
+            var request = new MvxViewModelRequest(typeof(TViewModel), presentationBundle?.Data ?? new Dictionary<string, string>());
             var dispatcher = ViewDispatcher;
             return dispatcher != null && dispatcher.ShowViewModel(request);
         }
@@ -142,32 +139,6 @@ namespace Cirrious.MvvmCross.ViewModels
         private static IMvxViewDispatcher ViewDispatcher
         {
             get { return MvxSingleton<IMvxMainThreadDispatcher>.Instance as IMvxViewDispatcher; }
-        }
-
-        /// <summary>
-        /// A string dictionary is taken as it is; any other object gives its public readable
-        /// properties as strings.
-        /// </summary>
-        private static IDictionary<string, string> ToSimpleDictionary(object parameterValuesObject)
-        {
-            if (parameterValuesObject is IDictionary<string, string> dictionary)
-            {
-                return new Dictionary<string, string>(dictionary);
-            }
-
-            var result = new Dictionary<string, string>();
-            if (parameterValuesObject == null)
-            {
-                return result;
-            }
-
-            foreach (var property in parameterValuesObject.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
-                         .Where(p => p.CanRead && p.GetIndexParameters().Length == 0))
-            {
-                result[property.Name] = property.GetValue(parameterValuesObject)?.ToString();
-            }
-
-            return result;
         }
     }
 
@@ -237,8 +208,7 @@ namespace Cirrious.MvvmCross.ViewModels
 
     /// <summary>
     /// Plain text form of a navigation request, e.g. for an intent extra: the view model's
-    /// assembly-qualified type name on the first line, then one "p key=value" (parameter) or
-    /// "b key=value" (presentation) line per entry, keys and values URI-escaped ("p key" for a null value).
+    /// assembly-qualified type name, all that the activity it starts reads.
     /// </summary>
     public class MvxNavigationSerializer : IMvxNavigationSerializer, IMvxTextSerializer
     {
@@ -254,10 +224,7 @@ namespace Cirrious.MvvmCross.ViewModels
                 throw new NotSupportedException("MvxNavigationSerializer.SerializeObject for " + toSerialise?.GetType().FullName);
             }
 
-            var lines = new List<string> { request.ViewModelType.AssemblyQualifiedName };
-            lines.AddRange(Entries("p", request.ParameterValues));
-            lines.AddRange(Entries("b", request.PresentationValues));
-            return string.Join("\n", lines);
+            return request.ViewModelType.AssemblyQualifiedName;
         }
 
         public T DeserializeObject<T>(string inputText)
@@ -267,23 +234,7 @@ namespace Cirrious.MvvmCross.ViewModels
                 throw new NotSupportedException("MvxNavigationSerializer.DeserializeObject for " + typeof(T).FullName);
             }
 
-            var lines = inputText.Split('\n');
-            var request = new MvxViewModelRequest(Type.GetType(lines[0], true), new Dictionary<string, string>(),
-                new Dictionary<string, string>());
-            foreach (var line in lines.Skip(1))
-            {
-                var pair = line.Substring(2).Split('=');
-                var target = line[0] == 'p' ? request.ParameterValues : request.PresentationValues;
-                target[Uri.UnescapeDataString(pair[0])] = pair.Length == 1 ? null : Uri.UnescapeDataString(pair[1]);
-            }
-
-            return (T)(object)request;
-        }
-
-        private static IEnumerable<string> Entries(string kind, IDictionary<string, string> values)
-        {
-            return (values ?? new Dictionary<string, string>()).Select(pair =>
-                kind + " " + Uri.EscapeDataString(pair.Key) + (pair.Value == null ? string.Empty : "=" + Uri.EscapeDataString(pair.Value)));
+            return (T)(object)new MvxViewModelRequest(Type.GetType(inputText, true), null);
         }
     }
 }

@@ -6,7 +6,7 @@ using Cirrious.CrossCore.Platform;
 namespace Cirrious.MvvmCross.Binding.Parse
 {
     /// <summary>
-    /// One "Target Source[, Converter=X][, ConverterParameter=Y]" or "Target Conv(path, path2)" clause.
+    /// One "Target Source[, Converter=X][, ConverterParameter='Y']" or "Target Conv(path, path2)" clause.
     /// </summary>
     internal sealed class MvxBindingDescription
     {
@@ -66,14 +66,7 @@ namespace Cirrious.MvvmCross.Binding.Parse
                 description.SourcePath = arguments[0];
                 if (arguments.Count == 2)
                 {
-                    if (IsQuoted(arguments[1]))
-                    {
-                        description.ConverterParameter = Unquote(arguments[1]);
-                    }
-                    else
-                    {
-                        description.ConverterParameterPath = arguments[1];
-                    }
+                    description.ConverterParameterPath = arguments[1];
                 }
             }
             else
@@ -107,14 +100,10 @@ namespace Cirrious.MvvmCross.Binding.Parse
             return description;
         }
 
-        private static bool IsQuoted(string value)
-        {
-            return value.Length >= 2 && (value[0] == '\'' || value[0] == '"') && value[value.Length - 1] == value[0];
-        }
-
         private static string Unquote(string value)
         {
-            return IsQuoted(value) ? value.Substring(1, value.Length - 2) : value;
+            var quoted = value.Length >= 2 && (value[0] == '\'' || value[0] == '"') && value[value.Length - 1] == value[0];
+            return quoted ? value.Substring(1, value.Length - 2) : value;
         }
 
         /// <summary>

@@ -22,7 +22,7 @@ namespace Cirrious.MvvmCross.Binding.Bindings.Target
             get { return MvxBindingMode.OneWay; }
         }
 
-        protected object Target { get; private set; }
+        protected object Target { get; }
 
         /// <summary>
         /// Raised with the new value when the user changes a two-way target.

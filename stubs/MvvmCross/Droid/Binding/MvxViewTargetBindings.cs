@@ -1,4 +1,4 @@
-// Stand-in for MvvmCross 3.5 (Cirrious.MvvmCross.Binding.Droid): the Android targets the layouts use (Text, Click, Checked, Enabled, Visibility, Visible, Hidden, Bitmap). Written from this project's callers.
+// Stand-in for MvvmCross 3.5 (Cirrious.MvvmCross.Binding.Droid): the Android targets the layouts use (Text, Click, Checked, Enabled, Visibility, Visible, Bitmap). Written from this project's callers.
 using System;
 using System.Globalization;
 using System.Windows.Input;
@@ -30,9 +30,7 @@ namespace Cirrious.MvvmCross.Binding.Droid.Target
                 case "Visibility":
                     return new MvxViewVisibilityTargetBinding(view);
                 case "Visible":
-                    return new MvxViewVisibleTargetBinding(view, false);
-                case "Hidden":
-                    return new MvxViewVisibleTargetBinding(view, true);
+                    return new MvxViewVisibleTargetBinding(view);
                 case "Bitmap":
                     return view is ImageView imageView ? new MvxImageViewBitmapTargetBinding(imageView) : null;
                 default:
@@ -260,16 +258,13 @@ namespace Cirrious.MvvmCross.Binding.Droid.Target
     }
 
     /// <summary>
-    /// Visible: true shows the view, false makes it Gone. Hidden is the inverse.
+    /// Visible: true shows the view, false makes it Gone.
     /// </summary>
     internal sealed class MvxViewVisibleTargetBinding : MvxAndroidTargetBinding
     {
-        private readonly bool _inverted;
-
-        public MvxViewVisibleTargetBinding(View view, bool inverted)
+        public MvxViewVisibleTargetBinding(View view)
             : base(view)
         {
-            _inverted = inverted;
         }
 
         public override Type TargetType
@@ -279,8 +274,7 @@ namespace Cirrious.MvvmCross.Binding.Droid.Target
 
         protected override void SetValueImpl(object target, object value)
         {
-            var visible = MvxAndroidTargetFactory.ToBool(value) != _inverted;
-            ((View)target).Visibility = visible ? ViewStates.Visible : ViewStates.Gone;
+            ((View)target).Visibility = MvxAndroidTargetFactory.ToBool(value) ? ViewStates.Visible : ViewStates.Gone;
         }
     }
 

@@ -28,7 +28,7 @@ namespace Cirrious.MvvmCross.Droid.Platform
             ApplicationContext = applicationContext;
         }
 
-        protected Context ApplicationContext { get; private set; }
+        protected Context ApplicationContext { get; }
 
         /// <summary>
         /// Where converters are looked up by class name: the App's assembly and this Setup's assembly.

@@ -25,7 +25,7 @@ namespace Cirrious.MvvmCross.Droid.Views
             Show(CreateIntentForRequest(request));
         }
 
-        public virtual void ChangePresentation(MvxPresentationHint hint)
+        public void ChangePresentation(MvxPresentationHint hint)
         {
             if (hint is MvxClosePresentationHint closeHint)
             {
@@ -36,7 +36,7 @@ namespace Cirrious.MvvmCross.Droid.Views
             MvxBindingTrace.Trace(MvxTraceLevel.Warning, "Hint ignored {0}", hint?.GetType().Name);
         }
 
-        public virtual void Close(IMvxViewModel viewModel)
+        private static void Close(IMvxViewModel viewModel)
         {
             var activity = Mvx.Resolve<IMvxAndroidCurrentTopActivity>().Activity;
             if (activity is MvxActivity mvxActivity && mvxActivity.ViewModel == viewModel)
@@ -48,7 +48,7 @@ namespace Cirrious.MvvmCross.Droid.Views
             MvxBindingTrace.Trace(MvxTraceLevel.Warning, "Ignoring close for viewmodel - top activity is not its view");
         }
 
-        protected virtual void Show(Intent intent)
+        protected void Show(Intent intent)
         {
             var activity = Mvx.Resolve<IMvxAndroidCurrentTopActivity>().Activity;
             if (activity == null)

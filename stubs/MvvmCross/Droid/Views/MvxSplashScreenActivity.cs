@@ -25,7 +25,7 @@ namespace Cirrious.MvvmCross.Droid.Views
         /// <summary>
         /// Called by setup when initialisation is complete, on the thread that completed it.
         /// </summary>
-        public virtual void InitializationComplete()
+        internal void InitializationComplete()
         {
             if (!_isResumed)
             {
