@@ -104,6 +104,10 @@ namespace Phone
                     var message = argument.Split(' ', 2);
                     Radio.ReceiveSms(message[0], message.Length > 1 ? message[1] : string.Empty);
                     break;
+                case "mms":
+                    var mms = argument.Split(' ', 2);
+                    Radio.ReceiveMms(mms[0], mms.Length > 1 ? mms[1] : string.Empty);
+                    break;
                 case "bluetooth":
                     BluetoothRadio.SetEnabled(argument == "on");
                     break;

@@ -239,6 +239,7 @@ namespace Android.Views
                         break;
                     case "text" when view is TextView textView:
                         textView.InitText(ResourceTable.ResolveValue(value));
+                        textView.Links = ResourceTable.LinksOf(value);
                         break;
                     case "hint" when view is TextView textView:
                         textView.Hint = ResourceTable.ResolveValue(value);

@@ -46,6 +46,9 @@ namespace Android.Widget
 
         public IMovementMethod MovementMethod { get; set; }
 
+        /// <summary>The links (text, URL) of the string resource the layout gave as text.</summary>
+        internal KeyValuePair<string, string>[] Links { get; set; } = new KeyValuePair<string, string>[0];
+
         internal Color? TextColor { get; private set; }
 
         internal TypefaceStyle Style { get; private set; }
@@ -325,7 +328,7 @@ namespace Android.Text.Method
     {
     }
 
-    /// <summary>Makes links in a text view followable; the stand-in only records that it is set.</summary>
+    /// <summary>Makes links in a text view followable: a tap on the view (by id or link text) opens the link's URL.</summary>
     public class LinkMovementMethod : Java.Lang.Object, IMovementMethod
     {
         private LinkMovementMethod()

@@ -16,6 +16,7 @@ namespace PhoneStandIn
         private static readonly Dictionary<string, int> Ids = new Dictionary<string, int>();
         private static readonly Dictionary<int, KeyValuePair<string, string>> Names = new Dictionary<int, KeyValuePair<string, string>>();
         private static readonly Dictionary<string, string> Strings = new Dictionary<string, string>();
+        private static readonly Dictionary<string, KeyValuePair<string, string>[]> Links = new Dictionary<string, KeyValuePair<string, string>[]>();
         private static string[] _directories = new string[0];
 
         public static void Load(string[] directories, Type[] resourceClasses)
@@ -39,6 +40,8 @@ namespace PhoneStandIn
                 foreach (var element in XDocument.Load(file).Root.Elements("string"))
                 {
                     Strings.TryAdd((string)element.Attribute("name"), Unescape(string.Concat(element.Nodes().Select(InnerText))));
+                    Links.TryAdd((string)element.Attribute("name"), element.Descendants("a")
+                        .Select(a => new KeyValuePair<string, string>(Unescape(InnerText(a)), (string)a.Attribute("href"))).ToArray());
                 }
             }
         }
@@ -74,6 +77,13 @@ namespace PhoneStandIn
             }
 
             return value.StartsWith("@", StringComparison.Ordinal) ? value : Unescape(value);
+        }
+
+        /// <summary>The links (text, URL) that the &lt;a href&gt; tags of a "@string/x" layout value keep; none for other values.</summary>
+        public static KeyValuePair<string, string>[] LinksOf(string value)
+        {
+            return value.StartsWith("@string/", StringComparison.Ordinal) && Links.TryGetValue(value.Substring("@string/".Length), out var links)
+                ? links : new KeyValuePair<string, string>[0];
         }
 
         /// <summary>The file of a layout, drawable, mipmap, animator, xml or raw resource (any qualifier folder).</summary>

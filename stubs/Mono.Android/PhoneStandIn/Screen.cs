@@ -5,7 +5,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Android.App;
+using Android.Content;
 using Android.Graphics;
+using Android.Text.Method;
 using Android.Views;
 using Android.Widget;
 
@@ -81,7 +83,7 @@ namespace PhoneStandIn
                 var view = Find(idOrText, false);
                 if (view != null)
                 {
-                    return view.Enabled && (view.PerformClick() || true);
+                    return view.Enabled && (FollowLink(view, idOrText) || view.PerformClick() || true);
                 }
             }
 
@@ -90,6 +92,19 @@ namespace PhoneStandIn
                 && (string.Equals(n.Title, idOrText, StringComparison.OrdinalIgnoreCase) || string.Equals(n.Text, idOrText, StringComparison.OrdinalIgnoreCase)));
             tapped?.ContentIntent.Send(0);
             return tapped != null;
+        }
+
+        /// <summary>A tap on a text view with LinkMovementMethod starts ACTION_VIEW for the tapped link's URL (else its first).</summary>
+        private static bool FollowLink(View view, string idOrText)
+        {
+            if (!(view is TextView textView) || !(textView.MovementMethod is LinkMovementMethod) || textView.Links.Length == 0)
+            {
+                return false;
+            }
+
+            var url = textView.Links.FirstOrDefault(l => string.Equals(l.Key, idOrText, StringComparison.OrdinalIgnoreCase)).Value ?? textView.Links[0].Value;
+            Tasks.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse(url)));
+            return true;
         }
 
         public static bool Type(string idOrText, string text)
@@ -116,7 +131,7 @@ namespace PhoneStandIn
                 .SelectMany(v => v.Descendants()).Where(IsShown).ToList();
             bool Is(string value) => string.Equals(value, idOrText, StringComparison.OrdinalIgnoreCase);
             var matches = views.Where(v => Is(IdName(v))).Concat(views.Where(v => v is TextView t && (Is(t.Text) || Is(t.Hint))))
-                .Concat(views.Where(v => Is(v.ContentDescription))).ToList();
+                .Concat(views.Where(v => Is(v.ContentDescription))).Concat(views.Where(v => v is TextView t && t.Links.Any(l => Is(l.Key)))).ToList();
             return (editTextFirst ? matches.FirstOrDefault(v => v is EditText) : null) ?? matches.FirstOrDefault();
         }
 

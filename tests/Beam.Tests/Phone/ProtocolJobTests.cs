@@ -7,6 +7,7 @@ using Beam.Common.Core.Commands.Mms;
 using Beam.Common.Core.Commands.Sms;
 using Beam.Common.Core.Commands.Sync;
 using Beam.Common.Core.Connection.Handshake;
+using Beam.Common.Core.Helpers;
 using Beam.Common.Core.Sms;
 using Microsoft.Data.Sqlite;
 using PhoneStandIn;
@@ -149,7 +150,7 @@ namespace Beam.Tests.Phone
         }
 
         [Fact]
-        public void AnIncomingSmsIsPushedOnceEvenAfterLaterSends()
+        public void AnIncomingSmsOrMmsIsPushedOnceEvenAfterLaterSends()
         {
             using var client = DesktopClient.ConnectAndHandshake(_phone.Port);
             var text = "hello " + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -163,6 +164,16 @@ namespace Beam.Tests.Phone
                 client.Receive<SmsStatusChangedRequest>(s => s.PhoneNumber == to, 15);
             }
 
+            Assert.Equal(0, client.Count<SmsReceivedRequest>());
+
+            // An MMS is pushed with its body as MmsReader builds it, and its thread's sync lists it.
+            // MmsReader passes a numeric address on as a number, which drops the '+'; the client matches it the project's way.
+            var tracked = ServiceJobTests.Count(_phone.ReadData("appcenter.log"), "event mms.received");
+            _phone.Send("mms +15550151 hello-mms");
+            var mms = client.Receive<SmsReceivedRequest>(r => r.Body == "\nhello-mms");
+            Assert.True(ConversationValidator.IsEqualConversation("+15550151", mms.PhoneNumber), mms.PhoneNumber);
+            Assert.Contains("\nhello-mms", Bodies(client, new SyncRequest { ConversationId = (int)_store.GetOrCreateThreadId("+15550151") }));
+            PhoneProcess.WaitUntil(() => ServiceJobTests.Count(_phone.ReadData("appcenter.log"), "event mms.received") == tracked + 1, 10);
             Assert.Equal(0, client.Count<SmsReceivedRequest>());
         }
 

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Beam.Tests.Phone
 {
-    /// <summary>The app's start on the phone: first launch, the startup screen with the service, a second launch.</summary>
+    /// <summary>The app's start on the phone: first launch with the policy's link, the startup screen with the service, a second launch.</summary>
     public class StartTests
     {
         [Fact]
@@ -12,7 +12,12 @@ namespace Beam.Tests.Phone
             using (var phone = PhoneProcess.Start())
             {
                 dataFolder = phone.DataFolder;
-                phone.AcceptPolicy();
+                phone.WaitFor("Dialog (permission)");
+                phone.Send("allow");
+                phone.WaitFor("Screen: PrivacyPolicyView");
+                phone.Send("tap privacy policy");
+                PhoneProcess.WaitUntil(() => phone.ReadData("intents.log").Contains("action=android.intent.action.VIEW data=https://example.com/privacy "), 10);
+                phone.Send("tap Accept");
 
                 phone.WaitFor("Screen: StartupView", s => s.Contains("Device name: Phone") && s.Contains("Notification #11111"));
                 Assert.Contains("PrivacyPolicyConfirmed_key=True", phone.ReadData("settings.txt"));
