@@ -112,10 +112,10 @@ namespace PhoneStandIn
             return SmsStore.Current.InsertSms(from, body, 1, now, now, 0, 0);
         }
 
-        /// <summary>An MMS arrives: an inbox pdu with its text part, dated now, is stored and observers notified. Returns its _id.</summary>
-        public static long ReceiveMms(string from, string text)
+        /// <summary>An MMS arrives: an inbox pdu with its text part, dated now, is stored and observers notified.</summary>
+        public static void ReceiveMms(string from, string text)
         {
-            return SmsStore.Current.InsertMms(from, 1, null, text, SmsStore.Now / 1000);
+            SmsStore.Current.InsertMms(from, 1, null, text, SmsStore.Now / 1000);
         }
 
         /// <summary>Phone numbers compare by their digits; other addresses (e.g. alphanumeric senders) ignoring case.</summary>
