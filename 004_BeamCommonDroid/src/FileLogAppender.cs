@@ -80,9 +80,8 @@ namespace Beam.Common.Droid
         
         public void Warning(Exception e, string message)
         {
-            // When an exception is given, its full text replaces the message, so the message is
-            // lost.
-            _logger.Warn(e, e != null? $"{e}": message);
+            // When an exception is given, its full text follows the message.
+            _logger.Warn(e, e != null? $"{message} {e}": message);
         }
     }
 }

@@ -45,8 +45,8 @@ namespace Beam.Common.Droid.Connection.Bluetooth
             get
             {
                 var bluetoothClass = _device.BluetoothClass;
-                // BluetoothClass can be null for some devices, which would throw here.
-                var hasService = bluetoothClass.HasService(ServiceClass.Telephony);
+                // BluetoothClass can be null for some devices; such a device reports no telephony.
+                var hasService = bluetoothClass != null && bluetoothClass.HasService(ServiceClass.Telephony);
                 return hasService;
             }
         }
