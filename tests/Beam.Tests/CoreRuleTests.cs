@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.IO.Pipelines;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -90,6 +92,48 @@ namespace Beam.Tests
         }
 
         [Fact]
+        public async Task AChannelReportsALostConnectionOnceAndAgainAfterItIsReopenedButNotAfterDispose()
+        {
+            Action behaviorLost = null;
+            var behavior = Fake<IConnectionStateBehavior>.Create((name, args) =>
+                name == "add_OnConnectionLost" ? behaviorLost = (Action)args[0] : null);
+            var channel = new BluetoothChannel(Logger, behavior);
+            var reports = 0;
+            channel.OnLostConnection += (sender, e) => reports++;
+
+            var run = channel.Open(Socket(new Pipe().Reader.AsStream()), CancellationToken.None);
+            behaviorLost();
+            await run.WaitAsync(TimeSpan.FromSeconds(5));
+            Assert.Equal(1, reports);
+
+            run = channel.Open(Socket(new Pipe().Reader.AsStream()), CancellationToken.None);
+            Assert.False(run.IsCompleted);
+            behaviorLost();
+            await run.WaitAsync(TimeSpan.FromSeconds(5));
+            Assert.Equal(2, reports);
+
+            run = channel.Open(Socket(new Pipe().Reader.AsStream()), CancellationToken.None);
+            channel.Dispose();
+            await run.WaitAsync(TimeSpan.FromSeconds(5));
+            Assert.Equal(2, reports);
+        }
+
+        [Fact]
+        public void OpeningWithoutASocketOrWithACancelledTokenLeavesNoChannelOpen()
+        {
+            var factory = Fake<IBluetoothChannelFactory>.Create((name, args) => new BluetoothChannel(Logger, null));
+            var connection = new BluetoothConnection(Logger, factory);
+
+            Assert.True(connection.OpenChannel(Socket(new Pipe().Reader.AsStream()), CancellationToken.None));
+            Assert.False(connection.OpenChannel(null, CancellationToken.None));
+            Assert.False(connection.IsChannelOpen);
+
+            Assert.True(connection.OpenChannel(Socket(new Pipe().Reader.AsStream()), CancellationToken.None));
+            Assert.False(connection.OpenChannel(Socket(new Pipe().Reader.AsStream()), new CancellationToken(true)));
+            Assert.False(connection.IsChannelOpen);
+        }
+
+        [Fact]
         public async Task SupportedClientIsAnsweredWithConnectionRequestAndGrantedAfterConnectionGranted()
         {
             var written = new List<HandshakeCommand>();
@@ -160,7 +204,12 @@ namespace Beam.Tests
         /// <summary>A Bluetooth socket whose streams are the TCP connection's stream.</summary>
         private static IBluetoothSocket Socket(TcpClient tcp)
         {
-            var stream = tcp.GetStream();
+            return Socket(tcp.GetStream());
+        }
+
+        /// <summary>A Bluetooth socket whose input and output streams are the given stream.</summary>
+        private static IBluetoothSocket Socket(Stream stream)
+        {
             return Fake<IBluetoothSocket>.Create((name, args) => name.EndsWith("Stream") ? stream : null);
         }
     }

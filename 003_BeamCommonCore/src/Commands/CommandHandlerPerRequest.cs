@@ -81,7 +81,9 @@ namespace Beam.Common.Core.Commands
                 this._aggregatedTokenSource?.Dispose();
                 this._aggregatedTokenSource = null;
 
-                // The timeout source from TimeOutTask is not disposed here.
+                this._timeoutTokenSource?.Dispose();
+                this._timeoutTokenSource = null;
+
                 this._tokenRegistration.Dispose();
                 this._isDisposed = true;
             }

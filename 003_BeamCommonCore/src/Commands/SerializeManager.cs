@@ -48,7 +48,8 @@ namespace Beam.Common.Core.Commands
                     }
                 }
 
-                return true;
+                // An empty array or a zero length prefix yields no packet, which is a failure too.
+                return packet != null;
             }
             catch(TimeoutException timeoutException)
             {

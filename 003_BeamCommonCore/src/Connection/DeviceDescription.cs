@@ -57,13 +57,13 @@ namespace Beam.Common.Core.Connection
         #region Equality members
 
         /// <summary>
-        /// Equal addresses give equal hashes. Two devices without an address are equal by Address
-        /// yet hash through Device, so they can land in different hash buckets.
+        /// Equal addresses give equal hashes, as Equals compares the address only; devices without
+        /// an address all share one hash.
         /// </summary>
         public override int GetHashCode()
         {
             // Microsoft recommends that the GetHashCode method should be based on fields that are marked readonly.
-            return string.IsNullOrEmpty(Device.Address) ? Device.GetHashCode() : Device.Address.GetHashCode();
+            return Device.Address?.GetHashCode() ?? 0;
         }
 
         public override bool Equals(object obj)

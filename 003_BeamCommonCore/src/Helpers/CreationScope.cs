@@ -1,6 +1,7 @@
 namespace Beam.Common.Core.Helpers
 {
 	using System;
+	using System.Threading;
 
 	/// <summary>
 	/// Nesting counter: the scope counts as active while any instance is still undisposed. The
@@ -12,7 +13,7 @@ namespace Beam.Common.Core.Helpers
 
 		public CreationScope()
 		{
-			_creationScopeCounter++;
+			Interlocked.Increment(ref _creationScopeCounter);
 		}
 
 		public static bool InTheCreationScope
@@ -22,7 +23,7 @@ namespace Beam.Common.Core.Helpers
 
 		public void Dispose()
 		{
-			_creationScopeCounter--;
+			Interlocked.Decrement(ref _creationScopeCounter);
 		}
 	}
 }

@@ -10,9 +10,8 @@ namespace Beam.Common.Core.Helpers
         /// </summary>
         public bool RequestMainThreadAction(Action action)
         {
-            var mvxDispatcher = Cirrious.CrossCore.Mvx.Resolve<IMvxMainThreadDispatcher>();
-
-            if (mvxDispatcher == null)
+            IMvxMainThreadDispatcher mvxDispatcher;
+            if (!Cirrious.CrossCore.Mvx.TryResolve(out mvxDispatcher))
                 return false;
 
             return mvxDispatcher.RequestMainThreadAction(action);

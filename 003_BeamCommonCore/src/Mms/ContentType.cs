@@ -112,6 +112,7 @@ namespace Beam.Common.Core.Mms
 				{ AudioMpg, ".mpg" },
 				{ AudioMp4, ".mp4" },
 				{ AudioXMid, ".midi" },
+				{ AudioXMidi, ".midi" },
 				{ AudioXMp3, ".mp3" },
 				{ AudioXMpeg3, ".mp3" },
 				{ AudioXMpeg, ".mp3" },

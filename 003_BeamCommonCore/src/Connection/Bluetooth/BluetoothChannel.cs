@@ -24,7 +24,7 @@ namespace Beam.Common.Core.Connection.Bluetooth
         private readonly object _lockWriteOperation = new object();
         /// <summary>
         /// Guards the disconnect flag so cancellation and the connection-lost notification happen
-        /// at most once, whether the behavior or Dispose gets there first.
+        /// at most once, whether the behavior, the receive loop or Dispose gets there first.
         /// </summary>
         private readonly object _lockDisconnectOperation = new object();
         private readonly ILogger _logger;
@@ -81,7 +81,7 @@ namespace Beam.Common.Core.Connection.Bluetooth
         /// </summary>
         public long LastReceivedPacketTicks
         {
-            get { return _lastReceivedPacketTicks;}
+            get { return Interlocked.Read(ref _lastReceivedPacketTicks);}
         }
 
         #endregion
@@ -221,8 +221,8 @@ namespace Beam.Common.Core.Connection.Bluetooth
             {
                 try
                 {
-                    // Any exception, including cancellation or end of stream, ends the loop and
-                    // raises OnLostConnection once from here.
+                    // Any exception, including cancellation or end of stream, ends the loop; it
+                    // raises OnLostConnection only if neither the behavior nor Dispose got there first.
                     var packet = await ReadPacket(token);
 
                     if (packet != null)
@@ -233,7 +233,17 @@ namespace Beam.Common.Core.Connection.Bluetooth
                 catch (Exception)
                 {
                     _logger.Info("BluetoothChannel -> Connection was broken. Socket was closed");
-                    OnConnectionLost(token);
+                    bool wasDisconnected;
+                    lock (_lockDisconnectOperation)
+                    {
+                        wasDisconnected = _isDisconnected;
+                        _isDisconnected = true;
+                    }
+
+                    if (!wasDisconnected)
+                    {
+                        OnConnectionLost(token);
+                    }
                     break;
                 }
             }
@@ -266,10 +276,20 @@ namespace Beam.Common.Core.Connection.Bluetooth
             InStream = inStream;
             OutStream = outStream;
 
-            // A linked source lets Dispose or the behavior cancel reads without cancelling the
-            // caller's token.
-            _aggregatedCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token);
-            return Run(_aggregatedCancellationTokenSource.Token);
+            lock (_lockDisconnectOperation)
+            {
+                // A new socket is a new connection: the stop and disconnect flags of the last one
+                // are cleared, and its linked source is released.
+                _waitForIncomingPacket = true;
+                _isDisconnected = false;
+                _aggregatedCancellationTokenSource?.Dispose();
+                // A linked source lets Dispose or the behavior cancel reads without cancelling the
+                // caller's token.
+                _aggregatedCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token);
+                token = _aggregatedCancellationTokenSource.Token;
+            }
+
+            return Run(token);
         }
 
         private async Task<byte[]> ReadBytesAsync(Stream stream, int size, CancellationToken token)
@@ -391,7 +411,7 @@ namespace Beam.Common.Core.Connection.Bluetooth
 
         /// <summary>
         /// Also marks the channel disconnected, so a later connection-lost trigger from the
-        /// behavior is ignored.
+        /// behavior or the receive loop is ignored.
         /// </summary>
         private void CancelConnectionAndClearBehavior()
         {
@@ -403,6 +423,7 @@ namespace Beam.Common.Core.Connection.Bluetooth
                     if (_aggregatedCancellationTokenSource != null)
                     {
                         _aggregatedCancellationTokenSource.Cancel();
+                        _aggregatedCancellationTokenSource.Dispose();
                         _aggregatedCancellationTokenSource = null;
                     }
 

@@ -40,8 +40,9 @@ namespace Beam.Common.Core.Connection.Bluetooth
 		{
 			_logger.Debug("BluetoothConnection -> Open Channel Start");
 			// Detaches the handlers from the old channel first, so it can no longer raise packets
-			// or lost-connection events. The old channel is not disposed here.
+			// or lost-connection events, then closes it.
 			UnSubscribeFromChannelEvents(_channel);
+			Close();
 			if (socket == null || token.IsCancellationRequested)
 			{
 				// A null socket or an already cancelled token returns false and leaves no channel

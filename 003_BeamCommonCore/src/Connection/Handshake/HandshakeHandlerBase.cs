@@ -100,16 +100,19 @@ namespace Beam.Common.Core.Connection.Handshake
 		/// </summary>
         public Task<HandshakeState> DoHandshake(IBluetoothConnection connection, CancellationToken token)
 		{
-    		// This path takes no lock, and it uses SetCanceled rather than TrySetCanceled, so it
-    		// throws if the previous task already has a result.
-    		if (_handshakeTaskSource != null) {
-    			 // Cancel pending handshake before setting new task source
-    			_handshakeTaskSource.SetCanceled();
-    		}
-			// The task is captured before OnHandshakeStart runs, so the caller still gets this
-			// handshake's task even if the start logic completes it and clears the field.
-			_handshakeTaskSource = new TaskCompletionSource<HandshakeState>();
-    		var result = _handshakeTaskSource.Task;
+			Task<HandshakeState> result;
+			// Under the lock, as the timeout and a received packet complete the task.
+			lock (_synObject)
+			{
+				if (_handshakeTaskSource != null) {
+					 // Cancel pending handshake before setting new task source
+					_handshakeTaskSource.TrySetCanceled();
+				}
+				// The task is captured before OnHandshakeStart runs, so the caller still gets this
+				// handshake's task even if the start logic completes it and clears the field.
+				_handshakeTaskSource = new TaskCompletionSource<HandshakeState>();
+				result = _handshakeTaskSource.Task;
+			}
     		OnHandshakeStart(connection, token);
     		return result;
 		}

@@ -75,7 +75,7 @@ namespace Beam.Common.Core.Connection.Bluetooth.Fake
 
         public void Dispose()
         {
-            
+            ((IFakeBluetoothAdapter)_adapter).BluetoothStatusChanged -= FakeAdapter_BluetoothStatusChanged;
         }
 
         public Task WriteAsync(Packet command, CancellationToken token)

@@ -82,6 +82,7 @@ namespace Beam.Common.Core.Connection.Bluetooth.Fake
 
         private Task<bool> CheckMessageStorage()
         {
+            TaskCompletionSource<bool> taskCompletion;
             lock (_lockObj)
             {
                 if (_taskCompletion != null)
@@ -92,13 +93,13 @@ namespace Beam.Common.Core.Connection.Bluetooth.Fake
                     _taskCompletion = null;
                 }
 
-                _taskCompletion = new TaskCompletionSource<bool>();
+                taskCompletion = _taskCompletion = new TaskCompletionSource<bool>();
             }
 
             // Sent outside the lock so responses that arrive synchronously can take it.
             _connection.FirePacketReceived(new SyncRequest());
 
-            return _taskCompletion.Task;
+            return taskCompletion.Task;
         }
 
         /// <summary>
