@@ -1,20 +1,27 @@
+using System;
 using System.Globalization;
 using System.Threading.Tasks;
 using Android.Views;
+using Beam.Agent.Core.Services;
+using Beam.Agent.Core.SmsHandler;
 using Beam.Agent.Droid.Converters;
+using Beam.Agent.Droid.Services;
 using Beam.Agent.Droid.SmsHandler;
 using Beam.Common.Core.Connection;
+using Beam.Common.Core.Connection.Bluetooth;
+using Beam.Common.Core.Logs;
 using Beam.Common.Core.Sms;
 using Beam.Common.Droid.Converters;
 using Beam.Tests.Phone;
 using Cirrious.CrossCore.Converters;
+using Cirrious.CrossCore.Core;
 using Xunit;
 
 namespace Beam.Tests
 {
     /// <summary>
-    /// Droid rules that need no running app: the value converters the layouts bind through, and
-    /// the queue that matches sent text messages with their results.
+    /// Droid rules that need no running app: the value converters the layouts bind through, the
+    /// queue that matches sent text messages with their results, and the service initializer.
     /// </summary>
     public class DroidRuleTests
     {
@@ -73,6 +80,30 @@ namespace Beam.Tests
             queue.SetResult(1, SmsState.RadioOff);
             Assert.Equal(SmsState.RadioOff, await first);
             Assert.False(queue.Put(2).IsCompleted);
+        }
+
+        [Fact]
+        public void AConnectionAfterDestroyRegistersTheSmsServicesAgain()
+        {
+            InProcessDevice.Boot();
+            var registrations = 0;
+            EventHandler<ConnectionStateEventArgs> stateChanged = null;
+            var notifier = Fake<ISmsNotifier>.Create((name, args) => name == "TryRegister" ? (object)registrations++ : null);
+            var connectionManager = Fake<IConnectionManager>.Create((name, args) =>
+                name == "add_ConnectionStateChanged" ? stateChanged = (EventHandler<ConnectionStateEventArgs>)args[0] : null);
+            var dispatcher = Fake<IMvxMainThreadDispatcher>.Create((name, args) =>
+            {
+                ((Action)args[0])();
+                return true;
+            });
+            var initializer = new ServiceInitializer(notifier, Fake<IBluetoothStatusManager>.Create(), Fake<IConnectionListener>.Create(),
+                new SendSmsQueue(), connectionManager, dispatcher, Fake<ILogger>.Create());
+
+            stateChanged(null, new ConnectionStateEventArgs(null, DeviceConnectionState.Connecting, DeviceConnectionState.Connected));
+            initializer.Destroy();
+            stateChanged(null, new ConnectionStateEventArgs(null, DeviceConnectionState.Connecting, DeviceConnectionState.Connected));
+
+            Assert.Equal(2, registrations);
         }
     }
 }

@@ -102,8 +102,8 @@ namespace Beam.Agent.Droid.Services
             _smsStatusChangedReceiver.UnRegisterBroadcastReceiver();
             _bluetoothStatusManager.UnInitialize();
 
-            // Only the Bluetooth flag is reset; SMS services are not set up again by a later
-            // connection after Destroy.
+            // Both flags are reset, so a later start or connection sets the services up again.
+            _initialized = false;
             _initializedBluetooth = false;
         }
 

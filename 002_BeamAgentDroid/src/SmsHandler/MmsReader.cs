@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -188,6 +187,10 @@ namespace Beam.Agent.Droid.SmsHandler
                 // Depends on Folder already being set, because the helper uses it to choose
                 // between the sent date and the received date.
                 message.SentReceiveDateUnixTicks = GetMmsSendReceiveTime(contentRessolver, message);
+                if (message.SentReceiveDateUnixTicks == -1)
+                {
+                    return false;
+                }
 
             }
             catch (SecurityException ex)
@@ -207,7 +210,7 @@ namespace Beam.Agent.Droid.SmsHandler
         /// <summary>
         /// Returns the first non-null address of the wanted type, or an empty string if there is
         /// none. Type 0x97 is used for sent messages and 0x89 for all other folders. Dashes are
-        /// removed, and purely numeric values are rewritten with the invariant culture, so
+        /// removed from values that are then numeric, keeping a leading zero or plus sign, so
         /// "555-1234" becomes "5551234". Values that are not numeric, such as "+1 555", are kept as
         /// they are.
         /// </summary>
@@ -233,9 +236,8 @@ namespace Beam.Agent.Droid.SmsHandler
                             {
                                 continue;
                             }
-                            address = long.TryParse(possibleAddress.Replace("-", string.Empty), out var parsedAddress)
-                                ? parsedAddress.ToString(CultureInfo.InvariantCulture)
-                                : possibleAddress;
+                            var withoutDashes = possibleAddress.Replace("-", string.Empty);
+                            address = long.TryParse(withoutDashes, out _) ? withoutDashes : possibleAddress;
                             break;
                         } while (cursor.MoveToNext());
                     }
@@ -273,8 +275,7 @@ namespace Beam.Agent.Droid.SmsHandler
                     cursor?.Close();
                 }
             }
-            // Returned when no row matches. This value is not a defined SmsType, so callers must
-            // check for it.
+            // Returned when no row matches (SmsType.Unknown), so callers must check for it.
             return (SmsType)(-1);
         }
 
@@ -401,6 +402,10 @@ namespace Beam.Agent.Droid.SmsHandler
             try
             {
                 var folderName = GetMmsFolder(contentRessolver, message.Id);
+                if (folderName == SmsType.Unknown)
+                {
+                    return false;
+                }
                 message.Folder = folderName;
             }
             catch (SecurityException securityException)

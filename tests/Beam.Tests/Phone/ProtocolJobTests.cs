@@ -7,7 +7,6 @@ using Beam.Common.Core.Commands.Mms;
 using Beam.Common.Core.Commands.Sms;
 using Beam.Common.Core.Commands.Sync;
 using Beam.Common.Core.Connection.Handshake;
-using Beam.Common.Core.Helpers;
 using Beam.Common.Core.Sms;
 using Microsoft.Data.Sqlite;
 using PhoneStandIn;
@@ -166,12 +165,11 @@ namespace Beam.Tests.Phone
 
             Assert.Equal(0, client.Count<SmsReceivedRequest>());
 
-            // An MMS is pushed with its body as MmsReader builds it, and its thread's sync lists it.
-            // MmsReader passes a numeric address on as a number, which drops the '+'; the client matches it the project's way.
+            // An MMS is pushed with its sender's number as stored and its body as MmsReader builds it, and its thread's sync lists it.
             var tracked = ServiceJobTests.Count(_phone.ReadData("appcenter.log"), "event mms.received");
             _phone.Send("mms +15550151 hello-mms");
             var mms = client.Receive<SmsReceivedRequest>(r => r.Body == "\nhello-mms");
-            Assert.True(ConversationValidator.IsEqualConversation("+15550151", mms.PhoneNumber), mms.PhoneNumber);
+            Assert.Equal("+15550151", mms.PhoneNumber);
             Assert.Contains("\nhello-mms", Bodies(client, new SyncRequest { ConversationId = (int)_store.GetOrCreateThreadId("+15550151") }));
             PhoneProcess.WaitUntil(() => ServiceJobTests.Count(_phone.ReadData("appcenter.log"), "event mms.received") == tracked + 1, 10);
             Assert.Equal(0, client.Count<SmsReceivedRequest>());
