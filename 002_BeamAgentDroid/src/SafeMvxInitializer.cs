@@ -55,8 +55,8 @@ namespace Beam.Agent.Droid
             _awaitingInitializers = new List<TaskCompletionSource<bool>>();
 
             // Retries once a second, forever, as long as setup keeps throwing MvxException; other
-            // exceptions escape to the caller and leave the list non-null, so later callers keep
-            // waiting.
+            // exceptions escape to the caller and to the waiters, and the list is cleared so later
+            // calls start afresh.
             while (true)
             {
                 try
@@ -101,6 +101,13 @@ namespace Beam.Agent.Droid
                     // assuming it is 'Multiple initialize calls made'
                     Log.Debug(LogTags.Tag,
                         "Caught MvxException, assuming it is 'Multiple initialize calls made': " + mvxException);
+                }
+                catch (Exception exception)
+                {
+                    var copy = _awaitingInitializers;
+                    _awaitingInitializers = null;
+                    copy?.ForEach(waiter => waiter.TrySetException(exception));
+                    throw;
                 }
 
                 // Waits before retrying so a setup already running elsewhere has time to finish.

@@ -1,9 +1,13 @@
 using System;
 using System.Globalization;
+using System.Threading;
 using System.Threading.Tasks;
 using Android.Views;
+using Beam.Agent.Core;
+using Beam.Agent.Core.Connection.Bluetooth;
 using Beam.Agent.Core.Services;
 using Beam.Agent.Core.SmsHandler;
+using Beam.Agent.Droid.ConnectionService;
 using Beam.Agent.Droid.Converters;
 using Beam.Agent.Droid.Services;
 using Beam.Agent.Droid.SmsHandler;
@@ -21,7 +25,8 @@ namespace Beam.Tests
 {
     /// <summary>
     /// Droid rules that need no running app: the value converters the layouts bind through, the
-    /// queue that matches sent text messages with their results, and the service initializer.
+    /// queue that matches sent text messages with their results, the service initializer, the
+    /// notifications and the connection listener's restarts.
     /// </summary>
     public class DroidRuleTests
     {
@@ -104,6 +109,47 @@ namespace Beam.Tests
             stateChanged(null, new ConnectionStateEventArgs(null, DeviceConnectionState.Connecting, DeviceConnectionState.Connected));
 
             Assert.Equal(2, registrations);
+        }
+
+        [Theory]
+        [InlineData(NotificationType.Announcement)]
+        [InlineData(NotificationType.Investigation)]
+        public void NotifyBuildsTheAnnouncementAndInvestigationNotifications(NotificationType type)
+        {
+            InProcessDevice.Boot();
+            var manager = new Beam.Agent.Droid.NotificationBar.NotificationManager(Fake<IStringResourceProvider>.Create(), null);
+
+            Assert.Null(Record.Exception(() => manager.Notify("Beam", "News", type)));
+        }
+
+        [Fact]
+        public async Task AConnectionListenerDestroyedWhileARestartWaitsInItsDelayDoesNotListenAgain()
+        {
+            EventHandler<ConnectionStateEventArgs> changed = null;
+            var listens = 0;
+            var manager = Fake<IAgentConnectionManager>.Create((name, args) =>
+            {
+                if (name == "add_ConnectionStateChanged")
+                {
+                    changed += (EventHandler<ConnectionStateEventArgs>)args[0];
+                }
+                else if (name == nameof(IAgentConnectionManager.ListenForIncomingConnections))
+                {
+                    Interlocked.Increment(ref listens);
+                }
+
+                return null;
+            });
+            var bluetooth = Fake<IBluetoothStatusManager>.Create((name, args) => name == "get_IsEnabled" || name == "get_HasAdapter" ? true : null);
+            var listener = new ConnectionListener(manager, bluetooth, Fake<IConnectionChangedNotifier>.Create(), Fake<ILogger>.Create(), 1000);
+            listener.Initialize();
+
+            changed(manager, new ConnectionStateEventArgs(null, DeviceConnectionState.Connected, DeviceConnectionState.LostConnection));
+            await Task.Delay(300);
+            listener.OnDestroy();
+            await Task.Delay(1500);
+
+            Assert.Equal(0, listens);
         }
     }
 }

@@ -28,9 +28,9 @@ namespace Beam.Agent.Droid.ConnectionService
         private const int RestartDelay = 60 * 1000;
 
         /// <summary>
-        /// Never assigned, so it is always false and every start command runs the start path again.
+        /// Set by the first start command, so later ones are ignored while this service runs.
         /// </summary>
-        public readonly bool Started;
+        public bool Started;
         /// <summary>
         /// Completed in OnCreate after MvvmCross is initialized; the initialization work in
         /// SetupInitializationTask waits on it.
@@ -96,6 +96,7 @@ namespace Beam.Agent.Droid.ConnectionService
                 // after StartForegroundService.
                 RegisterForegroundService();
                 SetupInitializationTask();
+                Started = true;
             }
 
             // Sticky asks the system to recreate the service after it is killed.

@@ -76,8 +76,7 @@ namespace Beam.Agent.Droid.ConnectionService
         {
             _logger.Info("ConnectionListener -> OnDestroy called");
 
-            // Cancels chained restarts that have not started yet; a Task.Delay already running is
-            // not given this token.
+            // Cancels chained restarts, including one still waiting in its delay.
             _cancellationTokenSource?.Cancel();
             UnRegisterEventListeners();
             _connectionChangedNotifier.UnInitialize();
@@ -192,7 +191,7 @@ namespace Beam.Agent.Droid.ConnectionService
         {
             // With the default of 3000, each queued restart begins about 3 seconds after the
             // previous one finished.
-            await Task.Delay(_listeningTimeout);
+            await Task.Delay(_listeningTimeout, _cancellationTokenSource.Token);
             await StartListeningForInCommingConnections();
         }
     }

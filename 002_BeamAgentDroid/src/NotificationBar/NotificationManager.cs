@@ -124,15 +124,15 @@ namespace Beam.Agent.Droid.NotificationBar
             {
                 case NotificationType.ServiceRunning:
                 case NotificationType.IoStatus:
-                    // The cached builder keeps its title and tap intent, so only the content text
-                    // is updated here.
-                    notification = GetOrCreatePersistentBuilder().SetContentText(GetServiceStatusMessage()).Build();
+                    // The cached builder keeps its title; the tap intent is set back to the app, in
+                    // case a permission notice replaced it.
+                    notification = GetOrCreatePersistentBuilder().SetContentText(GetServiceStatusMessage()).SetContentIntent(CreateOpenAgentPendingIntent()).Build();
                     channelId = Build.VERSION.SdkInt >= BuildVersionCodes.O ? PersistentChannel : null;
                     notificationId = PersistenNotificationId;
                     break;
                 case NotificationType.NoPermissions:
-                    // This mutates the shared builder, so the permission intent stays on later
-                    // persistent notifications until another SetContentIntent replaces it.
+                    // This mutates the shared builder; the next ServiceRunning or IoStatus build
+                    // sets the app's intent again.
                     notification = GetOrCreatePersistentBuilder()
                         .SetContentText(message)
                         .SetContentIntent(CreatePermissionIntent())
@@ -142,6 +142,8 @@ namespace Beam.Agent.Droid.NotificationBar
                     break;
                 case NotificationType.ConnectionChanged:
                 case NotificationType.UpdateRequired:
+                case NotificationType.Investigation:
+                case NotificationType.Announcement:
                 case NotificationType.ShowToast:
                     var showToastBuilder = CreateNotificationBuilder(title, message, false, null);
                     notification = showToastBuilder.Build();

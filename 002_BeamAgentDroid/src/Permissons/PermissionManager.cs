@@ -36,8 +36,7 @@ namespace Beam.Agent.Droid.Permissons
         private readonly IMetrics _metrics;
         private TaskCompletionSource<Tuple<string[], Permission[]>> _permissonRequestTask;
         /// <summary>
-        /// Cached list of declared permissions. The public HasAllPermissions overloads overwrite it
-        /// with the not-granted list, and later checks then use that narrower list.
+        /// Cached list of declared permissions.
         /// </summary>
         private string[] _permissions;
 
@@ -74,12 +73,12 @@ namespace Beam.Agent.Droid.Permissons
 
         public bool HasAllPermissions()
         {
-            return HasAllPermissions(_actibActivityProvider.CurrentContext, out _permissions);
+            return HasAllPermissions(_actibActivityProvider.CurrentContext, out _);
         }
 
         public bool HasAllPermissions(Context context)
         {
-            return HasAllPermissions(context, out _permissions);
+            return HasAllPermissions(context, out _);
         }
 
         public void ShowAppSettings()
@@ -111,9 +110,9 @@ namespace Beam.Agent.Droid.Permissons
             _logger.Info($"{nameof(PermissionManager)} -> {nameof(TrySetRequestPermissionsResult)}");
             if (code == MultiplePermissionsRequestId)
             {
-                // Completes the awaited request. The method still always returns false, so callers
-                // cannot tell whether the result was consumed.
+                // Completes the awaited request.
                 _permissonRequestTask.TrySetResult(new Tuple<string[], Permission[]>(permissions, grantResults));
+                return true;
             }
 
             return false;

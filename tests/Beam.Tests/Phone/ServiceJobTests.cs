@@ -83,20 +83,23 @@ namespace Beam.Tests.Phone
         }
 
         [Fact]
-        public void ASwipedTaskHasTheAlarmStartTheServiceAgainAfterAMinute()
+        public void ASwipedTaskHasTheAlarmStartTheServiceAgainAfterAMinuteWhichTheRunningServiceIgnores()
         {
             using var phone = PhoneProcess.StartAtStartupScreen();
             phone.WaitFor(Running);
             phone.Send("swipe");
             phone.WaitFor("Screen: home", s => s.Contains(Running));
             PhoneProcess.WaitUntil(() => phone.ReadData("logcat.txt").Contains("Schedule service restart in '60' seconds"));
+            var commands = Commands(phone);
             var starts = Starts(phone);
 
             phone.Send("clock 50");
             Thread.Sleep(1000);
-            Assert.Equal(starts, Starts(phone));
+            Assert.Equal(commands, Commands(phone));
             phone.Send("clock 15");
-            PhoneProcess.WaitUntil(() => Starts(phone) == starts + 1);
+            PhoneProcess.WaitUntil(() => Commands(phone) == commands + 1);
+            PhoneProcess.WaitUntil(() => phone.ReadData("logcat.txt").Contains("already running. Ignore request"), 5);
+            Assert.Equal(starts, Starts(phone));
         }
 
         [Fact]
@@ -127,6 +130,9 @@ namespace Beam.Tests.Phone
             client.Send(request);
             PhoneProcess.WaitUntil(() => client.IsLost);
         }
+
+        /// <summary>How many start commands BeamService has received, from the phone's log.</summary>
+        private static int Commands(PhoneProcess phone) => Count(phone.ReadData("logcat.txt"), "BeamService -> OnStartCommand");
 
         /// <summary>How often BeamService has started, from the phone's log.</summary>
         private static int Starts(PhoneProcess phone) => Count(phone.ReadData("logcat.txt"), "BeamService -> Starting service...");
