@@ -16,9 +16,11 @@ using Beam.Agent.Core.Connection.Handshake;
 using Beam.Agent.Core.Properties;
 using Beam.Agent.Core.SelfTest;
 using Beam.Agent.Core.Services;
+using Beam.Agent.Core.SmsHandler;
 using Beam.Common.Core.Commands;
 using Beam.Common.Core.Commands.Connection;
 using Beam.Common.Core.Commands.Handshake;
+using Beam.Common.Core.Commands.Mms;
 using Beam.Common.Core.Connection;
 using Beam.Common.Core.Connection.Bluetooth;
 using Beam.Common.Core.Connection.Handshake;
@@ -28,8 +30,8 @@ using Xunit;
 namespace Beam.Tests
 {
     /// <summary>
-    /// Rules the protocol jobs rest on: packet serialization, socket framing, the agent handshake,
-    /// and the self-test SMS text.
+    /// Rules the protocol jobs rest on: packet serialization, socket framing, failed replies,
+    /// listening, the agent handshake, and the self-test SMS text.
     /// </summary>
     public class CoreRuleTests
     {
@@ -131,6 +133,63 @@ namespace Beam.Tests
             Assert.True(connection.OpenChannel(Socket(new Pipe().Reader.AsStream()), CancellationToken.None));
             Assert.False(connection.OpenChannel(Socket(new Pipe().Reader.AsStream()), new CancellationToken(true)));
             Assert.False(connection.IsChannelOpen);
+        }
+
+        [Fact]
+        public async Task AHandlerFailureIsAnsweredWithAFailedReplyToTheRequest()
+        {
+            var written = new List<Packet>();
+            var manager = Fake<IAgentConnectionManager>.Create((name, args) =>
+            {
+                if (name == nameof(IAgentConnectionManager.WriteCommand))
+                {
+                    written.Add((Packet)args[0]);
+                    return Task.FromResult(true);
+                }
+
+                return null;
+            });
+            var reader = Fake<IMmsReader>.Create((name, args) => throw new InvalidOperationException("The cursor is closed."));
+            var request = new MmsContentDescriptionRequest(5);
+
+            await new MmsContentDescriptionRequestHandler(reader, manager, Logger, null).Execute(request);
+
+            var reply = Assert.IsType<MmsContentDescriptionResponse>(Assert.Single(written));
+            Assert.Equal(request.CommandId, reply.RequestId);
+            Assert.True(reply.OperationFailed);
+            Assert.False(reply.NoPermissions);
+        }
+
+        [Fact]
+        public async Task CancellingAPendingListenEndsItSoListeningCanStartAgain()
+        {
+            var listens = 0;
+            var accept = new TaskCompletionSource<IBluetoothSocket>();
+            var serverSocket = Fake<IBluetoothServerSocket>.Create((name, args) =>
+            {
+                if (name == nameof(IBluetoothServerSocket.Close))
+                {
+                    // As on Android, closing the server socket ends a blocked accept with an error.
+                    accept.TrySetException(new IOException("bt socket closed"));
+                }
+
+                return name == nameof(IBluetoothServerSocket.AcceptAsync) ? accept.Task : null;
+            });
+            var adapter = Fake<IBluetoothAdapterWrapper>.Create((name, args) =>
+            {
+                listens++;
+                return serverSocket;
+            });
+            var manager = new AgentConnectionManager(Fake<IBluetoothConnection>.Create(),
+                new IncommingConnectionSocketProvider(adapter, Logger), Fake<IHandshakeHandler>.Create(), Logger);
+
+            var listening = manager.ListenForIncomingConnections();
+            manager.CancelListenForIncomingConnections();
+
+            await listening.WaitAsync(TimeSpan.FromSeconds(5));
+            Assert.Equal(DeviceConnectionState.Disconnected, manager.ConnectionState);
+            await manager.ListenForIncomingConnections().WaitAsync(TimeSpan.FromSeconds(5));
+            Assert.Equal(2, listens);
         }
 
         [Fact]

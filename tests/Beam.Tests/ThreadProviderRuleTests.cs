@@ -6,6 +6,7 @@ using Beam.Agent.Core;
 using Beam.Agent.Core.SmsHandler;
 using Beam.Agent.Core.SmsHandler.ConversationProviders;
 using Beam.Agent.Droid.SmsHandler;
+using Beam.Agent.Droid.SmsHandler.ConversationThreadProviders;
 using Beam.Common.Core;
 using Beam.Common.Core.Logs;
 using Beam.Common.Core.Sms;
@@ -15,8 +16,8 @@ using Xunit;
 namespace Beam.Tests
 {
     /// <summary>
-    /// The order in which AgentSyncManager tries the thread providers, and the date selection ConversationProvider
-    /// puts on a conversation's messages for a LastSyncDate.
+    /// The order in which AgentSyncManager tries the thread providers, a thread's address, and the date selection
+    /// ConversationProvider puts on a conversation's messages for a LastSyncDate.
     /// </summary>
     public class ThreadProviderRuleTests
     {
@@ -86,6 +87,45 @@ namespace Beam.Tests
             }
 
             Assert.Equal(new[] { "sms at", "sent late", "mms after" }, kept);
+        }
+
+        [Theory]
+        [InlineData("3", "+15550100")]
+        [InlineData(null, "")]
+        public async Task AThreadWithoutAnAddressIsNamedByItsRecipientsCanonicalAddresses(string recipientIds, string address)
+        {
+            var resolver = Fake<IContentResolver>.Create((name, args) => ((string)args[0]).StartsWith("content://mms-sms/canonical-address/3")
+                ? Row((string[])args[1], new Dictionary<string, string> { { "address", "+15550100" } })
+                : Row((string[])args[1], new Dictionary<string, string> { { "recipient_ids", recipientIds } }));
+            var uris = Fake<IContentUris>.Create((name, args) => args[0] + "/" + args[1]);
+            var provider = new AboveV19ConversationThreadProvider(resolver, uris, Fake<IStringResourceProvider>.Create(),
+                Fake<ILogger>.Create(), Fake<ISmsMmsColumnNames>.Create(), Fake<ISmsHelper>.Create());
+
+            var thread = Assert.Single(await provider.GetConversationThreads());
+
+            Assert.Equal(address, thread.Address);
+        }
+
+        /// <summary>A cursor over one row holding the values of the projection's columns; other columns read as null.</summary>
+        private static IContentResolverCursor Row(string[] projection, Dictionary<string, string> values)
+        {
+            var position = -1;
+            return Fake<IContentResolverCursor>.Create((name, args) =>
+            {
+                switch (name)
+                {
+                    case "MoveToFirst":
+                    case "MoveToNext":
+                        return ++position == 0;
+                    case "GetColumnIndex":
+                        return Array.IndexOf(projection, args[0]);
+                    case "GetString":
+                        // An index past the projection fails, as on Android.
+                        return values.GetValueOrDefault(projection[(int)args[0]]);
+                    default:
+                        return null;
+                }
+            });
         }
 
         /// <summary>A sync manager of the manufacturer's phone over the providers, keeping its preferred provider in _saved.</summary>

@@ -97,7 +97,7 @@ namespace Beam.Agent.Core.SelfTest
             private set
             {
                 _smsReceivedNotificationTestItem = value;
-                OnPropertyChanged(() => SmsSentNotificationTestItem);
+                OnPropertyChanged(() => SmsReceivedNotificationTestItem);
             }
         }
 

@@ -31,8 +31,7 @@ namespace Beam.Agent.Core.SmsHandler
         }
 
         /// <summary>
-        /// Only an earlier time replaces a stored one. When it does, the method returns before
-        /// UpdateSettings, so that change is not persisted until a later write.
+        /// Only an earlier time replaces a stored one, and the change is persisted at once.
         /// </summary>
         public void TrackNewMms(int threadId, DateTime time)
         {
@@ -44,6 +43,7 @@ namespace Beam.Agent.Core.SmsHandler
                     if (value >= time)
                     {
                         Correction[threadId] = time;
+                        UpdateSettings();
                         return;
                     }
                 }

@@ -308,6 +308,7 @@ namespace Beam.Agent.Core.ViewModels
             catch (Exception exc)
             {
                 _logger.Error(exc, "SelfTestViewModel -> Unexpected exception on performing phone compatibility test");
+                IsTestRunning = false;
             }
             finally
             {

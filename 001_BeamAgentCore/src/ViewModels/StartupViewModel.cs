@@ -166,6 +166,9 @@ namespace Beam.Agent.Core.ViewModels
 
         public override void OnDestroy()
         {
+            // The constructor's subscriptions end with the view, as the manager outlives it.
+            _bluetoothStatusManager.VisibilityStateChangedEvent -= OnBluetoothVisibilityChanged;
+            _bluetoothStatusManager.BluetoothStatusChangedEvent -= OnBluetoothStatusChanged;
         }
 
         protected override void OnServiceInitialized()

@@ -48,6 +48,8 @@ namespace Beam.Agent.Core.Commands.Handlers
 			catch (Exception ex)
 			{
 				_logger.Error(ex, string.Format("AgentCommandHandlerBase<{0}>", typeof(T)));
+				// The client still gets a reply to its request, so it does not wait for one in vain.
+				await _connectionManager.WriteCommand(GetDefaultResponseOnError(packet, false)).ConfigureAwait(false);
 			}
 		}
 

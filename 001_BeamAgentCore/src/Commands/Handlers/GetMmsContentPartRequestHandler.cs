@@ -28,6 +28,17 @@ namespace Beam.Agent.Core.Commands.Handlers
 			return packet is GetMmsContentPartRequest;
 		}
 
+		/// <summary>
+		/// A reply for a failure other than missing permissions marks the operation failed, so
+		/// the client does not take it for an empty result.
+		/// </summary>
+		protected override GetMmsContentPartResponse GetDefaultResponseOnError(Packet packet, bool noPermissions)
+		{
+			var response = base.GetDefaultResponseOnError(packet, noPermissions);
+			response.OperationFailed = !noPermissions;
+			return response;
+		}
+
 		protected override async Task OnExecute(Packet packet)
 		{
 			var request = (GetMmsContentPartRequest)packet;
@@ -47,7 +58,7 @@ namespace Beam.Agent.Core.Commands.Handlers
 			await _connectionManager.WriteCommand(new GetMmsContentPartResponse
 			{
 				RequestId = packet.CommandId,
-				OperationFailed = false,
+				OperationFailed = content == null,
 				Content = content
 			}).ConfigureAwait(false);
 		}

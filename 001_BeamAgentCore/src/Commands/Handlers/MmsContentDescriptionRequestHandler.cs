@@ -24,6 +24,17 @@ namespace Beam.Agent.Core.Commands.Handlers
 			return packet is MmsContentDescriptionRequest;
 		}
 
+		/// <summary>
+		/// A reply for a failure other than missing permissions marks the operation failed, so
+		/// the client does not take it for an empty result.
+		/// </summary>
+		protected override MmsContentDescriptionResponse GetDefaultResponseOnError(Packet packet, bool noPermissions)
+		{
+			var response = base.GetDefaultResponseOnError(packet, noPermissions);
+			response.OperationFailed = !noPermissions;
+			return response;
+		}
+
 		protected override async Task OnExecute(Packet packet)
 		{
 			var request = (MmsContentDescriptionRequest)packet;

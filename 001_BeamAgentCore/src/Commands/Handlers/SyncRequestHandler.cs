@@ -34,6 +34,17 @@ namespace Beam.Agent.Core.Commands.Handlers
             return packet is SyncRequest;
         }
 
+        /// <summary>
+        /// A reply for a failure other than missing permissions marks the operation failed, so
+        /// the client does not take it for an empty result.
+        /// </summary>
+        protected override StartSyncResponse GetDefaultResponseOnError(Packet packet, bool noPermissions)
+        {
+            var response = base.GetDefaultResponseOnError(packet, noPermissions);
+            response.OperationFailed = !noPermissions;
+            return response;
+        }
+
         protected override async Task OnExecute(Packet packet)
         {
             var request = (SyncRequest) packet;

@@ -42,12 +42,17 @@ namespace Beam.Agent.Core.Connection.Bluetooth
 
 				try
 				{
-					var socket = await _serverSocket.AcceptAsync().ConfigureAwait(false);
-					// A successful accept resets the failure streak, so the next run of failures
-					// starts counting from zero again.
-					_acceptSocketExceptionCount = 0;
-					_lastAcceptAsyncExceptionReport = null;
-					return socket;
+					// Cancelling closes the server socket, which ends a pending accept with an
+					// exception, so the call returns null.
+					using (token.Register(Close))
+					{
+						var socket = await _serverSocket.AcceptAsync().ConfigureAwait(false);
+						// A successful accept resets the failure streak, so the next run of failures
+						// starts counting from zero again.
+						_acceptSocketExceptionCount = 0;
+						_lastAcceptAsyncExceptionReport = null;
+						return socket;
+					}
 				}
 				catch (Exception ex)
 				{

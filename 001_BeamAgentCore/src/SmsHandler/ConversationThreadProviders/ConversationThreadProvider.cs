@@ -23,8 +23,8 @@ namespace Beam.Agent.Core.SmsHandler.ConversationThreadProviders
         private readonly IStringResourceProvider _stringResourceProvider;
 
         /// <summary>
-        /// Column-index cache keyed by name, shared across all queries on this instance, so it
-        /// assumes every cursor puts a given column at the same index.
+        /// Column-index cache keyed by name, shared across all thread queries on this instance, so
+        /// it assumes every thread cursor puts a given column at the same index.
         /// </summary>
         private readonly Dictionary<string, int> _columns = new Dictionary<string, int>();
         private readonly ISmsMmsColumnNames _smsMmsColumnNames;
@@ -194,10 +194,10 @@ namespace Beam.Agent.Core.SmsHandler.ConversationThreadProviders
             var isNew = cursor.GetIntEx(GetColumnIndex(cursor, Read));
             var conversationType = cursor.GetIntEx(GetColumnIndex(cursor, Type));
             // GetString is used here and not GetStringEx, so it does not have the handling the Ex
-            // readers give.
+            // readers give; a null (no recipient ids) reads as empty.
             var contacts = string.IsNullOrEmpty(this.Contacts)
                 ? string.Empty
-                : cursor.GetString(GetColumnIndex(cursor, Contacts));
+                : cursor.GetString(GetColumnIndex(cursor, Contacts)) ?? string.Empty;
             var datareceived = cursor.GetLongEx(GetColumnIndex(cursor, this.Date));
             var errorCode = string.IsNullOrEmpty(Error)
                 ? 0
@@ -284,9 +284,9 @@ namespace Beam.Agent.Core.SmsHandler.ConversationThreadProviders
                     // MoveToNext check.
                     while (cursor.MoveToNext())
                     {
-                        // This goes through the shared column cache, so "address" is cached using
-                        // this cursor's index.
-                        retVal = cursor.GetStringEx(GetColumnIndex(cursor, "address"));
+                        // Read by this cursor's own index, not the shared column cache, which holds
+                        // the thread cursor's indexes.
+                        retVal = cursor.GetStringEx(cursor.GetColumnIndex("address"));
                         break;
                     }
                 }
