@@ -70,7 +70,7 @@ namespace Beam.Agent.Core.Connection.Bluetooth
                 .ListenForIncommingConnections(CancellationTokenSource.Token)
                 .ConfigureAwait(false);
             
-            // A socket that arrives after cancellation is ignored and the state goes back to
+            // A socket that arrives after cancellation is closed and the state goes back to
             // Disconnected.
             if (socket != null && !CancellationTokenSource.IsCancellationRequested)
             {
@@ -79,6 +79,7 @@ namespace Beam.Agent.Core.Connection.Bluetooth
             }
             else
             {
+                socket?.Dispose();
                 SetConnectionState(DeviceConnectionState.Disconnected, null);
             }
         }
