@@ -22,10 +22,9 @@ namespace Beam.Common.Droid
                 var context = Application.Context;
                 // Flag 0 asks for no extra package data; only the version fields are read.
                 PackageInfo packageInfo = context.PackageManager.GetPackageInfo(context.PackageName, 0);
-                int version = packageInfo.VersionCode;
                 // The integer version code becomes the build part, so code 42 yields 0.0.42 for
                 // handshake comparison.
-                return new Version(0, 0, version);
+                return new Version(0, 0, packageInfo.VersionCode);
             }
         }
 

@@ -46,8 +46,7 @@ namespace Beam.Common.Droid.Connection.Bluetooth
             {
                 var bluetoothClass = _device.BluetoothClass;
                 // BluetoothClass can be null for some devices; such a device reports no telephony.
-                var hasService = bluetoothClass != null && bluetoothClass.HasService(ServiceClass.Telephony);
-                return hasService;
+                return bluetoothClass != null && bluetoothClass.HasService(ServiceClass.Telephony);
             }
         }
 

@@ -27,8 +27,7 @@ namespace Beam.Common.Droid.Connection.Bluetooth
                 Android.Bluetooth.BluetoothDevice remoteDevice = _socket.RemoteDevice;
                 // A new wrapper is built on every read, so two reads give distinct objects for one
                 // device.
-                var device = new BluetoothDeviceWrapper(remoteDevice);
-                return device;
+                return new BluetoothDeviceWrapper(remoteDevice);
             }
         }
 
