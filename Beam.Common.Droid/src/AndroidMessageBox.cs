@@ -17,8 +17,7 @@ namespace Beam.Common.Droid
             // thread.
             MvxSingleton<IMvxMainThreadDispatcher>.Instance.RequestMainThreadAction(() =>
             {   
-                var applicationContext = Application.Context;
-                Toast.MakeText(applicationContext, message, ToastLength.Long).Show();
+                Toast.MakeText(Application.Context, message, ToastLength.Long).Show();
             });
         }
 
@@ -26,8 +25,7 @@ namespace Beam.Common.Droid
         {
             MvxSingleton<IMvxMainThreadDispatcher>.Instance.RequestMainThreadAction(() =>
             {
-                var applicationContext = Application.Context;
-                Toast.MakeText(applicationContext, message, ToastLength.Short).Show();
+                Toast.MakeText(Application.Context, message, ToastLength.Short).Show();
             });
         }
 

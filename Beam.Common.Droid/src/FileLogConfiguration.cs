@@ -20,9 +20,7 @@ namespace Beam.Common.Droid
             // logger name.
             target.Layout = @"${date:format=yyyy-MM-dd HH\:mm\:ss.fff} ${message}";
 
-            string folderPath = GetLogsFolder();
-            string path = Path.Combine(folderPath, "beamlogs.txt");
-            target.FileName = path;
+            target.FileName = Path.Combine(GetLogsFolder(), "beamlogs.txt");
             // Only one archive is kept, so at most the current file and one older file exist.
             target.MaxArchiveFiles = 1;
             // A new file starts after 1 MiB (1048576 bytes) or when the day changes, whichever
