@@ -186,7 +186,7 @@ namespace Beam.Common.Core.Connection.Bluetooth
             }
 
             // Maximum size of bytes to read
-            const int chunkSize = (int)1024;
+            const int chunkSize = 1024;
 
             // buffer that grows as the packet data arrives
             using (var buffer = new MemoryStream(Math.Min(packetLength, chunkSize)))
@@ -205,8 +205,7 @@ namespace Beam.Common.Core.Connection.Bluetooth
                     var received = await ReadBytesAsync(InStream, lastChunkSize, token).ConfigureAwait(false);
 
                     // Local time ticks; compare only with other DateTime.Now values.
-                    long ticksInstance = DateTime.Now.Ticks;
-                    Interlocked.Exchange(ref _lastReceivedPacketTicks, ticksInstance);
+                    Interlocked.Exchange(ref _lastReceivedPacketTicks, DateTime.Now.Ticks);
                     buffer.Write(received, 0, lastChunkSize);
                     offset += lastChunkSize;
                 }
@@ -340,10 +339,7 @@ namespace Beam.Common.Core.Connection.Bluetooth
 
         private byte[] GetPacketHeader(byte[] packet)
         {
-            var length = packet.Length;
-            var lengthBuffer = BitConverter.GetBytes(length);
-
-            return lengthBuffer;
+            return BitConverter.GetBytes(packet.Length);
         }
 
         private async Task DoWriteAsync(byte[] packet, CancellationToken token)
