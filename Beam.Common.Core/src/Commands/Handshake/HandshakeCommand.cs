@@ -71,7 +71,7 @@ namespace Beam.Common.Core.Commands.Handshake
         /// </summary>
         public static HandshakeCommand ConnectionRequest(Version local, Version required, string appKeyId, string appName, int protocolVersion = 1)
         {
-            var command = new HandshakeCommand(HandshakeState.ConnectionRequest, string.Empty)
+            return new HandshakeCommand(HandshakeState.ConnectionRequest, string.Empty)
             {
                 CurrentVersion = local.ToString(),
                 RequiredVersion = required.ToString(),
@@ -80,8 +80,6 @@ namespace Beam.Common.Core.Commands.Handshake
                 ProtocolVersion = protocolVersion,
                 PermissionsGranted = true
             };
-
-            return command;
         }
 
         /// <summary>
@@ -101,14 +99,12 @@ namespace Beam.Common.Core.Commands.Handshake
         /// </summary>
         public static HandshakeCommand ConnectionRejected(Version local, Version required, bool permissionsGranted)
         {
-            var command = new HandshakeCommand(HandshakeState.ConnectionRejected)
+            return new HandshakeCommand(HandshakeState.ConnectionRejected)
             {
                 CurrentVersion = local.ToString(),
                 RequiredVersion = required.ToString(),
                 PermissionsGranted = permissionsGranted
             };
-
-            return command;
         }
 
         public static HandshakeCommand DisconnectConfirmed()
