@@ -185,7 +185,7 @@ namespace Beam.Common.Core.Connection.Handshake
 			var cancelationConnectionId = _connectionId;
 			// The delay continuation is passed the token, so cancelling the token also keeps the
 			// timeout from firing.
-			var task = Task.Delay(_handshakeTimeout).ContinueWith(t =>
+			Task.Delay(_handshakeTimeout).ContinueWith(t =>
 				{
 					lock (_synObject) 
 					{
