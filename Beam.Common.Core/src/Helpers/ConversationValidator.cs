@@ -13,14 +13,14 @@ namespace Beam.Common.Core.Helpers
 		/// </summary>
 		public static bool IsEqualConversation(string localPhoneNumber, string remotePhoneNumber)
 		{
-			var localPhonesCount = localPhoneNumber.Contains(";");
-			var remotePhonesCount = remotePhoneNumber.Contains(";");
+			var isLocalGroup = localPhoneNumber.Contains(";");
+			var isRemoteGroup = remotePhoneNumber.Contains(";");
 			// Neither side is a group: compare the two single numbers after normalising them.
-			if (localPhonesCount == false && remotePhonesCount == false)
+			if (isLocalGroup == false && isRemoteGroup == false)
 				return PhoneNumberValidator.IsEqualPhoneNumber(PhoneNumberCleaner.GetNormalizedPhoneNumber(localPhoneNumber), PhoneNumberCleaner.GetNormalizedPhoneNumber(remotePhoneNumber));
 
 			// Only one side is a group, so the two cannot be the same conversation.
-			if (localPhonesCount ^ remotePhonesCount)
+			if (isLocalGroup ^ isRemoteGroup)
 				return false;
 
 			// Blank entries are dropped, so "a;;b;" and "a;b" compare as equal.
