@@ -29,8 +29,7 @@ namespace Beam.Common.Core.Connection.Bluetooth
         void DisableBluetooth();
 
         /// <summary>
-        /// The timeout is in whatever unit the implementing platform uses; the shown code gives no
-        /// unit or range.
+        /// The timeout is in whatever unit the implementing platform uses.
         /// </summary>
         void EnableVisibility(int visibilityTimeout);
 
