@@ -17,8 +17,7 @@ namespace Beam.ClientSdk.Core.Helpers
 				throw new ArgumentNullException("PhoneNumber not valid");
 			}
 
-			var res = phoneNumber.Split(separators);
-			return String.Join(String.Empty, res);
+			return String.Join(String.Empty, phoneNumber.Split(separators));
 		}
 
 		/// <summary>
