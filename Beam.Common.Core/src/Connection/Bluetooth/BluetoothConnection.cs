@@ -199,8 +199,7 @@ namespace Beam.Common.Core.Connection.Bluetooth
 				var handleReceive = OnReceivePacket;
 				if (handleReceive != null)
 				{
-				    var args = new CommunicationPackageEventArgs(command);
-                    handleReceive(this, args);
+                    handleReceive(this, new CommunicationPackageEventArgs(command));
 				}
 			}
 			else

@@ -166,8 +166,7 @@ namespace Beam.Common.Core.Connection.Bluetooth
 			{
 				if (handleConnectionStateChanged != null)
 				{
-				    var eventArgs = new ConnectionStateEventArgs(connectedDevice, oldState, newState);
-					handleConnectionStateChanged(this, eventArgs);
+					handleConnectionStateChanged(this, new ConnectionStateEventArgs(connectedDevice, oldState, newState));
 				}
 			}
 			catch (Exception ex)
