@@ -30,7 +30,7 @@ namespace Beam.Agent.Droid.Permissons
         private const int MultiplePermissionsRequestId = 124;
 
         private readonly ILogger _logger;
-        private readonly IActivityProvider _actibActivityProvider;
+        private readonly IActivityProvider _activityProvider;
         private readonly INotificationManager _notificationManager;
         private readonly IStringResourceProvider _stringResourceProvider;
         private readonly IMetrics _metrics;
@@ -42,14 +42,14 @@ namespace Beam.Agent.Droid.Permissons
 
         public PermissionManager(
             ILogger logger,
-            IActivityProvider actibActivityProvider,
+            IActivityProvider activityProvider,
             INotificationManager notificationManager,
             IStringResourceProvider stringResourceProvider,
             IMetrics metrics
             )
         {
             _logger = logger;
-            _actibActivityProvider = actibActivityProvider;
+            _activityProvider = activityProvider;
             _notificationManager = notificationManager;
             _stringResourceProvider = stringResourceProvider;
             _metrics = metrics;
@@ -57,23 +57,22 @@ namespace Beam.Agent.Droid.Permissons
 
         public async Task<bool> EnsureAllPermissonsGranted()
         {
-            // Despite its name this variable is the current activity, used as the context for the
-            // permission check.
-            var permissionManager = _actibActivityProvider.CurrentActivity;
-            var hasAllPermissions = HasAllPermissions(permissionManager, out var permissions);
+            // The current activity is the context for the permission check.
+            var activity = _activityProvider.CurrentActivity;
+            var hasAllPermissions = HasAllPermissions(activity, out var permissions);
             if (hasAllPermissions)
             {
                 return true;
             }
 
-            var result = await GetPermissions(_actibActivityProvider.CurrentActivity, permissions, MultiplePermissionsRequestId);
+            var result = await GetPermissions(_activityProvider.CurrentActivity, permissions, MultiplePermissionsRequestId);
             // An empty result array counts as not granted; see AllPermissionsGranted.
             return result.Item2.AllPermissionsGranted();
         }
 
         public bool HasAllPermissions()
         {
-            return HasAllPermissions(_actibActivityProvider.CurrentContext, out _);
+            return HasAllPermissions(_activityProvider.CurrentContext, out _);
         }
 
         public bool HasAllPermissions(Context context)
@@ -85,9 +84,9 @@ namespace Beam.Agent.Droid.Permissons
         {
             var intent = new Intent();
             intent.SetAction(Android.Provider.Settings.ActionApplicationDetailsSettings);
-            var uri = Android.Net.Uri.FromParts("package", _actibActivityProvider.CurrentActivity.PackageName, null);
+            var uri = Android.Net.Uri.FromParts("package", _activityProvider.CurrentActivity.PackageName, null);
             intent.SetData(uri);
-            _actibActivityProvider.CurrentActivity.StartActivity(intent);
+            _activityProvider.CurrentActivity.StartActivity(intent);
         }
 
         public void NotifyAboutLackOfPermissions()
@@ -125,7 +124,7 @@ namespace Beam.Agent.Droid.Permissons
 
             // Before Android M permissions are granted at install time, so there is nothing to
             // request.
-            if ((int)Build.VERSION.SdkInt < (int)BuildVersionCodes.M)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.M)
             {
                 _logger.Info($"{nameof(PermissionManager)} -> OS version is '{(int)Build.VERSION.SdkInt}', no need to request permissions");
                 return true;
@@ -144,7 +143,7 @@ namespace Beam.Agent.Droid.Permissons
 
             // Below API 31 these permissions are unknown to the OS and could never be granted, so
             // they are not counted.
-            if ((int)Build.VERSION.SdkInt < 31)// some bluetooth permissions are new for Android 12 (31) but older Android does not know these permisson at all
+            if (Build.VERSION.SdkInt < BuildVersionCodes.S)// some bluetooth permissions are new for Android 12 (31) but older Android does not know these permisson at all
             {
                 notGrantedPermissions = notGrantedPermissions.Where(c => !c.Contains("BLUETOOTH_SCAN")).ToArray();
                 notGrantedPermissions = notGrantedPermissions.Where(c => !c.Contains("BLUETOOTH_CONNECT")).ToArray();
