@@ -46,7 +46,7 @@ namespace Beam.Agent.Droid
 
             // API 31 is where the Bluetooth scan and connect runtime permissions start; older
             // versions grant Bluetooth at install.
-            if ((int)global::Android.OS.Build.VERSION.SdkInt >= 31)
+            if (global::Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.S)
             {
                 await Permissions.RequestAsync<BlePermission>();
             }

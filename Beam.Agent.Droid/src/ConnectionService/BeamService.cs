@@ -193,7 +193,7 @@ namespace Beam.Agent.Droid.ConnectionService
             var pendingIntent = PendingIntent.GetService(Application.Context, 1, intent, PendingIntentFlags.Immutable);
 
             var alarmManager = (AlarmManager)Application.Context.GetSystemService(AlarmService);
-            if ((int)Build.VERSION.SdkInt < ((int)BuildVersionCodes.S))
+            if (Build.VERSION.SdkInt < BuildVersionCodes.S)
             {
                 alarmManager?.SetExact(AlarmType.ElapsedRealtime, SystemClock.ElapsedRealtime() + RestartDelay, pendingIntent);
             }
