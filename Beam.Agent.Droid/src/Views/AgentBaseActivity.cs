@@ -18,7 +18,7 @@ namespace Beam.Agent.Droid.Views
         /// </summary>
         protected int ContentViewId { get; set; } = Resource.Layout.activity_startup;
 
-        protected IPermissionResultReciver PermissionVirificator { get; set; }
+        protected IPermissionResultReciver PermissionResultReceiver { get; set; }
 
         /// <summary>
         /// Builds the shared title bar and wires the back and settings buttons; each button is
@@ -68,9 +68,9 @@ namespace Beam.Agent.Droid.Views
             base.OnResume();
 
             // Resolved lazily and only once, so later resumes keep the same receiver instance.
-            if (PermissionVirificator == null)
+            if (PermissionResultReceiver == null)
             {
-                PermissionVirificator = Cirrious.CrossCore.Mvx.Resolve<IPermissionResultReciver>();
+                PermissionResultReceiver = Cirrious.CrossCore.Mvx.Resolve<IPermissionResultReciver>();
             }
         }
 

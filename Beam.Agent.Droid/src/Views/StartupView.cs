@@ -28,7 +28,7 @@ namespace Beam.Agent.Droid.Views
         {
             base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
 
-            PermissionVirificator.TrySetRequestPermissionsResult(requestCode, permissions, grantResults);
+            PermissionResultReceiver.TrySetRequestPermissionsResult(requestCode, permissions, grantResults);
         }
 
         protected override void OnCreate(Bundle bundle)
