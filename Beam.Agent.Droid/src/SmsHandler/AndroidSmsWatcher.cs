@@ -12,7 +12,7 @@ namespace Beam.Agent.Droid.SmsHandler
     public class AndroidSmsWatcher : ISmsNotifier
     {
         private readonly ILogger _logger;
-        private readonly IMmsDownloadedTracker _mmstDownloadedTracker;
+        private readonly IMmsDownloadedTracker _mmsDownloadedTracker;
         private readonly IFeatureVersionVerificator _featureVersionVerificator;
         private readonly IPermissionManager _permissionManager;
         private INotificationTestManager _notificationTestManager;
@@ -21,12 +21,12 @@ namespace Beam.Agent.Droid.SmsHandler
 
         public AndroidSmsWatcher(
             ILogger logger,
-            IMmsDownloadedTracker mmstDownloadedTracker,
+            IMmsDownloadedTracker mmsDownloadedTracker,
             IFeatureVersionVerificator featureVersionVerificator,
             IPermissionManager permissionManager)
         {
             _logger = logger;
-            _mmstDownloadedTracker = mmstDownloadedTracker;
+            _mmsDownloadedTracker = mmsDownloadedTracker;
             _featureVersionVerificator = featureVersionVerificator;
             _permissionManager = permissionManager;
         }
@@ -52,7 +52,7 @@ namespace Beam.Agent.Droid.SmsHandler
                 // A Handler created on the calling thread delivers change callbacks on that
                 // thread's looper, so this has to be called from a thread that has one.
                 var handler = new Android.OS.Handler();
-                _smsProviderObserver = new SmsSentContentObserver(handler, _logger, contentResolver, new MmsReader(_logger, new SmsHelper(), Android.App.Application.Context.ApplicationContext, new ConversationColumnNames(), _featureVersionVerificator, _permissionManager), _mmstDownloadedTracker);
+                _smsProviderObserver = new SmsSentContentObserver(handler, _logger, contentResolver, new MmsReader(_logger, new SmsHelper(), Android.App.Application.Context.ApplicationContext, new ConversationColumnNames(), _featureVersionVerificator, _permissionManager), _mmsDownloadedTracker);
                 _smsProviderObserver.SmsStorageUpdated += OnSmsStorageUpdated;
                 // Descendant notifications on the combined mms-sms URI mean changes to both SMS
                 // and MMS rows are reported.
