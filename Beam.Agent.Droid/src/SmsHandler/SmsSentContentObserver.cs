@@ -266,7 +266,7 @@ namespace Beam.Agent.Droid.SmsHandler
 
                     // The newest row is a sent message already reported; if the row after it is an
                     // inbox message with the same body, it is reported once as received.
-                    if (!_hasSentNotificationForPreviousMessage && messageType == 2)
+                    if (!_hasSentNotificationForPreviousMessage && messageType == (int)AndroidDatabaseSmsStates.Sent)
                     {
                         bool sendNotification =
                             SendNotificationIfSecondMessageHasSameBodyAsFirstAndIsInInbox(cursor, body);
@@ -297,7 +297,7 @@ namespace Beam.Agent.Droid.SmsHandler
                 var body = cursor.GetStringEx(GetSmsColumnIndex(cursor, "body"));
 
                 // Ordinal comparison, so the bodies must match exactly, including case.
-                if (messageType == 1 && body.Equals(firstMessageBody, StringComparison.Ordinal))
+                if (messageType == (int)AndroidDatabaseSmsStates.Inbox && body.Equals(firstMessageBody, StringComparison.Ordinal))
                 {
                     _hasSentNotificationForPreviousMessage = true;
                     SendSmsReceivedNotification(cursor);
@@ -315,7 +315,7 @@ namespace Beam.Agent.Droid.SmsHandler
             var date = cursor.GetLongEx(GetColumnIndex(cursor, "date", columns));
             var dateSent = cursor.GetLongEx(GetColumnIndex(cursor, "date_sent", columns));
 
-            if (messageType == 2)
+            if (messageType == (int)AndroidDatabaseSmsStates.Sent)
             {
                 return dateSent == _defaultDateTime ? date : dateSent;
             }
@@ -335,7 +335,7 @@ namespace Beam.Agent.Droid.SmsHandler
         {
             // Message box types: 1 inbox, 2 sent, 5 failed, 6 sending; any other box is never
             // reported.
-            return messageType == 2 || messageType == 1 || messageType == 5 || messageType == 6;
+            return messageType == (int)AndroidDatabaseSmsStates.Sent || messageType == (int)AndroidDatabaseSmsStates.Inbox || messageType == (int)AndroidDatabaseSmsStates.Failed || messageType == (int)AndroidDatabaseSmsStates.Sending;
         }
 
         private void SendNotification(IContentResolverCursor cursor)
@@ -347,10 +347,10 @@ namespace Beam.Agent.Droid.SmsHandler
 
             var protocol = cursor.GetStringEx(GetSmsColumnIndex(cursor, "protocol"));
             _logger.Info(
-                $"{nameof(SmsSentContentObserver)} -> Check message type isSent: by protocol - '{protocol == null}', by msg type - '{_lastMessageType == 2}'");
+                $"{nameof(SmsSentContentObserver)} -> Check message type isSent: by protocol - '{protocol == null}', by msg type - '{_lastMessageType == (int)AndroidDatabaseSmsStates.Sent}'");
             // Anything but inbox is a sent outcome when it has no protocol value or is type 2;
             // everything else is reported as received.
-            if (_lastMessageType != 1 && (protocol == null || _lastMessageType == 2))
+            if (_lastMessageType != (int)AndroidDatabaseSmsStates.Inbox && (protocol == null || _lastMessageType == (int)AndroidDatabaseSmsStates.Sent))
             {
                 SendSentOutcomeNotification(cursor);
             }
@@ -371,7 +371,7 @@ namespace Beam.Agent.Droid.SmsHandler
             SmsState state = SmsState.Sent;
             // Any one of these marks the message Failed: failed status, a positive error code, or
             // failed box type 5.
-            if (type == StatusFailed || errorCode > 0 || msgType == 5)
+            if (type == StatusFailed || errorCode > 0 || msgType == (int)AndroidDatabaseSmsStates.Failed)
             {
                 state = SmsState.GenericFailure;
             }
