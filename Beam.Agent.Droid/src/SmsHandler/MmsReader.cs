@@ -217,7 +217,7 @@ namespace Beam.Agent.Droid.SmsHandler
         public string GetMmsAddress(IContentResolver contentResolver, int mmsId, SmsType folder)
         {
             var address = string.Empty;
-            var typeCode = folder == SmsType.Sent ? 0x97 : 0x89;
+            var typeCode = folder == SmsType.Sent ? (int)PduHeaders.To : (int)PduHeaders.From;
             using (var cursor = contentResolver.Query(
                 string.Format("content://mms/{0}/addr", mmsId),
                 null,
@@ -275,8 +275,8 @@ namespace Beam.Agent.Droid.SmsHandler
                     cursor?.Close();
                 }
             }
-            // Returned when no row matches (SmsType.Unknown), so callers must check for it.
-            return (SmsType)(-1);
+            // Returned when no row matches, so callers must check for it.
+            return SmsType.Unknown;
         }
 
         /// <summary>
