@@ -173,10 +173,9 @@ namespace Beam.Agent.Droid
 
             Mvx.ConstructAndRegisterSingleton<ISyncManager, AgentSyncManager>();
 
-            // The final argument, 10000, is handed to the handshake handler as a plain number.
             var handshakeHandler = new AgentHandshakeHandler(logger,
                 new ProtocolStateFactory(logger, bluetoothConnection, new VersionValidator(Mvx.Resolve<IApplicationVersion>()),
-                    Mvx.Resolve<IAgentApplicationSettings>(), Mvx.Resolve<IMetrics>(), Mvx.Resolve<Core.Services.IPermissionManager>()), 10000);
+                    Mvx.Resolve<IAgentApplicationSettings>(), Mvx.Resolve<IMetrics>(), Mvx.Resolve<Core.Services.IPermissionManager>()), HandshakeHandlerBase.HandshakeTimeout);
 
             // One handler instance is exposed under both interfaces.
             Mvx.RegisterSingleton<IHandshakeHandler>(handshakeHandler);
