@@ -40,7 +40,7 @@ namespace Beam.Agent.Droid.Views
 
             // Starting the foreground service from the launcher screen keeps it running after
             // startup.
-            ConnectionService.BeamService.StartForegroundServiceCompat(this, "BeamService.Start", null);
+            ConnectionService.BeamService.StartForegroundServiceCompat(this, ConnectionService.BeamService.StartServiceCommand, null);
 
             var viewModel = (StartupViewModel)ViewModel;
             // Unsubscribed in OnDestroy so the view model doesn't keep this activity alive.
