@@ -145,8 +145,7 @@ namespace Beam.Agent.Droid.NotificationBar
                 case NotificationType.Investigation:
                 case NotificationType.Announcement:
                 case NotificationType.ShowToast:
-                    var showToastBuilder = CreateNotificationBuilder(title, message, false, null);
-                    notification = showToastBuilder.Build();
+                    notification = CreateNotificationBuilder(title, message, false, null).Build();
                     channelId = Build.VERSION.SdkInt >= BuildVersionCodes.O ? PermanentChannel : null;
                     break;
             }
@@ -261,8 +260,7 @@ namespace Beam.Agent.Droid.NotificationBar
             builder.AddNextIntent(resultIntent);
             // Request code 0 and Immutable; newer Android requires an explicit mutability flag on
             // a pending intent.
-            var permissionIntent = builder.GetPendingIntent(0, PendingIntentFlags.Immutable);
-            return permissionIntent;
+            return builder.GetPendingIntent(0, PendingIntentFlags.Immutable);
         }
 
         private PendingIntent CreateOpenAgentPendingIntent() 
@@ -274,8 +272,7 @@ namespace Beam.Agent.Droid.NotificationBar
             var builder = TaskStackBuilder.Create(context);
             builder.AddParentStack(Java.Lang.Class.FromType(typeof(Views.StartupView)));
             builder.AddNextIntent(resultIntent);
-            var resultPendingIntet = builder.GetPendingIntent(0, PendingIntentFlags.Immutable);
-            return resultPendingIntet;
+            return builder.GetPendingIntent(0, PendingIntentFlags.Immutable);
         }
     }
 }
