@@ -163,8 +163,7 @@ namespace Beam.Agent.Droid.SmsHandler
             {
                 // Depends on Folder already being set, because it picks the sender or the
                 // recipient row.
-                string MmsAddress = GetMmsAddress(contentRessolver, message.Id, message.Folder);
-                message.PhoneNumber = MmsAddress;
+                message.PhoneNumber = GetMmsAddress(contentRessolver, message.Id, message.Folder);
             }
             catch (SecurityException ex)
             {
@@ -353,8 +352,7 @@ namespace Beam.Agent.Droid.SmsHandler
                 {
                     if (stream != null)
                     {
-                        var result = await ReadBytesAsync(stream, token);
-                        return result;
+                        return await ReadBytesAsync(stream, token);
                     }
                 }
             }
