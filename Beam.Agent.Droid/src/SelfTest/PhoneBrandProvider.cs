@@ -30,8 +30,7 @@ namespace Beam.Agent.Droid.SelfTest
             // Passing 0 requests no extra metadata, so each entry carries only basic application
             // info; the result is reduced to package names.
             var packs = pm.GetInstalledApplications(0);
-            var installedPackages = packs.Select(a => a.PackageName).ToList();
-            return installedPackages;
+            return packs.Select(a => a.PackageName).ToList();
         }
     }
 }
