@@ -67,7 +67,7 @@ namespace Beam.Agent.Droid.ConnectionService
 
         public override async void OnCreate()
         {
-            Android.Util.Log.Info("[BEAM]", "Start BeamService");
+            Android.Util.Log.Info(LogTags.Tag, "Start BeamService");
             base.OnCreate();
             // Async void, so OnStartCommand can run before this completes; that is why the
             // initialization work waits on _initializationTask.
@@ -82,7 +82,7 @@ namespace Beam.Agent.Droid.ConnectionService
 
         public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
         {
-            Android.Util.Log.Info("[BEAM]", "BeamService -> OnStartCommand");
+            Android.Util.Log.Info(LogTags.Tag, "BeamService -> OnStartCommand");
 
             if (Started)
             {
@@ -119,7 +119,7 @@ namespace Beam.Agent.Droid.ConnectionService
 
         public override void OnTaskRemoved(Intent rootIntent)
         {
-            Android.Util.Log.Info("[BEAM]", "Connection service stopped");
+            Android.Util.Log.Info(LogTags.Tag, "Connection service stopped");
             _logger?.Info($"{nameof(BeamService)} -> {nameof(OnTaskRemoved)}");
 
             if (StopRequested)
@@ -182,7 +182,7 @@ namespace Beam.Agent.Droid.ConnectionService
         private void RestartServiceWithDelay()
         {
             // RestartDelay is 60000 ms, so this logs 60 seconds.
-            Android.Util.Log.Info("[BEAM]", $"Schedule service restart in '{RestartDelay / 1000}' seconds");
+            Android.Util.Log.Info(LogTags.Tag, $"Schedule service restart in '{RestartDelay / 1000}' seconds");
             _logger?.Info($"{nameof(BeamService)} -> Schedule service restart in '{RestartDelay / 1000}' seconds");
 
             var intent = new Intent(Application.Context, typeof(BeamService));
@@ -207,7 +207,7 @@ namespace Beam.Agent.Droid.ConnectionService
                 }
                 else
                 {
-                    Android.Util.Log.Info("[BEAM]", "User doesn't have SCHEDULE_EXACT_ALARM Permission.");
+                    Android.Util.Log.Info(LogTags.Tag, "User doesn't have SCHEDULE_EXACT_ALARM Permission.");
                 }
             }
         }
