@@ -185,11 +185,9 @@ namespace Beam.Agent.Droid.Permissons
                     {
                         // FOREGROUND_SERVICE is a normal permission granted at install time, so it
                         // is never requested at runtime.
-                        var requestedPermissions = info.RequestedPermissions
+                        return info.RequestedPermissions
                             .Where(p => p != "android.permission.FOREGROUND_SERVICE")
                             .ToArray();
-
-                        return requestedPermissions;
                     }
                 }
             }
