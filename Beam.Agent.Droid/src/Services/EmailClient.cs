@@ -79,7 +79,7 @@ namespace Beam.Agent.Droid.Services
                         }
                         else
                         {
-                            uri = FileProvider.GetUriForFile(context, context.PackageName + ".fileprovider", file); ;
+                            uri = FileProvider.GetUriForFile(context, context.PackageName + ".fileprovider", file);
                         }
 
                         files.Add(uri);
