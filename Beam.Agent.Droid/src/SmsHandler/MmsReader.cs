@@ -399,12 +399,12 @@ namespace Beam.Agent.Droid.SmsHandler
         {
             try
             {
-                var folderName = GetMmsFolder(contentRessolver, message.Id);
-                if (folderName == SmsType.Unknown)
+                var folder = GetMmsFolder(contentRessolver, message.Id);
+                if (folder == SmsType.Unknown)
                 {
                     return false;
                 }
-                message.Folder = folderName;
+                message.Folder = folder;
             }
             catch (SecurityException securityException)
             {
