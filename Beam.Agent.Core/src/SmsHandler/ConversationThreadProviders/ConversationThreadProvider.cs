@@ -190,8 +190,7 @@ namespace Beam.Agent.Core.SmsHandler.ConversationThreadProviders
             var id = cursor.GetIntEx(GetColumnIndex(cursor, ThreadId));
             var phoneNumber = cursor.GetStringEx(GetColumnIndex(cursor, Address));
             var messageBody = cursor.GetStringEx(GetColumnIndex(cursor, Body));
-            // This holds the raw read flag, not a negated one: 1 means read.
-            var isNew = cursor.GetIntEx(GetColumnIndex(cursor, Read));
+            var read = cursor.GetIntEx(GetColumnIndex(cursor, Read));
             var conversationType = cursor.GetIntEx(GetColumnIndex(cursor, Type));
             // GetString is used here and not GetStringEx, so it does not have the handling the Ex
             // readers give; a null (no recipient ids) reads as empty.
@@ -231,7 +230,7 @@ namespace Beam.Agent.Core.SmsHandler.ConversationThreadProviders
                 Logger.Debug($"ConversationThreadProvider -> Read Sms: error code '{errorCode}', type '{conversationType}'");
             }
 
-            var conversation = new ConversationThread(id, phoneNumber, messageBody, datetimeutc, conversationType, isNew, true);
+            var conversation = new ConversationThread(id, phoneNumber, messageBody, datetimeutc, conversationType, read, true);
             return conversation;
         }
 
