@@ -70,9 +70,9 @@ namespace Beam.Agent.Core.SmsHandler.ConversationProviders
                 {
                     var exception = ExceptionDispatchInfo.Capture(r.Exception.Flatten().InnerException).SourceException;
                     r.Exception.Handle(
-                        exception0 =>
+                        innerException =>
                             {
-                                _logger.Info($"ConversationProvider -> Failed to read data: {exception0.Message}");
+                                _logger.Info($"ConversationProvider -> Failed to read data: {innerException.Message}");
                                 return true;
                             });
 

@@ -323,9 +323,9 @@ namespace Beam.Agent.Core.SmsHandler.ConversationThreadProviders
                 // Handle returning true marks every inner exception as observed, which avoids an
                 // unobserved-task-exception escalation.
                 r.Exception.Handle(
-                    exception0 =>
+                    innerException =>
                     {
-                        Logger.Info($"ConversationThreadProvider -> Failed to read data: '{exception0.Message}'");
+                        Logger.Info($"ConversationThreadProvider -> Failed to read data: '{innerException.Message}'");
                         return true;
                     });
 
