@@ -135,7 +135,7 @@ namespace Beam.Agent.Core.SmsHandler.ConversationThreadProviders
         {
             var projection = GetProjection();
 
-            var contactsMultiplePhones = new List<ConversationThread>();
+            var threads = new List<ConversationThread>();
             // The cursor may be null; the result is then an empty list and not an exception.
             using (var cursor = contentResolver.Query(uri, projection, selection, null, _smsMmsColumnNames.DefaultSortOrder))
             {
@@ -145,8 +145,8 @@ namespace Beam.Agent.Core.SmsHandler.ConversationThreadProviders
                     {
                         LogSmsColumns(cursor, "CONVERSATION");
 
-                        var sms = ReadConversation(cursor);
-                        contactsMultiplePhones.Add(sms);
+                        var thread = ReadConversation(cursor);
+                        threads.Add(thread);
                     }
                     while (cursor.MoveToNext());
                 }
@@ -157,7 +157,7 @@ namespace Beam.Agent.Core.SmsHandler.ConversationThreadProviders
                     cursor.Close();
             }
 
-            return contactsMultiplePhones;
+            return threads;
         }
 
         /// <summary>
