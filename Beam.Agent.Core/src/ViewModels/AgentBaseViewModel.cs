@@ -117,11 +117,9 @@ namespace Beam.Agent.Core.ViewModels
             // Waits 300 ms before every check.
             await Task.Delay(300);
 
-            var has = _ensureAllPermissionsOnce 
+            HasPermissions = _ensureAllPermissionsOnce 
                 ? PermissionManager.HasAllPermissions() 
                 : await PermissionManager.EnsureAllPermissonsGranted();
-
-            HasPermissions = has;
             // Set after the first request, so even a refused request is not repeated on later
             // checks.
             _ensureAllPermissionsOnce = true;

@@ -69,10 +69,8 @@ namespace Beam.Agent.Core.Commands.Handlers
 
             // The reply goes out only after the network send completes, so the client learns the
             // real outcome rather than an acknowledgement of receipt.
-            bool success = await SendSmsSentResultToClient(result, commandId)
+            return await SendSmsSentResultToClient(result, commandId)
                 .ConfigureAwait(false);
-
-            return success;
         }
 
         private Task<SendSmsResult> SendSmsToGsmNetwork(int messageId, string recipient, string body)
@@ -89,11 +87,10 @@ namespace Beam.Agent.Core.Commands.Handlers
             // caller sees false.
             if (_connectionManager.BluetoothConnection.IsChannelOpen)
             {
-                var success = await _connectionManager.WriteCommand(new SendSmsResponse(result)
+                return await _connectionManager.WriteCommand(new SendSmsResponse(result)
                 {
                     RequestId = commandId
                 }).ConfigureAwait(false);
-                return success;
             }
 
             _logger.Info("SendSmsRequestHandler -> Bluetooth channel not open, failed to write response");

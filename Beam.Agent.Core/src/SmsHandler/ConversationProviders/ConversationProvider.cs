@@ -225,9 +225,7 @@ namespace Beam.Agent.Core.SmsHandler.ConversationProviders
                 selection = $"(( {isDateInPeriodWithoutPartialDayCut} or {isDateSentInPeriodWithoutPartialDayCut} ) or ({isMms} and ({isDateInPeriod} or {isDateSentInPeriod}) ) )";
             }
 
-            var threadItems = ReadSmsThread(_contentResolver, contentUri, selection, null);
-
-            return threadItems;
+            return ReadSmsThread(_contentResolver, contentUri, selection, null);
         }
         private void LogSmsColumns(IContentResolverCursor cursor, string tag)
         {

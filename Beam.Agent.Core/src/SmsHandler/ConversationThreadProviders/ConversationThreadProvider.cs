@@ -99,8 +99,7 @@ namespace Beam.Agent.Core.SmsHandler.ConversationThreadProviders
         protected virtual ConversationThread SortConversationThreadIfNeededAndReturnFirst(
             List<ConversationThread> threads)
         {
-            var result = threads.FirstOrDefault();
-            return result;
+            return threads.FirstOrDefault();
         }
 
         #endregion
@@ -125,9 +124,7 @@ namespace Beam.Agent.Core.SmsHandler.ConversationThreadProviders
             // SQL text.
             var selection = ThreadId + "=" + conversationId;
             var threads = this.ReadSmsThreads(this._contentResolver, this.ContentSmsUri, selection);
-            var conversationThread = this.SortConversationThreadIfNeededAndReturnFirst(threads);
-
-            return conversationThread;
+            return this.SortConversationThreadIfNeededAndReturnFirst(threads);
         }
 
         private List<ConversationThread> ReadSmsThreads(
@@ -178,10 +175,9 @@ namespace Beam.Agent.Core.SmsHandler.ConversationThreadProviders
             overal.Add(this.Contacts);
             overal.Add(this.Error);
             
-            var rresult = overal.Distinct()
+            return overal.Distinct()
                 .Where(x => !string.IsNullOrEmpty(x))
                 .ToArray();
-            return rresult;
 
         }
 
@@ -230,8 +226,7 @@ namespace Beam.Agent.Core.SmsHandler.ConversationThreadProviders
                 Logger.Debug($"ConversationThreadProvider -> Read Sms: error code '{errorCode}', type '{conversationType}'");
             }
 
-            var conversation = new ConversationThread(id, phoneNumber, messageBody, datetimeutc, conversationType, read, true);
-            return conversation;
+            return new ConversationThread(id, phoneNumber, messageBody, datetimeutc, conversationType, read, true);
         }
 
         private int GetColumnIndex(IContentResolverCursor cursor, string columnName)
@@ -264,8 +259,7 @@ namespace Beam.Agent.Core.SmsHandler.ConversationThreadProviders
                 }
             }
 
-            var result = returnVal.Count > 0 ? string.Join("; ", returnVal) : string.Empty;
-            return result;
+            return returnVal.Count > 0 ? string.Join("; ", returnVal) : string.Empty;
         }
 
         private string GetContactAddress(long contactId)
