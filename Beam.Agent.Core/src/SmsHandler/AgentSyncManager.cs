@@ -16,7 +16,7 @@ namespace Beam.Agent.Core.SmsHandler
     public class AgentSyncManager : ISyncManager
     {
         private readonly ILogger _logger;
-        private readonly IConversationProviderFactory _conversationProvider;
+        private readonly IConversationProviderFactory _conversationProviderFactory;
         private readonly ICellPhone _cellPhone;
         private readonly IAgentApplicationSettings _settings;
         private readonly IMetrics _metrics;
@@ -24,12 +24,12 @@ namespace Beam.Agent.Core.SmsHandler
         private readonly List<IConversationThreadProvider> _conversationThreadProviders;
 
         public AgentSyncManager(ILogger logger, IConversationThreadProviderBuilder conversationThreadProviderBuilder, 
-            IConversationProviderFactory conversationProvider, ICellPhone cellPhone, IAgentApplicationSettings settings,
+            IConversationProviderFactory conversationProviderFactory, ICellPhone cellPhone, IAgentApplicationSettings settings,
             Beam.Common.Core.Logs.IMetrics metrics, IMmsDownloadedTracker mmsDownloadedTracker)
         {
             _logger = logger;
             _conversationThreadProviders = conversationThreadProviderBuilder.GetProviderList();
-            _conversationProvider = conversationProvider;
+            _conversationProviderFactory = conversationProviderFactory;
             _cellPhone = cellPhone;
             _settings = settings;
             _metrics = metrics;
@@ -123,7 +123,7 @@ namespace Beam.Agent.Core.SmsHandler
         }
 
         /// <summary>
-        /// Messages always come from _conversationProvider; the loop only switches which provider
+        /// Messages always come from _conversationProviderFactory; the loop only switches which provider
         /// reads the thread details, so a message read failure is retried once for each provider.
         /// </summary>
         public async Task<Tuple<ConversationThread, List<PhoneSms>>> GetConversation(int conversationId, DateTime? lastSyncDate)
@@ -147,7 +147,7 @@ namespace Beam.Agent.Core.SmsHandler
                         _logger.Info("AgentSyncManager -> Trying to read all messages and conversation details with using '" +
                                      conversationThreadProvider.GetType().Name + "' provider");
 
-                        var smsList = await _conversationProvider.Get().GetConversation(conversationId, reqSentReceivedTime)
+                        var smsList = await _conversationProviderFactory.Get().GetConversation(conversationId, reqSentReceivedTime)
                             .ConfigureAwait(false);
                         _logger.Info("AgentSyncManager -> Done reading messages. Start reading conversation details.");
 
