@@ -108,13 +108,13 @@ namespace Beam.Agent.Core.SmsHandler
         /// </summary>
         private void Load()
         {
-            var jsonString = _settings.GetValueOrDefault(MmsCorrectionKey, string.Empty);
+            var storedValue = _settings.GetValueOrDefault(MmsCorrectionKey, string.Empty);
 
             try
             {
-                if (!string.IsNullOrEmpty(jsonString))
+                if (!string.IsNullOrEmpty(storedValue))
                 {
-                    var parsedPairs = jsonString.Split(new[] {'|'}, StringSplitOptions.RemoveEmptyEntries)
+                    var parsedPairs = storedValue.Split(new[] {'|'}, StringSplitOptions.RemoveEmptyEntries)
                         .Select(part => part.Split('='));
 
                     foreach (var parsedPair in parsedPairs)
@@ -135,8 +135,7 @@ namespace Beam.Agent.Core.SmsHandler
 
         private void UpdateSettings()
         {
-            var jsonString = Serialize();
-            _settings.AddOrUpdateValue(MmsCorrectionKey, jsonString);
+            _settings.AddOrUpdateValue(MmsCorrectionKey, Serialize());
         }
 
         private string Serialize()
