@@ -80,7 +80,7 @@ namespace Beam.Agent.Core.SelfTest
                 // example, a start at 12:05 local time searches from 12:00 local time.
                 var since=DateTime.Now;
                 since = since.AddMinutes(-5);
-                var sinceAsFileTimeUtc = since.ToUniversalTime();
+                var sinceUtc = since.ToUniversalTime();
 
                 try
                 {
@@ -98,7 +98,7 @@ namespace Beam.Agent.Core.SelfTest
                         _canSeeSentMessage = false;
                         _canSeeInboxMessage = false;
 
-                        var conversation = await _syncManager.GetConversation(conversationDescription.Id, sinceAsFileTimeUtc)
+                        var conversation = await _syncManager.GetConversation(conversationDescription.Id, sinceUtc)
                                                              .ConfigureAwait(false);
 
                         // The match needs both the exact body and the folder. A copy with the
