@@ -1,7 +1,7 @@
 namespace Beam.Agent.Core.Utils
 {
     /// <summary>
-    /// Tells whether this device supports reading picture messages.
+    /// Tells whether the connected client supports reading picture messages.
     /// </summary>
     public interface IFeatureVersionVerificator
     {
